@@ -1,0 +1,63 @@
+using System;
+using Android.Graphics;
+using System.Drawing;
+
+namespace RPNCalculator
+{
+	public class BoxRectangleF
+	{
+		public RectF RectF { get; protected set; }
+
+		public PointF Location
+		{ get { return new PointF(RectF.Left, RectF.Top); } }
+		public BoxSizeF Size
+		{ get { return new BoxSizeF(RectF.Width(), RectF.Height()); } }
+		public float Width
+		{ get { return RectF.Width(); } }
+		public float Height
+		{ get { return RectF.Height(); } }
+
+		public BoxRectangleF(float x, float y, float width, float height)
+		{
+			RectF = new RectF(x, y, x + width, y + height);
+		}
+
+		public BoxRectangleF(PointF pt, BoxSizeF size)
+		{
+			RectF = new RectF(pt.X, pt.Y, pt.X + size.Width, pt.Y + size.Height);
+		}
+
+		public bool Contains(float x, float y)
+		{
+			return RectF.Contains(x, y);
+		}
+
+		public bool Contains(PointF pt)
+		{
+			return Contains(pt.X, pt.Y);
+		}
+
+		public bool Contains(BoxRectangleF rect)
+		{
+			if (RectF.Top > rect.RectF.Bottom) {
+				return false;
+			}
+			if (RectF.Bottom < rect.RectF.Top) {
+				return false;
+			}
+			if (RectF.Left > rect.RectF.Right) {
+				return false;
+			}
+			if (RectF.Right < rect.RectF.Left) {
+				return false;
+			}
+
+			return true;
+		}
+
+		public bool IntersectsWith(BoxRectangleF rect)
+		{
+			return Contains(rect);
+		}
+	}
+}

@@ -1,0 +1,678 @@
+using System;
+using ComplexNumber;
+
+namespace IrrationalNumber
+{
+	[Serializable]
+	public class IrrationalNRoot : IrrationalTerm, IIrrationalRoot
+	{
+		private long _numerator;
+
+		private long _denominator;
+
+		private long _root;
+
+		private long _radicant;
+
+		private long _radPower;
+
+		protected IrrationalNRoot(long numerator, long denominator, long root, long radicant)
+		{
+			this._numerator = numerator;
+			this._denominator = denominator;
+			this._root = root;
+			this._radicant = radicant;
+			this._radPower = 1L;
+			if (this._denominator < 0L)
+			{
+				this._numerator = checked(-1L * this._numerator);
+				this._denominator = checked(-1L * this._denominator);
+			}
+			foreach (long value in Irrational.primes)
+			{
+				long num = 0L;
+				try
+				{
+					num = this.npow(value);
+				}
+				catch (OverflowException)
+				{
+					break;
+				}
+				if (num > this._radicant)
+				{
+					break;
+				}
+				while (this._radicant % num == 0L)
+				{
+					this._numerator = checked(this._numerator * value);
+					this._radicant /= num;
+				}
+			}
+			long num2 = primemax;
+			num2 -= (num2 + 1L) % 6L;
+			long num3 = remove16BitFactors(this._radicant);
+			try
+			{
+				for (long num4 = num2; this.npowplus(num4) <= num3; num4 += 6L)
+				{
+					long num5 = this.npow(num4);
+					while (this._radicant % num5 == 0L)
+					{
+						this._numerator = checked(this._numerator * num4);
+						this._radicant /= num5;
+						num3 /= num5;
+					}
+					while (num3 % num4 == 0L)
+					{
+						num3 /= num4;
+					}
+					num5 = this.npow(num4 + 2L);
+					while (this._radicant % num5 == 0L)
+					{
+						this._numerator = checked(this._numerator * (num4 + 2L));
+						this._radicant /= num5;
+						num3 /= num5;
+					}
+					while (num3 % (num4 + 2L) == 0L)
+					{
+						num3 /= num4 + 2L;
+					}
+					if (TimeoutTimer.TimeExceeded(25))
+					{
+						throw new TimeoutException();
+					}
+				}
+			}
+			catch (OverflowException)
+			{
+			}
+			long num6 = (long)Math.Round(Math.Pow((double)num3, 1.0 / (double)root));
+			if (this.npow(num6) == num3)
+			{
+				this._numerator = checked(this._numerator * num6);
+				this._radicant /= this.npow(num6);
+			}
+			IrrationalLn irrationalLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
+			if (irrationalLn != null && irrationalLn.coefficient.numerator > 1L)
+			{
+				this._radPower = irrationalLn.coefficient.numerator;
+				this._radicant = irrationalLn.exponent.numerator;
+			}
+			while (this._radPower > this._root)
+			{
+				this._radPower -= this._root;
+				this._numerator = checked(this._numerator * this._radicant);
+			}
+			long gcd = Irrational.get_gcd(this._numerator, this._denominator);
+			this._numerator /= gcd;
+			this._denominator /= gcd;
+			gcd = Irrational.get_gcd(this._radPower, this._root);
+			this._radPower /= gcd;
+			this._root /= gcd;
+		}
+
+		protected IrrationalNRoot(long numerator, long denominator, long root, long radicant, long radPower, bool alreadyOptimized)
+		{
+			if (alreadyOptimized)
+			{
+				this._numerator = numerator;
+				this._denominator = denominator;
+				this._root = root;
+				this._radicant = radicant;
+				this._radPower = radPower;
+				return;
+			}
+			this._numerator = numerator;
+			this._denominator = denominator;
+			this._root = root;
+			this._radicant = radicant;
+			this._radPower = radPower;
+			long gcd = Irrational.get_gcd(this._radPower, this._root);
+			this._radPower /= gcd;
+			this._root /= gcd;
+			if (this._denominator < 0L)
+			{
+				this._numerator = checked(-1L * this._numerator);
+				this._denominator = checked(-1L * this._denominator);
+			}
+			foreach (long value in Irrational.primes)
+			{
+				long num = 0L;
+				try
+				{
+					num = this.npow(value);
+				}
+				catch (OverflowException)
+				{
+					break;
+				}
+				if (num > this._radicant)
+				{
+					break;
+				}
+				while (this._radicant % num == 0L)
+				{
+					this._numerator = checked(this._numerator * Irrational.npow(value, this._radPower));
+					this._radicant /= num;
+				}
+			}
+			long num2 = primemax;
+			num2 -= (num2 + 1L) % 6L;
+			long num3 = remove16BitFactors(this._radicant);
+			try
+			{
+				for (long num4 = num2; this.npowplus(num4) <= num3; num4 += 6L)
+				{
+					long num5 = this.npow(num4);
+					while (this._radicant % num5 == 0L)
+					{
+						this._numerator = checked(this._numerator * num4);
+						this._radicant /= num5;
+						num3 /= num5;
+					}
+					while (num3 % num4 == 0L)
+					{
+						num3 /= num4;
+					}
+					num5 = this.npow(num4 + 2L);
+					while (this._radicant % num5 == 0L)
+					{
+						this._numerator = checked(this._numerator * (num4 + 2L));
+						this._radicant /= num5;
+						num3 /= num5;
+					}
+					while (num3 % (num4 + 2L) == 0L)
+					{
+						num3 /= num4 + 2L;
+					}
+					if (TimeoutTimer.TimeExceeded(25))
+					{
+						throw new TimeoutException();
+					}
+				}
+			}
+			catch (OverflowException)
+			{
+			}
+			long num6 = (long)Math.Round(Math.Pow((double)num3, 1.0 / (double)root));
+			if (this.npow(num6) == num3)
+			{
+				this._numerator = checked(this._numerator * num6);
+				this._radicant /= this.npow(num6);
+			}
+			IrrationalLn irrationalLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
+			if (irrationalLn != null && irrationalLn.coefficient.numerator > 1L)
+			{
+				this._radPower = checked(this._radPower * irrationalLn.coefficient.numerator);
+				this._radicant = irrationalLn.exponent.numerator;
+			}
+			while (this._radPower > this._root)
+			{
+				this._radPower -= this._root;
+				this._numerator = checked(this._numerator * this._radicant);
+			}
+			gcd = Irrational.get_gcd(this._numerator, this._denominator);
+			this._numerator /= gcd;
+			this._denominator /= gcd;
+			gcd = Irrational.get_gcd(this._radPower, this._root);
+			this._radPower /= gcd;
+			this._root /= gcd;
+		}
+
+		public new static Irrational Create(long numerator, long denominator, long root, long radicant)
+		{
+			if (denominator == 0L || root == 0L)
+			{
+				return Irrational.NaN;
+			}
+			if (numerator == 0L)
+			{
+				return Irrational.Zero;
+			}
+			if (radicant == 1L)
+			{
+				return IrrationalRational.Create(numerator, denominator);
+			}
+			if (radicant == 0L)
+			{
+				return Irrational.Zero;
+			}
+			if (radicant < 0L)
+			{
+				Complex left = new Complex(IrrationalInteger.Create(radicant), Irrational.Zero);
+				Complex right = new Complex(IrrationalRational.Create(1L, root), Irrational.Zero);
+				Complex complex = Complex.Pow(left, right);
+				return IrrationalComplex.Create(complex.Real, complex.Imaginary) * IrrationalRational.Create(numerator, denominator);
+			}
+			try
+			{
+				if (root < 0L)
+				{
+					return IrrationalNRoot.Create(numerator, denominator, checked(0L - root), radicant).Invert();
+				}
+				if (root == 2L)
+				{
+					return IrrationalSqrt.Create(numerator, denominator, radicant);
+				}
+				if (root == 3L)
+				{
+					return IrrationalCubeRoot.Create(numerator, denominator, radicant);
+				}
+				Irrational irrational = IrrationalLn.Create(1L, root, radicant, 1L);
+				if (irrational is IrrationalApproximate || irrational is IrrationalComplex)
+				{
+					throw new OverflowException();
+				}
+				if (!(irrational is IrrationalLn))
+				{
+					return irrational.Exp();
+				}
+				IIrrationalRational coefficient = ((IrrationalLn)irrational).coefficient;
+				if (coefficient.denominator != root)
+				{
+					return IrrationalNRoot.Create(numerator, denominator, coefficient.denominator, Irrational.npow(((IrrationalLn)irrational).exponent.numerator, coefficient.numerator));
+				}
+				IrrationalNRoot irrationalNRoot = new IrrationalNRoot(numerator, denominator, root, radicant);
+				if (irrationalNRoot.radicant.integer != 1L)
+				{
+					return irrationalNRoot;
+				}
+				return IrrationalRational.Create(irrationalNRoot._numerator, irrationalNRoot._denominator);
+			}
+			catch (OverflowException)
+			{
+			}
+			return IrrationalApproximate.Create((double)numerator * Math.Pow((double)radicant, 1.0 / (double)root) / (double)denominator);
+		}
+
+		public new static Irrational Create(long numerator, long denominator, long root, long radicant, long radPower)
+		{
+			if (denominator == 0L || root == 0L)
+			{
+				return Irrational.NaN;
+			}
+			if (numerator == 0L)
+			{
+				return Irrational.Zero;
+			}
+			if (radPower == 0L)
+			{
+				return IrrationalRational.Create(numerator, denominator);
+			}
+			if (radicant == 1L)
+			{
+				return IrrationalRational.Create(numerator, denominator);
+			}
+			if (radicant == 0L)
+			{
+				return Irrational.Zero;
+			}
+			if (radicant < 0L)
+			{
+				Complex left = new Complex(IrrationalInteger.Create(radicant), Irrational.Zero);
+				Complex right = new Complex(IrrationalRational.Create(radPower, root), Irrational.Zero);
+				Complex complex = Complex.Pow(left, right);
+				return IrrationalComplex.Create(complex.Real, complex.Imaginary) * IrrationalRational.Create(numerator, denominator);
+			}
+			try
+			{
+				if (root < 0L && radPower < 0L)
+				{
+					root = checked(0L - root);
+					radPower = checked(0L - radPower);
+				}
+				if (root < 0L)
+				{
+					return IrrationalNRoot.Create(numerator, denominator, checked(0L - root), radicant, radPower).Invert();
+				}
+				if (radPower < 0L)
+				{
+					return IrrationalNRoot.Create(numerator, denominator, root, radicant, checked(0L - radPower)).Invert();
+				}
+				if (root == 2L)
+				{
+					return IrrationalSqrt.Create(numerator, denominator, radicant, radPower);
+				}
+				if (root == 3L)
+				{
+					return IrrationalCubeRoot.Create(numerator, denominator, radicant, radPower);
+				}
+				Irrational irrational = IrrationalLn.Create(radPower, root, radicant, 1L);
+				if (irrational is IrrationalApproximate || irrational is IrrationalComplex)
+				{
+					throw new OverflowException();
+				}
+				if (!(irrational is IrrationalLn))
+				{
+					return irrational.Exp();
+				}
+				IIrrationalRational coefficient = ((IrrationalLn)irrational).coefficient;
+				if (coefficient.denominator != root)
+				{
+					return IrrationalNRoot.Create(numerator, denominator, coefficient.denominator, ((IrrationalLn)irrational).exponent.numerator, coefficient.numerator);
+				}
+				IrrationalNRoot irrationalNRoot = new IrrationalNRoot(numerator, denominator, root, radicant, radPower, false);
+				if (irrationalNRoot.radicant.integer != 1L)
+				{
+					return irrationalNRoot;
+				}
+				return IrrationalRational.Create(irrationalNRoot._numerator, irrationalNRoot._denominator);
+			}
+			catch (OverflowException)
+			{
+			}
+			return IrrationalApproximate.Create((double)numerator * Math.Pow((double)radicant, (double)radPower / (double)root) / (double)denominator);
+		}
+
+		private new static Irrational Create(long numerator, long denominator, long root, long radicant, long radPower, bool alreadyOptimized)
+		{
+			if (!alreadyOptimized)
+			{
+				return IrrationalNRoot.Create(numerator, denominator, root, radicant, radPower);
+			}
+			if (root == 2L)
+			{
+				return IrrationalSqrt.Create(numerator, denominator, radicant, radPower);
+			}
+			if (root == 3L)
+			{
+				return IrrationalCubeRoot.Create(numerator, denominator, radicant, radPower);
+			}
+			return new IrrationalNRoot(numerator, denominator, root, radicant, radPower, true);
+		}
+
+		protected long npow(long x)
+		{
+			return Irrational.npow(x, this._root);
+		}
+
+		protected long npowplus(long x)
+		{
+			return checked(x * this.npow(x));
+		}
+
+		public IIrrationalRational coefficient
+		{
+			get
+			{
+				return IrrationalRational.Create(this._numerator, this._denominator) as IIrrationalRational;
+			}
+		}
+
+		public IIrrationalInteger radicant
+		{
+			get
+			{
+				return IrrationalInteger.Create(this._radicant) as IIrrationalInteger;
+			}
+		}
+
+		public IIrrationalInteger radPow
+		{
+			get
+			{
+				return IrrationalInteger.Create(this._radPower) as IIrrationalInteger;
+			}
+		}
+
+		public IIrrational radicantToPow
+		{
+			get
+			{
+				IIrrational result;
+				try
+				{
+					result = IrrationalInteger.Create(Irrational.npow(this._radicant, this._radPower));
+				}
+				catch (OverflowException)
+				{
+					result = IrrationalInteger.Create(this._radicant).Pow(IrrationalInteger.Create(this._radPower));
+				}
+				return result;
+			}
+		}
+
+		public long root
+		{
+			get
+			{
+				return this._root;
+			}
+		}
+
+		public override double approximate
+		{
+			get
+			{
+				return (double)this._numerator * Math.Pow((double)this._radicant, (double)this._radPower / (double)this._root) / (double)this._denominator;
+			}
+		}
+
+		public override Irrational Add(Irrational value)
+		{
+			try
+			{
+				IIrrationalRoot irrationalRoot = value as IIrrationalRoot;
+				if (irrationalRoot != null)
+				{
+					if (this._root == irrationalRoot.root && this._radicant == irrationalRoot.radicant.integer && this._radPower == irrationalRoot.radPow.integer)
+					{
+						IIrrationalRational irrationalRational = checked(IrrationalRational.Create(this._numerator * irrationalRoot.coefficient.denominator + irrationalRoot.coefficient.numerator * this._denominator, this._denominator * irrationalRoot.coefficient.denominator)) as IIrrationalRational;
+						if (irrationalRational == null)
+						{
+							throw new OverflowException();
+						}
+						if (irrationalRational.numerator == 0L)
+						{
+							return Irrational.Zero;
+						}
+						return IrrationalNRoot.Create(irrationalRational.numerator, irrationalRational.denominator, this._root, this._radicant, this._radPower, true);
+					}
+					else if (irrationalRoot.coefficient.numerator == 0L)
+					{
+						return this;
+					}
+				}
+			}
+			catch (OverflowException)
+			{
+				return IrrationalApproximate.Create(this.approximate + value.approximate);
+			}
+			return IrrationalSum.Create((Irrational)this, value);
+		}
+
+		public override Irrational Divide(Irrational value)
+		{
+			if (value is IIrrationalRoot)
+			{
+				return this.Multiply(value.Invert());
+			}
+			return value.Invert().Multiply(this);
+		}
+
+		public override Irrational Invert()
+		{
+			Irrational result;
+			try
+			{
+				long power = checked(Irrational.npow(this._radicant, this._radPower) * this._numerator);
+				result = IrrationalNRoot.Create(this._denominator, power, this._root, this._radicant, this._radPower * (this._root - 1L));
+			}
+			catch (OverflowException)
+			{
+				result = IrrationalApproximate.Create(1.0 / this.approximate);
+			}
+			return result;
+		}
+
+		public override Irrational Log()
+		{
+			IIrrationalRational irrationalRational;
+			if ((irrationalRational = (this.Pow(IrrationalInteger.Create(this.root)) as IIrrationalRational)) != null && this.approximate > 0.0)
+			{
+				return IrrationalLn.Create(1L, this.root, irrationalRational.numerator, irrationalRational.denominator);
+			}
+			return base.Log();
+		}
+
+		public override Irrational Log(Irrational Base)
+		{
+			IIrrationalRational irrationalRational = this.Pow(IrrationalInteger.Create(this.root)) as IIrrationalRational;
+			IIrrationalInteger irrationalInteger = Base as IIrrationalInteger;
+			if (irrationalRational != null && irrationalInteger != null && this.approximate > 0.0 && irrationalInteger.integer > 0L)
+			{
+				return IrrationalLog.Create(1L, this.root, irrationalRational.numerator, irrationalRational.denominator, irrationalInteger.integer);
+			}
+			return base.Log(Base);
+		}
+
+		public override Irrational Log10()
+		{
+			IIrrationalRational irrationalRational;
+			if ((irrationalRational = (this.Pow(IrrationalInteger.Create(this.root)) as IIrrationalRational)) != null && this.approximate > 0.0)
+			{
+				return IrrationalLog.Create(1L, this.root, irrationalRational.numerator, irrationalRational.denominator, 10L);
+			}
+			return base.Log10();
+		}
+
+		public override Irrational Multiply(Irrational value)
+		{
+			if (value == Irrational.Zero)
+			{
+				return Irrational.Zero;
+			}
+			try
+			{
+				if (value is IIrrationalRational)
+				{
+					IIrrationalRational irrationalRational;
+					if ((irrationalRational = (((Irrational)this.coefficient * value) as IIrrationalRational)) != null)
+					{
+						return IrrationalNRoot.Create(irrationalRational.numerator, irrationalRational.denominator, this._root, this._radicant, this._radPower, true);
+					}
+				}
+				IIrrationalRoot irrationalRoot = value as IIrrationalRoot;
+				if (irrationalRoot != null)
+				{
+					long num = checked(this._numerator * irrationalRoot.coefficient.numerator);
+					long denominator = checked(this._denominator * irrationalRoot.coefficient.denominator);
+					IrrationalInteger irrationalInteger = IrrationalInteger.Create(this._root).LCM(IrrationalInteger.Create(irrationalRoot.root)) as IrrationalInteger;
+					if (irrationalInteger == null)
+					{
+						throw new OverflowException();
+					}
+					long num2 = irrationalInteger.integer;
+					long power = checked(Irrational.npow(this._radicant, this._radPower * num2 / this._root) * Irrational.npow(irrationalRoot.radicant.integer, irrationalRoot.radPow.integer * num2 / irrationalRoot.root));
+					return IrrationalNRoot.Create(num, denominator, num2, power);
+				}
+			}
+			catch (OverflowException)
+			{
+				return IrrationalApproximate.Create(this.approximate * value.approximate);
+			}
+			return value.Multiply(this);
+		}
+
+		public override Irrational Negate()
+		{
+			return IrrationalNRoot.Create(checked(0L - this._numerator), this._denominator, this._root, this._radicant, this._radPower, true);
+		}
+
+		public override Irrational Pow(Irrational value)
+		{
+			Irrational result;
+			try
+			{
+				if (value is IIrrationalRational)
+				{
+					Irrational irrational = this.coefficient.Pow(value);
+					IIrrationalRational irrationalRational;
+					if ((irrationalRational = (irrational as IIrrationalRational)) != null)
+					{
+						long num = checked(this._radPower * ((IIrrationalRational)value).numerator);
+						if (num >= 0L)
+						{
+							return IrrationalNRoot.Create(irrationalRational.numerator, irrationalRational.denominator, this._root * ((IIrrationalRational)value).denominator, Irrational.npow(this._radicant, num));
+						}
+						return IrrationalNRoot.Create(irrationalRational.denominator, irrationalRational.numerator, this._root * ((IIrrationalRational)value).denominator, Irrational.npow(this._radicant, checked(0L - num))).Invert();
+					}
+					else if (irrational is IIrrationalRoot)
+					{
+						Irrational right = null;
+						long num2 = checked(this._radPower * ((IIrrationalRational)value).numerator);
+						if (num2 >= 0L)
+						{
+							right = IrrationalNRoot.Create(1L, 1L, this._root * ((IIrrationalRational)value).denominator, this._radicant, num2);
+						}
+						else
+						{
+							right = IrrationalNRoot.Create(1L, 1L, this._root * ((IIrrationalRational)value).denominator, this._radicant, checked(0L - num2)).Invert();
+						}
+						return irrational * right;
+					}
+				}
+			}
+			catch (OverflowException)
+			{
+			}
+			result = base.Pow(value);
+			return result;
+		}
+
+		public override Irrational Sign()
+		{
+			if (this._numerator < 0L)
+			{
+				return Irrational.NegativeOne;
+			}
+			return Irrational.One;
+		}
+
+		public override Irrational Subtract(Irrational value)
+		{
+			return this.Add(-value);
+		}
+
+		public override string ToString()
+		{
+			string text = "";
+			if (this._numerator == -1L)
+			{
+				text += "-";
+			}
+			else if (this._numerator == 1L)
+			{
+				string text2 = text;
+				text = ((text2 != null) ? text2 : "");
+			}
+			else
+			{
+				text = text + this._numerator.ToString() + "*";
+			}
+			if (this._radPower != 1L)
+			{
+				text = string.Concat(new string[]
+				{
+					text,
+					this._radicant.ToString(),
+					"^(",
+					this._radPower.ToString(),
+					"/",
+					this._root.ToString(),
+					")"
+				});
+			}
+			else
+			{
+				text = text + this._root.ToString().Replace('0', '⁰').Replace('1', '¹').Replace('2', '²').Replace('3', '³').Replace('4', '⁴').Replace('5', '⁵').Replace('6', '⁶').Replace('7', '⁷').Replace('8', '⁸').Replace('9', '⁹') + "√" + this._radicant.ToString();
+			}
+			if (this._denominator != 1L)
+			{
+				text = text + "/" + this._denominator.ToString();
+			}
+			return text;
+		}
+	}
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using Android.Graphics;
+using IrrationalNumber;
+
+namespace RPNCalculator
+{
+    public sealed class MathDoubleFactorial : MathDouble
+    {
+        public override MathValue Clone(DrawProps draw) { return new MathDoubleFactorial(LHS.Clone(draw), draw); }
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw) { return new MathDoubleFactorial(LHS.CloneReplace(oldValues, newValue, draw), draw); }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return delegate (Irrational[] input)
+            {
+                var n1 = LHS.MultiVarFunction(variableId)(input);
+                return double_factorial(n1);
+            };
+        }
+        public override int Priority { get { return 6; } }
+
+        public MathDoubleFactorial(MathValue lhs, DrawProps draw)
+            : base(lhs, new MathStringAtom("!!", draw), double_factorial(lhs.Value), draw)
+        {
+        }
+
+        public static Irrational double_factorial(Irrational lhs)
+        {
+            var ll = lhs as IrrationalInteger;
+            if (ll == null)
+            {
+                return Irrational.NaN;
+            }
+            var x = ll.integer;
+            if (x < 0)
+            {
+                return Irrational.NaN;
+            }
+            else if (x > 300)
+            {
+                return Irrational.PositiveInfinity;
+            }
+
+            var nn = Irrational.One;
+
+            for (long i = 2 + x % 2; i <= x; i += 2)
+            {
+                nn *= IrrationalInteger.Create(i);
+            }
+
+            return nn;
+        }
+
+        public static StackBox.StackAction Action = delegate (StackBox s) {
+            if (!s.EnsureParameters(x => x.Value is IIrrationalInteger)) { return; }
+
+            MathValue currentEquation = s.Pop().Equation.StripDisplay();
+            if (currentEquation.Priority <= 6)
+            {
+                currentEquation = new MathParen(currentEquation, StackBox.EquationDrawProps);
+            }
+            MathValue newEquation = new MathDoubleFactorial(currentEquation, StackBox.EquationDrawProps);
+            MathValue newResults = new MathResult(newEquation.Value, StackBox.ResultsDrawProps);
+
+            s.Push(new StackItem(newEquation, newResults));
+        };
+    }
+}

@@ -1,0 +1,7 @@
+namespace IrrationalNumber
+{
+	public interface IIrrationalApproximate : IIrrational
+	{
+		double approximate { get; }
+	}
+}

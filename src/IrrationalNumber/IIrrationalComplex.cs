@@ -1,0 +1,8 @@
+namespace IrrationalNumber
+{
+	public interface IIrrationalComplex : IIrrational
+	{
+		Irrational real { get; }
+		Irrational imaginary { get; }
+	}
+}

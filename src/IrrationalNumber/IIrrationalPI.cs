@@ -1,0 +1,7 @@
+namespace IrrationalNumber
+{
+	public interface IIrrationalPI : IIrrational, IIrrationalTerm, IIrrationalApproximate, IIrrationalSum, IIrrationalComplex
+	{
+		IIrrationalRational coefficient{ get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace IrrationalNumber
+{
+	public interface IIrrationalPercent : IIrrational, IIrrationalTerm, IIrrationalApproximate, IIrrationalSum, IIrrationalComplex
+	{
+		Irrational actualValue { get; }
+	}
+}

@@ -1,0 +1,258 @@
+using IrrationalNumber;
+using System;
+using System.Collections.Generic;
+
+namespace RPNCalculator
+{
+    public sealed class MathNor : MathTriple
+    {
+        public static StackBox.StackAction Action = s =>
+        {
+            if (!s.EnsureParameters(2, x => x.Value is IIrrationalInt64)) { return; }
+
+            MathValue v1 = s.Pop().Equation.StripDisplay();
+            MathValue v2 = s.Pop(false).Equation.StripDisplay();
+
+            if (v2.Priority < 1) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= 1) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            MathValue ev = new MathNor(v2, v1, StackBox.EquationDrawProps);
+            MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
+
+            s.Push(new StackItem(ev, rv));
+        };
+
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathNor(LHS.Clone(draw), RHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathNor(LHS.CloneReplace(oldValues, newValue, draw), RHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return x => LHS.MultiVarFunction(variableId)(x).Nor(RHS.MultiVarFunction(variableId)(x));
+        }
+
+        public override int Priority { get => 1; }
+
+        public MathNor(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("nor", draw), rhs, lhs.Value.Nor(rhs.Value), draw)
+        {
+        }
+    }
+
+    public sealed class MathNot : MathFunction1P
+    {
+        public static StackBox.StackAction Action = s =>
+        {
+            if (!s.EnsureParameters(x => x.Value is IIrrationalInt64)) { return; }
+
+            MathValue v1 = s.Pop().Equation.StripDisplay();
+            if (v1 is MathNot)
+            {
+                MathValue ev = (MathValue)v1.Explode()[0];
+                MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
+                s.Push(new StackItem(ev, rv));
+            }
+            else if (v1 is MathAnd || v1 is MathNand || v1 is MathOr || v1 is MathNor || v1 is MathXor || v1 is MathXnor)
+            {
+                MathBoxArray xs = v1.Explode();
+                MathValue v2 = (MathValue)xs[0], v3 = (MathValue)xs[1];
+                MathValue ev1 = new MathResult((IIrrationalInt64)v2.Value, s, StackBox.ResultsDrawProps);
+                MathValue ev2 = new MathResult((IIrrationalInt64)v3.Value, s, StackBox.ResultsDrawProps);
+                s.Push(new StackItem(v2, ev1));
+                s.Push(new StackItem(v3, ev2));
+                if (v1 is MathAnd) { MathNand.Action(s); }
+                if (v1 is MathNand) { MathAnd.Action(s); }
+                if (v1 is MathOr) { MathNor.Action(s); }
+                if (v1 is MathNor) { MathOr.Action(s); }
+                if (v1 is MathXor) { MathXnor.Action(s); }
+                if (v1 is MathXnor) { MathXor.Action(s); }
+            }
+            else
+            {
+                MathValue ev = new MathNot(new MathParen(v1, StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+                MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
+                s.Push(new StackItem(ev, rv));
+            }
+        };
+
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathNot(LHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathNot(LHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return x => LHS.MultiVarFunction(variableId)(x).Not();
+        }
+
+        public MathNot(MathValue lhs, DrawProps draw) : base("not", lhs, lhs.Value.Not(), draw)
+        {
+            _lhs.UseLightFont = lhs.UseLightFont;
+        }
+    }
+
+    public sealed class MathOr : MathTriple
+    {
+        public static StackBox.StackAction Action = s =>
+        {
+            if (!s.EnsureParameters(2, x => x.Value is IIrrationalInt64)) { return; }
+
+            MathValue v1 = s.Pop().Equation.StripDisplay();
+            MathValue v2 = s.Pop(false).Equation.StripDisplay();
+
+            if (v2.Priority < 1) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority < 1 || v1 is MathNor) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            MathValue ev = new MathOr(v2, v1, StackBox.EquationDrawProps);
+            MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
+
+            s.Push(new StackItem(ev, rv));
+        };
+
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathOr(LHS.Clone(draw), RHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathOr(LHS.CloneReplace(oldValues, newValue, draw), RHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return x => LHS.MultiVarFunction(variableId)(x).Or(RHS.MultiVarFunction(variableId)(x));
+        }
+
+        public override int Priority { get => 1; }
+
+        public MathOr(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("or", draw), rhs, lhs.Value.Or(rhs.Value), draw)
+        {
+        }
+    }
+
+    public sealed class MathRShift : MathTriple
+    {
+        public static StackBox.StackAction Action = s =>
+        {
+            if (!s.EnsureParameters(2, x => x.Value is IIrrationalInt64)) { return; }
+
+            MathValue v1 = s.Pop().Equation.StripDisplay();
+            MathValue v2 = s.Pop(false).Equation.StripDisplay();
+
+            if (v2.Priority < 4) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= 4) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            MathValue ev = new MathRShift(v2, v1, StackBox.EquationDrawProps);
+            MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
+
+            s.Push(new StackItem(ev, rv));
+        };
+
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathRShift(LHS.Clone(draw), RHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathRShift(LHS.CloneReplace(oldValues, newValue, draw), RHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return x => LHS.MultiVarFunction(variableId)(x).RShift(RHS.MultiVarFunction(variableId)(x));
+        }
+
+        public override int Priority { get => 4; }
+
+        public MathRShift(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom(">>", draw), rhs, lhs.Value.RShift(rhs.Value), draw)
+        {
+        }
+    }
+
+    public sealed class MathXnor : MathTriple
+    {
+        public static StackBox.StackAction Action = s =>
+        {
+            if (!s.EnsureParameters(2, x => x.Value is IIrrationalInt64)) { return; }
+
+            MathValue v1 = s.Pop().Equation.StripDisplay();
+            MathValue v2 = s.Pop(false).Equation.StripDisplay();
+
+            if (v2.Priority < 2) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority < 2) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            MathValue ev = new MathXnor(v2, v1, StackBox.EquationDrawProps);
+            MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
+
+            s.Push(new StackItem(ev, rv));
+        };
+
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathXnor(LHS.Clone(draw), RHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathXnor(LHS.CloneReplace(oldValues, newValue, draw), RHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return x => LHS.MultiVarFunction(variableId)(x).Xnor(RHS.MultiVarFunction(variableId)(x));
+        }
+
+        public override int Priority { get => 2; }
+
+        public MathXnor(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("xnor", draw), rhs, lhs.Value.Xnor(rhs.Value), draw)
+        {
+        }
+    }
+
+    public sealed class MathXor : MathTriple
+    {
+        public static StackBox.StackAction Action = s =>
+        {
+            if (!s.EnsureParameters(2, x => x.Value is IIrrationalInt64)) { return; }
+
+            MathValue v1 = s.Pop().Equation.StripDisplay();
+            MathValue v2 = s.Pop(false).Equation.StripDisplay();
+
+            if (v2.Priority < 2) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority < 2) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            MathValue ev = new MathXor(v2, v1, StackBox.EquationDrawProps);
+            MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
+
+            s.Push(new StackItem(ev, rv));
+        };
+
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathXor(LHS.Clone(draw), RHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathXor(LHS.CloneReplace(oldValues, newValue, draw), RHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return x => LHS.MultiVarFunction(variableId)(x).Xor(RHS.MultiVarFunction(variableId)(x));
+        }
+
+        public override int Priority { get => 2; }
+
+        public MathXor(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("xor", draw), rhs, lhs.Value.Xor(rhs.Value), draw)
+        {
+        }
+    }
+}

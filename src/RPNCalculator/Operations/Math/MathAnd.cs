@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using IrrationalNumber;
+
+using static RPNCalculator.StackBox;
+
+namespace RPNCalculator
+{
+  public sealed class MathAnd : MathTriple
+  {
+    #region Base Class Methods
+
+    public override MathValue Clone(DrawProps draw)
+    {
+      return new MathAnd(LHS.Clone(draw), RHS.Clone(draw), draw);
+    }
+
+    public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+    {
+      return new MathAnd(LHS.CloneReplace(oldValues, newValue, draw), RHS.CloneReplace(oldValues, newValue, draw), draw);
+    }
+
+    public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+    {
+      return input => LHS.MultiVarFunction(variableId)(input).And(RHS.MultiVarFunction(variableId)(input));
+    }
+
+    public override int Priority
+    {
+      get
+      {
+        return 3;
+      }
+    }
+
+    #endregion
+
+    public MathAnd(MathValue lhs, MathValue rhs, DrawProps draw)
+      : base(lhs, new MathStringAtom("and", draw), rhs, lhs.Value.And(rhs.Value), draw)
+    {
+
+    }
+
+    public static StackAction Action = new StackAction(s =>
+    {
+      if (!s.EnsureParameters(2, x => x.Value is IIrrationalInt64)) { return; }
+
+      var rhs = s.Pop().Equation.StripDisplay();
+      var lhs = s.Pop(false).Equation.StripDisplay();
+      if (lhs.Priority < 3)
+      {
+        lhs = new MathParen(lhs, EquationDrawProps);
+      }
+      if (rhs.Priority < 3 || rhs is MathNand)
+      {
+        rhs = new MathParen(rhs, EquationDrawProps);
+      }
+      var and = new MathAnd(lhs, rhs, EquationDrawProps);
+      var res = new MathResult((IIrrationalInt64)and.Value, s, ResultsDrawProps);
+      s.Push(new StackItem(and, res));
+    });
+  }
+}

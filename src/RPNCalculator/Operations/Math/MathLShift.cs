@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using IrrationalNumber;
+
+using static RPNCalculator.StackBox;
+
+namespace RPNCalculator
+{
+  public sealed class MathLShift : MathTriple
+  {
+    #region Base Class Methods
+
+    public override MathValue Clone(DrawProps draw)
+    {
+      return new MathLShift(LHS.Clone(draw), RHS.Clone(draw), draw);
+    }
+
+    public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+    {
+      return new MathLShift(LHS.CloneReplace(oldValues, newValue, draw), RHS.CloneReplace(oldValues, newValue, draw), draw);
+    }
+
+    public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+    {
+      return input => LHS.MultiVarFunction(variableId)(input).LShift(RHS.MultiVarFunction(variableId)(input));
+    }
+
+    public override int Priority
+    {
+      get
+      {
+        return 4;
+      }
+    }
+
+    #endregion
+
+    public MathLShift(MathValue lhs, MathValue rhs, DrawProps draw)
+      : base(lhs, new MathStringAtom("<<", draw), rhs, lhs.Value.LShift(rhs.Value), draw)
+    {
+
+    }
+
+    public static StackAction Action = new StackAction(s =>
+    {
+      if (!s.EnsureParameters(2, x => x.Value is IIrrationalInt64)) { return; }
+
+      var rhs = s.Pop().Equation.StripDisplay();
+      var lhs = s.Pop(false).Equation.StripDisplay();
+      if (lhs.Priority < 4)
+      {
+        lhs = new MathParen(lhs, EquationDrawProps);
+      }
+      if (rhs.Priority <= 4)
+      {
+        rhs = new MathParen(rhs, EquationDrawProps);
+      }
+      var shift = new MathLShift(lhs, rhs, EquationDrawProps);
+      var res = new MathResult((IIrrationalInt64)shift.Value, s, ResultsDrawProps);
+      s.Push(new StackItem(shift, res));
+    });
+  }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using IrrationalNumber;
+
+namespace RPNCalculator
+{
+    public sealed class MathASinR : MathFunctionSuper1P
+    {
+        #region Overrides
+
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathASinR(LHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathASinR(LHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return input => LHS.MultiVarFunction(variableId)(input).Asin();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Declares an asin function that outputs radians.
+        /// </summary>
+        public MathASinR(MathValue lhs, DrawProps draw) :
+            base("sin", "-1", lhs, lhs.Value.Asin(), draw)
+        { }
+
+        public static StackBox.StackAction Action = delegate(StackBox s)
+        {
+            if (!s.EnsureParameters(1))
+                return;
+
+            MathValue lhs = new MathASinR(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+            MathValue rhs = new MathResult(lhs.Value, StackBox.ResultsDrawProps);
+
+            s.Push(new StackItem(lhs, rhs));
+        };
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using IrrationalNumber;
+
+namespace RPNCalculator
+{
+    public sealed class MathCosh : MathFunction1P
+    {
+        #region Overrides
+
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathCosh(LHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathCosh(LHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            return input => LHS.MultiVarFunction(variableId)(input).Cosh();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Declares a cosh function.
+        /// </summary>
+        public MathCosh(MathValue lhs, DrawProps draw) :
+            base("cosh", lhs, lhs.Value.Cosh(), draw)
+        {
+        }
+
+        public static StackBox.StackAction Action = delegate(StackBox s)
+        {
+            if (!s.EnsureParameters(1))
+                return;
+
+            MathValue lhs = new MathCosh(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+            MathValue rhs = new MathResult(lhs.Value, StackBox.ResultsDrawProps);
+
+            s.Push(new StackItem(lhs, rhs));
+        };
+    }
+}

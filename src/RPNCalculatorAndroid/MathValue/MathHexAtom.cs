@@ -1,0 +1,125 @@
+using System;
+using System.Xml;
+using System.Xml.XPath;
+using System.Collections.Generic;
+using System.Globalization;
+using IrrationalNumber;
+
+namespace RPNCalculator
+{
+    /// <summary>
+    /// Standard integer-formatted hex boxes.
+    /// </summary>
+    public class MathHexAtom : MathAtom
+    {
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathHexAtom(((IIrrationalInt64)Value), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            if (oldValues.Contains(this))
+            {
+                if (oldValues[0].Value == Value)
+                {
+                    var v = new MathHexAtom(newValue.Value as IIrrationalInt64, draw);
+                    if (Selected)
+                        v.Selected = true;
+
+                    return v;
+                }
+                else
+                {
+                    var v = new MathHexAtom(-newValue.Value as IIrrationalInt64, draw);
+                    if (Selected)
+                        v.Selected = true;
+
+                    return v;
+                }
+            }
+            else
+                return Clone(draw);
+        }
+        
+        public MathHexAtom(IIrrationalInt64 value, DrawProps draw)
+            : base((Irrational)value, display_string(value), draw)
+        {
+        }
+
+        public static string display_string(IIrrationalInt64 value)
+        {
+            return value.ToString(16);
+        }
+
+        public static string display_string(IIrrationalInt64 value, bool prefix)
+        {
+            return value.ToString(16, prefix);
+        }
+
+        public static MathValue ConsoleValue(StackBox s, out bool keepLooking)
+        {
+            keepLooking = true;
+
+            if (s.IsScientific)
+                return null;
+            if (s.ModeBase != 16)
+                return null;
+
+            keepLooking = false;
+
+            Irrational q = null;
+
+            if (s.ModeBits == 1 && s.Console.Text.Length <= 1)
+                IrrationalBool.TryParse(s.Console.DrawnText, out q);
+            if (s.ModeBits == 8 && s.Console.Text.Length <= 2)
+                IrrationalInt8.TryParse(s.Console.DrawnText, out q);
+            if (s.ModeBits == 16 && s.Console.Text.Length <= 4)
+                IrrationalInt16.TryParse(s.Console.DrawnText, out q);
+            if (s.ModeBits == 32 && s.Console.Text.Length <= 8)
+                IrrationalInt32.TryParse(s.Console.DrawnText, out q);
+            if (s.ModeBits == 64 && s.Console.Text.Length <= 16)
+                IrrationalInt64.TryParse(s.Console.DrawnText, out q);
+
+            if (!(q is IIrrationalInt64))
+                return null;
+
+            return new MathHexAtom(q as IIrrationalInt64, StackBox.EquationDrawProps);
+        }
+
+        /// <summary>
+        /// Converts this value to its opposite sign if possible.
+        /// </summary>
+        public override MathValue BetterNegate()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Converts this value to a positive if possible.
+        /// </summary>
+        public override MathValue BetterUnNegate()
+        {
+            return null;
+        }
+
+        public override void Serialize(XmlWriter x)
+        {
+            x.WriteStartElement(GetType().FullName);
+            if (Value is IrrationalInt8)
+                x.WriteAttributeString("Int8", (Value as IrrationalInt8)?.Int8.ToString(CultureInfo.InvariantCulture));
+            else if (Value is IrrationalInt16)
+                x.WriteAttributeString("Int16", (Value as IrrationalInt16)?.Int16.ToString(CultureInfo.InvariantCulture));
+            else if (Value is IrrationalInt32)
+                x.WriteAttributeString("Int32", (Value as IrrationalInt32)?.Int32.ToString(CultureInfo.InvariantCulture));
+            else if (Value is IrrationalInt64)
+                x.WriteAttributeString("Int64", (Value as IrrationalInt64)?.Int64.ToString(CultureInfo.InvariantCulture));
+            x.WriteEndElement();
+        }
+
+        public static new void DeserializeBlock(StackBox s, XmlNode x)
+        {
+            MathAtom.DeserializeBlock(s, x);
+        }
+    }
+}

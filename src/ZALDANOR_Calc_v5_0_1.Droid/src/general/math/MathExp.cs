@@ -1,0 +1,84 @@
+namespace RPNCalculator
+{
+    using IrrationalNumber;
+
+    using System;
+    using System.Collections.Generic;
+    using System.Drawing;
+
+    public sealed class MathExp : MathSuper
+    {
+        public override MathValue Clone(DrawProps draw)
+        {
+            return new MathExp(RHS.Clone(draw), draw);
+        }
+
+        public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
+        {
+            return new MathExp(RHS.CloneReplace(oldValues, newValue, draw), draw);
+        }
+
+        public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
+        {
+            Func<Irrational[], Irrational> ret = (Irrational[] input) =>
+            {
+                return RHS.MultiVarFunction(variableId)(input).Exp();
+            };
+
+            return ret;
+        }
+
+        public override int Priority => 7;
+
+        public MathExp(MathValue lhs, DrawProps draw)
+            : base(new MathAtom(Irrational.E, "e", draw), lhs, 0.67f, lhs.Value.Exp(), draw)
+        {
+        }
+
+        public override MathBoxArray Explode()
+        {
+            MathBoxArray ret = new MathBoxArray(this);
+
+
+            MathBox box = _rhs.InternalExplode();
+            if (box != null)
+            {
+                box.TransformScale(1 / box.Transform.Elements[0], 1 / box.Transform.Elements[0]);
+
+                ret.Add(box);
+            }
+            return ret;
+        }
+
+        public override MathValue BetterInvert()
+        {
+            return new MathExp(MathNegation.Make(RHS.Clone()), StackBox.EquationDrawProps);
+        }
+
+        public override bool MacroMouseClick(PointF pt)
+        {
+            if (LHS.Bounds.Contains(pt))
+            {
+                if (RHS.MacroMouseClick(LHS.Transform.InvertTransformPoint(pt)))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        public static StackBox.StackAction Action = stack =>
+        {
+            if (!stack.EnsureParameters(1))
+            {
+                return;
+            }
+
+            MathValue lhs = new MathExp(stack.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps);
+            MathValue rhs = new MathResult(lhs.Value, StackBox.ResultsDrawProps);
+
+            stack.Push(new StackItem(lhs, rhs));
+        };
+    }
+}
