@@ -225,7 +225,7 @@ namespace RPNCalculator
 
             if (value is IrrationalPercent)
             {
-                MathValue percent = IrrationalToEquation(value.actualValue * IrrationalInteger.Create(100), draw, separator);
+                MathValue percent = IrrationalToEquation(((IIrrationalPercent)value).actualValue * IrrationalInteger.Create(100), draw, separator);
                 if (percent.Priority < 6 || percent is MathMultiply)
                     percent = new MathParen(percent, draw);
 
@@ -358,7 +358,7 @@ namespace RPNCalculator
             {
                 var exp = value as IrrationalExp;
                 MathValue expMath = new MathE(draw);
-                MathValue power = MathResult.IrrationalToEquation(exp.exponent, draw, false);                
+                MathValue power = MathResult.IrrationalToEquation((Irrational)exp.exponent, draw, false);                
                 if (power.Value != Irrational.One)
                         expMath = new MathPower(expMath, power, draw);
 
@@ -456,7 +456,7 @@ namespace RPNCalculator
             if (value is IrrationalSqrt)
             {
                 var sqrt = value as IrrationalSqrt;
-                MathValue sqrtMath = new MathSqrt(new MathAtom(sqrt.radicant, draw), draw);
+                MathValue sqrtMath = new MathSqrt(new MathAtom(sqrt.radicant.integer, draw), draw);
                 if (sqrt.coefficient.denominator > 1)
                 {
                     if (sqrt.coefficient.numerator == 1)
@@ -485,9 +485,9 @@ namespace RPNCalculator
             if (value is IrrationalNRoot)
             {
                 var nroot = value as IrrationalNRoot;
-                MathValue nrootMath = new MathAtom(nroot.radicant, draw);
+                MathValue nrootMath = new MathAtom(nroot.radicant.integer, draw);
                 if (nroot.radPow.integer != 1)
-                    nrootMath = new MathPower(nrootMath, new MathDivide(new MathAtom(nroot.radPow, draw), new MathAtom(nroot.root, draw), draw), draw);
+                    nrootMath = new MathPower(nrootMath, new MathDivide(new MathAtom(nroot.radPow.integer, draw), new MathAtom(nroot.root, draw), draw), draw);
                 else
                     nrootMath = new MathNRoot(new MathAtom(nroot.root, draw), nrootMath, draw);
                 if (nroot.coefficient.denominator > 1)
@@ -539,7 +539,7 @@ namespace RPNCalculator
             if (value is IrrationalTupleSqrt)
             {
                 var tuple = value as IrrationalTupleSqrt;
-                MathValue tupleMath = new MathSqrt(IrrationalToEquation(tuple.radicant, draw, false), draw);
+                MathValue tupleMath = new MathSqrt(IrrationalToEquation((Irrational)tuple.radicant, draw, false), draw);
                 if (Math.Abs(tuple.coefficient.numerator) > 1)
                     tupleMath = new MathMultiply(new MathAtom(Math.Abs(tuple.coefficient.numerator), draw), tupleMath, draw);
                 if (tuple.coefficient.denominator > 1)

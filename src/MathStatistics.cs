@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
 using IrrationalNumber;
-using MathModel;
 using System.Xml;
 using System.Globalization;
 
@@ -611,7 +610,7 @@ namespace RPNCalculator
 
                 MathValue a = new MathVariable("__a__", StackBox.EquationDrawProps);
                 MathValue b = new MathVariable("__b__", StackBox.EquationDrawProps);
-                MathValue c = new MathVariable("__x__", StackBox.EquationDrawProps);
+                MathVariable c = new MathVariable("__x__", StackBox.EquationDrawProps);
                 MathValue e = new MathMultiply(b, c.Clone(StackBox.EquationDrawProps), StackBox.EquationDrawProps);
                 e = new MathAdd(a, e, StackBox.EquationDrawProps);
                 e = new MathWhere(e, c, replacement, StackBox.EquationDrawProps);
@@ -629,7 +628,7 @@ namespace RPNCalculator
                 // ((y - a) / b) where y =
                 MathValue a = new MathVariable("__a__", StackBox.EquationDrawProps);
                 MathValue b = new MathVariable("__b__", StackBox.EquationDrawProps);
-                MathValue c = new MathVariable("__y__", StackBox.EquationDrawProps);
+                MathVariable c = new MathVariable("__y__", StackBox.EquationDrawProps);
                 MathValue e = new MathSubtract(c.Clone(StackBox.EquationDrawProps), a, StackBox.EquationDrawProps);
                 e = new MathDivide(e, b, StackBox.EquationDrawProps);
                 e = new MathWhere(e, c, replacement, StackBox.EquationDrawProps);
@@ -718,7 +717,7 @@ namespace RPNCalculator
                 //a + b * ln(x) where x = 
                 MathValue a = new MathVariable("__a__", StackBox.EquationDrawProps);
                 MathValue b = new MathVariable("__b__", StackBox.EquationDrawProps);
-                MathValue c = new MathVariable("__x__", StackBox.EquationDrawProps);
+                MathVariable c = new MathVariable("__x__", StackBox.EquationDrawProps);
                 var p = new MathParen(c.Clone(StackBox.EquationDrawProps), StackBox.EquationDrawProps);
                 var ln = new MathLn(p, StackBox.EquationDrawProps);
                 MathValue e = new MathMultiply(b, ln, StackBox.EquationDrawProps);
@@ -738,7 +737,7 @@ namespace RPNCalculator
                 // exp((y - a) / b) where y =
                 MathValue a = new MathVariable("__a__", StackBox.EquationDrawProps);
                 MathValue b = new MathVariable("__b__", StackBox.EquationDrawProps);
-                MathValue c = new MathVariable("__y__", StackBox.EquationDrawProps);
+                MathVariable c = new MathVariable("__y__", StackBox.EquationDrawProps);
                 MathValue d = new MathSubtract(c.Clone(StackBox.EquationDrawProps), a, StackBox.EquationDrawProps);
                 MathValue f = new MathDivide(d, b, StackBox.EquationDrawProps);
                 f = new MathExp(f, StackBox.EquationDrawProps);
@@ -825,7 +824,7 @@ namespace RPNCalculator
                 //a * (x ^ b) where x =
                 MathValue a = new MathVariable("__a__", StackBox.EquationDrawProps);
                 MathValue b = new MathVariable("__b__", StackBox.EquationDrawProps);
-                MathValue c = new MathVariable("__x__", StackBox.EquationDrawProps);
+                MathVariable c = new MathVariable("__x__", StackBox.EquationDrawProps);
                 MathValue d = new MathPower(c.Clone(StackBox.EquationDrawProps), b, StackBox.EquationDrawProps);
                 MathValue e = new MathMultiply(a, d, StackBox.EquationDrawProps);
                 e = new MathWhere(e, c, replacement, StackBox.EquationDrawProps);
@@ -843,7 +842,7 @@ namespace RPNCalculator
                 // (y / a) ^ (1 / b) where y =
                 MathValue a = new MathVariable("__a__", StackBox.EquationDrawProps);
                 MathValue b = new MathVariable("__b__", StackBox.EquationDrawProps);
-                MathValue c = new MathVariable("__y__", StackBox.EquationDrawProps);
+                MathVariable c = new MathVariable("__y__", StackBox.EquationDrawProps);
                 MathValue d = new MathDivide(c.Clone(StackBox.EquationDrawProps), a, StackBox.EquationDrawProps);
                 MathValue e = new MathNRoot(b, d, StackBox.EquationDrawProps);
                 e = new MathWhere(e, c, replacement, StackBox.EquationDrawProps);
@@ -931,7 +930,7 @@ namespace RPNCalculator
                 //a * (b ^ x) where x =
                 MathValue a = new MathVariable("__a__", StackBox.EquationDrawProps);
                 MathValue b = new MathVariable("__b__", StackBox.EquationDrawProps);
-                MathValue c = new MathVariable("__x__", StackBox.EquationDrawProps);
+                MathVariable c = new MathVariable("__x__", StackBox.EquationDrawProps);
                 MathValue d = new MathPower(b, c.Clone(StackBox.EquationDrawProps), StackBox.EquationDrawProps);
                 MathValue e = new MathMultiply(a, d, StackBox.EquationDrawProps);
                 e = new MathWhere(e, c, replacement, StackBox.EquationDrawProps);
@@ -949,7 +948,7 @@ namespace RPNCalculator
                 // (log_b(y / a)) where y =
                 MathValue a = new MathVariable("__a__", StackBox.EquationDrawProps);
                 MathValue b = new MathVariable("__b__", StackBox.EquationDrawProps);
-                MathValue c = new MathVariable("__y__", StackBox.EquationDrawProps);
+                MathVariable c = new MathVariable("__y__", StackBox.EquationDrawProps);
                 MathValue d = new MathDivide(c.Clone(StackBox.EquationDrawProps), a, StackBox.EquationDrawProps);
                 var p = new MathParen(d, StackBox.EquationDrawProps);
                 MathValue e = new MathLogn(p, b, StackBox.EquationDrawProps);

@@ -1,6 +1,6 @@
 using System;
 
-namespace TelmeTor {
+namespace IrrationalNumber {
 
 	public abstract class TimeoutTimer	{
 

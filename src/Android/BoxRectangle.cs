@@ -1,6 +1,7 @@
 using System;
 using Android.Graphics;
 using System.Drawing;
+using PointF = System.Drawing.PointF;
 
 namespace RPNCalculator
 {

@@ -62,7 +62,7 @@ namespace RPNCalculator
         public MathNRoot(MathValue lhs, MathValue rhs, DrawProps draw)
             : base(lhs, rhs, rhs.Value.Pow(lhs.Value.Invert()), draw)
         {
-            _lhsDisp = _lhs as MathAtom ?? _lhs as MathVariable ?? new MathAtom(lhs.Value, lhs.ToString(), draw);
+            _lhsDisp = _lhs as MathAtom ?? (MathValue)(_lhs as MathVariable) ?? new MathAtom(lhs.Value, lhs.ToString(), draw);
         }
 
   		public override PointF LocalCentroid { get { return _rhs.Centroid; } }

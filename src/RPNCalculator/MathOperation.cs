@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using RPNCalculator.IrrationalNumber;
+using IrrationalNumber;
 
 namespace RPNCalculator {
 	//Unary functions
@@ -26,12 +26,12 @@ namespace RPNCalculator {
 		};
 		public MathPercent(MathValue lhs, DrawProps draw) : base(lhs, new MathStringAtom("%", draw), IrrationalPercent.Create(lhs.Value), draw) {}
 		public override MathValue BetterNegate() {
-			var neglhs = MathNegation.Make(LHS.StripDisplay().InternalExplode()) as MathValue;
+			var neglhs = MathNegation.Make((MathValue)LHS.StripDisplay().InternalExplode()) as MathValue;
 			if(neglhs.Priority < 6 || neglhs is MathMultiply) neglhs = new MathParen(neglhs, StackBox.EquationDrawProps);
 			return new MathPercent(neglhs, StackBox.EquationDrawProps);
 		}
 		public override MathValue BetterUnNegate() {
-			if(LHS.StripDisplay().InternalExplode().BetterUnNegate() != null) {
+			if(((MathValue)LHS.StripDisplay().InternalExplode()).BetterUnNegate() != null) {
 				return BetterNegate();
 			}
 			return base.BetterUnNegate();

@@ -57,7 +57,7 @@ namespace RPNCalculator {
             get { return _variable.Count() > 1; }
         }
 
-        public MathWhere(MathValue function, MathVariable variable, MathValue initial, DrawProps draw) : base(function, new MathTriple(variable, new MathStringAtom("=", draw), initial, initial.Value, draw), function.SingleVarFunction(variable.ID)(initial.Value), draw) {
+        public MathWhere(MathValue function, MathVariable variable, MathValue initial, DrawProps draw) : base(function, new MathWhereConstraint(variable, initial, draw), function.SingleVarFunction(variable.ID)(initial.Value), draw) {
             _function = function;
             _variable = new MathVariable[] { variable };
             _initial = new MathValue[] { initial };

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Globalization;
 
-using RPNCalculator.IrrationalNumber;
+using IrrationalNumber;
 
 namespace RPNCalculator {
 	public class StackEntry : Box {

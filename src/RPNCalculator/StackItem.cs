@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-using RPNCalculator.IrrationalNumber;
+using IrrationalNumber;
 
 namespace RPNCalculator {
 	public class StackItem : Box {

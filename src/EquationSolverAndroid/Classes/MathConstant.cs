@@ -22,7 +22,7 @@ namespace RPNCalculator
         }
 
         public static StackBox.StackAction Action = delegate (StackBox s) {
-            MathValue newEquation = new MathPI(StackBox.EquationDrawProps);
+            MathConstant newEquation = new MathPI(StackBox.EquationDrawProps);
             newEquation.ActionMaker()(s);
         };
     }
@@ -44,7 +44,7 @@ namespace RPNCalculator
         }
 
         public static StackBox.StackAction Action = delegate (StackBox s) {
-            MathValue newEquation = new MathE(StackBox.EquationDrawProps);
+            MathConstant newEquation = new MathE(StackBox.EquationDrawProps);
             newEquation.ActionMaker()(s);
         };
     }

@@ -304,7 +304,7 @@ namespace RPNCalculator
 
         public override MathValue StripDisplay()
         {
-            return _lhs.InternalExplode();
+            return (MathValue)_lhs.InternalExplode();
         }
 
         public static StackBox.StackAction Action = delegate (StackBox s) {

@@ -174,8 +174,8 @@ namespace IrrationalNumber
         {
             get
             {
-                if (index == 0) return IrrationalNRoot.Create(_numerator1, _denominator, _root1, _radicant1, _radPow1);
-                else if (index == 1) return IrrationalNRoot.Create(_numerator2, _denominator, _root2, _radicant2, _radPow2);
+                if (index == 0) return (IIrrationalTerm)IrrationalNRoot.Create(_numerator1, _denominator, _root1, _radicant1, _radPow1);
+                else if (index == 1) return (IIrrationalTerm)IrrationalNRoot.Create(_numerator2, _denominator, _root2, _radicant2, _radPow2);
                 else throw new IndexOutOfRangeException();
             }
         }
@@ -185,25 +185,25 @@ namespace IrrationalNumber
             get { return (_numerator1 * Math.Pow(_radicant1, (double)_radPow1 / _root1) / _denominator) + (_numerator2 * Math.Pow(_radicant2, (double)_radPow2 / _root2) / _denominator); }
         }
         /// <summary>gets the first numerator</summary>
-        public IIrrationalInteger coefficient1 { get { return IrrationalInteger.Create(_numerator1); } }
+        public IIrrationalInteger coefficient1 { get { return (IIrrationalInteger)IrrationalInteger.Create(_numerator1); } }
         /// <summary>gets the second numerator</summary>
-        public IIrrationalInteger coefficient2 { get { return IrrationalInteger.Create(_numerator2); } }
+        public IIrrationalInteger coefficient2 { get { return (IIrrationalInteger)IrrationalInteger.Create(_numerator2); } }
         /// <summary>count of numerators to operate on</summary>
         public int Count { get { return 2; } }
         /// <summary>gets denominator</summary>
-        public IIrrationalInteger denominator { get { return IrrationalInteger.Create(_denominator); } }
+        public IIrrationalInteger denominator { get { return (IIrrationalInteger)IrrationalInteger.Create(_denominator); } }
         /// <summary>gets radicant1</summary>
-        public IIrrationalInteger radicant1 { get { return IrrationalInteger.Create(_radicant1); } }
+        public IIrrationalInteger radicant1 { get { return (IIrrationalInteger)IrrationalInteger.Create(_radicant1); } }
         /// <summary>gets radicant2</summary>
-        public IIrrationalInteger radicant2 { get { return IrrationalInteger.Create(_radicant2); } }
+        public IIrrationalInteger radicant2 { get { return (IIrrationalInteger)IrrationalInteger.Create(_radicant2); } }
         /// <summary>gets radPow1</summary>
-        public IIrrationalInteger radPow1 { get { return IrrationalInteger.Create(_radPow1); } }
+        public IIrrationalInteger radPow1 { get { return (IIrrationalInteger)IrrationalInteger.Create(_radPow1); } }
         /// <summary>gets radPow2</summary>
-        public IIrrationalInteger radPow2 { get { return IrrationalInteger.Create(_radPow2); } }
+        public IIrrationalInteger radPow2 { get { return (IIrrationalInteger)IrrationalInteger.Create(_radPow2); } }
         /// <summary>gets root1</summary>
-        public IIrrationalInteger root1 { get { return IrrationalInteger.Create(_root1); } }
+        public IIrrationalInteger root1 { get { return (IIrrationalInteger)IrrationalInteger.Create(_root1); } }
         /// <summary>gets root2</summary>
-        public IIrrationalInteger root2 { get { return IrrationalInteger.Create(_root2); } }
+        public IIrrationalInteger root2 { get { return (IIrrationalInteger)IrrationalInteger.Create(_root2); } }
         #endregion properties
 
         #region methods

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-using WP7_Common_Library;
 using IrrationalNumber;
 
 namespace RPNCalculator
@@ -10,7 +9,7 @@ namespace RPNCalculator
     /// <summary>The Math abs function</summary>
     public class MathAbs : MathValue
     {
-        MathBox _lhs;
+        MathValue _lhs;
 
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)

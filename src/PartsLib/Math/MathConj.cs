@@ -143,7 +143,7 @@ namespace RPNCalculator
     /// <summary>The Math mag function</summary>
     public class MathMag : MathValue
     {
-        MathBox _lhs;
+        MathValue _lhs;
 
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)

@@ -37,8 +37,8 @@ namespace RPNCalculator
       }
     }
 
-    public virtual MathValue LHS { get { return (First() as MathValue); } }
-    public virtual MathValue RHS { get { return (Last() as MathValue); } }
+    public virtual MathValue LHS { get { return (Child.First() as MathValue); } }
+    public virtual MathValue RHS { get { return (Child.Last() as MathValue); } }
 
     public override bool UsesVariable(string id)
     {

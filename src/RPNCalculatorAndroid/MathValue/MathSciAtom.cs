@@ -11,7 +11,6 @@ using Android.Graphics;
 using System.Xml.XPath;
 using Math = System.Math;
 using System.Globalization;
-using static RPNCalculator.MainActivity;
 using IrrationalNumber;
 
 namespace RPNCalculator

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using NativeInput;
 
 using IrrationalNumber;
 using View = Android.Graphics.Rect;

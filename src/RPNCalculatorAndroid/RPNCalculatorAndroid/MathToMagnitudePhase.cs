@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using NativeInput;
 
 using ComplexNumber;
 using IrrationalNumber;
@@ -21,7 +20,7 @@ namespace RPNCalculator {
             return new MathMagnitudePhase(MathResult.IrrationalToEquation(complex.Magnitude, draw,false), MathResult.IrrationalToEquation(complex.Phase, draw, false), draw);
         }
         public override int Priority { get { return 8; } }
-        public override MathValue StripDisplay() { return _lhs.InternalExplode(); }
+        public override MathValue StripDisplay() { return (MathValue)_lhs.InternalExplode(); }
         #region Stack Action
         public static StackBox.StackAction Action = (s) =>
         {

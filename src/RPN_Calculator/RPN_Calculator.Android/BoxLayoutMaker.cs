@@ -717,28 +717,28 @@ namespace RPNCalculator
                 }
                 StoreNamedBox(button, result);
                 // Special rule: constants
-                string constant_push = AttributeToString(button, "constant_push", null);
+                string constant_push = AttributeToString(button, "constant_push", (string)null);
                 if (constant_push != null)
                 {
                     result.Click += ConstantPush(constant_push, button.OwnerDocument);
                 }
-                string constant_multiply = AttributeToString(button, "constant_multiply", null);
+                string constant_multiply = AttributeToString(button, "constant_multiply", (string)null);
                 if (constant_multiply != null)
                 {
                     result.Click += ConstantMultiply(constant_multiply, button.OwnerDocument);
                 }
-                string constant_inverse = AttributeToString(button, "constant_inverse", null);
+                string constant_inverse = AttributeToString(button, "constant_inverse", (string)null);
                 if (constant_inverse != null)
                 {
                     result.Click += ConstantInverse(constant_inverse, button.OwnerDocument);
                 }
                 // Special rule: variables
-                string variable_push = AttributeToString(button, "variable_push", null);
+                string variable_push = AttributeToString(button, "variable_push", (string)null);
                 if (variable_push != null)
                 {
                     result.Click += VariablePush(variable_push, button.OwnerDocument);
                 }
-                string variable_store = AttributeToString(button, "variable_store", null);
+                string variable_store = AttributeToString(button, "variable_store", (string)null);
                 if (variable_store != null)
                 {
                     result.Click += VariableStore(variable_store, button.OwnerDocument);
@@ -1321,7 +1321,7 @@ namespace RPNCalculator
             {
                 throw new Exception(boxName + " is not a foldaway");
             }
-            string pane = AttributeToString(eventNode, "pane", null);
+            string pane = AttributeToString(eventNode, "pane", (string)null);
             if (pane != null && !box.HasPane(pane))
             {
                 throw new Exception("Unresolved reference " + pane);
@@ -1453,11 +1453,11 @@ namespace RPNCalculator
                 }
                 else
                 {
-                    if (AttributeToString(behavior, "pane", null) != null)
+                    if (AttributeToString(behavior, "pane", (string)null) != null)
                     {
                         throw new Exception("collapseAll and pane cannot coexist");
                     }
-                    if (AttributeToString(behavior, "expanded", null) != null)
+                    if (AttributeToString(behavior, "expanded", (string)null) != null)
                     {
                         throw new Exception("collapseAll and expanded cannot coexist");
                     }
@@ -1592,7 +1592,7 @@ namespace RPNCalculator
         }
         private Action ProcessStackBehavior(XmlNode behavior)
         {
-            string boxName = AttributeToString(behavior, "ref", null);
+            string boxName = AttributeToString(behavior, "ref", (string)null);
             if (boxName != null && !_namedBoxes.ContainsKey(boxName))
             {
                 throw new Exception("Unresolved reference " + boxName);
@@ -1829,7 +1829,7 @@ namespace RPNCalculator
             Func<bool> ret = ProcessControlCondition(behavior, () => match()?.Results?.Value);
             bool? wasSelected = XmlHelpers.AttributeToNullableBool(behavior, "wasSelected");
             bool? isSelected = XmlHelpers.AttributeToNullableBool(behavior, "isSelected");
-            string typeName = XmlHelpers.AttributeToString(behavior, "isType", null);
+            string typeName = XmlHelpers.AttributeToString(behavior, "isType", (string)null);
             if (typeName == null)
             {
                 return () => ((wasSelected != true || match() == _selection.Peek())
@@ -1873,7 +1873,7 @@ namespace RPNCalculator
             bool? isPerfectInteger = XmlHelpers.AttributeToNullableBool(behavior, "isPerfectInteger");
             bool? isPositive = XmlHelpers.AttributeToNullableBool(behavior, "isPositive");
             bool? isNegative = XmlHelpers.AttributeToNullableBool(behavior, "isNegative");
-            string typeName = XmlHelpers.AttributeToString(behavior, "isType", null);
+            string typeName = XmlHelpers.AttributeToString(behavior, "isType", (string)null);
             bool? isNonZero = exists == null && isZero == null && isComplex == null && isApproximate == null && isBasedInteger == null && isPerfectInteger == null && isPositive == null && isNegative == null && typeName == null ? true : (bool?)null;
             return () => ((exists != true || match() != null)
                        && (exists != false || !(match() != null))
@@ -1913,9 +1913,9 @@ namespace RPNCalculator
             if (label == null) // If we don't already have a macro title, get it
             {
                 label = AttributeToString(constant, "label");
-                superscript = AttributeToString(constant, "superscript", null);
-                subscript = AttributeToString(constant, "subscript", null);
-                parameter = AttributeToString(constant, "parameter", null);
+                superscript = AttributeToString(constant, "superscript", (string)null);
+                subscript = AttributeToString(constant, "subscript", (string)null);
+                parameter = AttributeToString(constant, "parameter", (string)null);
             }
             IrrationalNumber.Irrational value = MathValue.DeserializeIrrational(constant, true);
             MathConstant mathValue = new MathConstant(label, superscript, subscript, parameter, value, StackBox.EquationDrawProps);
@@ -2019,9 +2019,9 @@ namespace RPNCalculator
                 throw new Exception("Cannot resolve variable '" + id + "'");
             }
             string label = AttributeToString(variable, "label");
-            string superscript = AttributeToString(variable, "superscript", null);
-            string subscript = AttributeToString(variable, "subscript", null);
-            string parameter = AttributeToString(variable, "parameter", null);
+            string superscript = AttributeToString(variable, "superscript", (string)null);
+            string subscript = AttributeToString(variable, "subscript", (string)null);
+            string parameter = AttributeToString(variable, "parameter", (string)null);
             IrrationalNumber.Irrational value = MathValue.DeserializeIrrational(variable, true);
             MathVariable.DefineVariable(label, superscript, subscript, parameter, id, value);
             return MathVariable.ActionMaker(id, _stack);
@@ -2039,9 +2039,9 @@ namespace RPNCalculator
                 throw new Exception("Cannot resolve variable '" + id + "'");
             }
             string label = AttributeToString(variable, "label");
-            string superscript = AttributeToString(variable, "superscript", null);
-            string subscript = AttributeToString(variable, "subscript", null);
-            string parameter = AttributeToString(variable, "parameter", null);
+            string superscript = AttributeToString(variable, "superscript", (string)null);
+            string subscript = AttributeToString(variable, "subscript", (string)null);
+            string parameter = AttributeToString(variable, "parameter", (string)null);
             IrrationalNumber.Irrational value = MathValue.DeserializeIrrational(variable, true);
             MathVariable.DefineVariable(label, superscript, subscript, parameter, id, value);
             return MathVariableStore.ActionMaker(id, _stack);
@@ -2070,8 +2070,8 @@ namespace RPNCalculator
             try
             {
                 string label = AttributeToString(function, "label");
-                string superscript = AttributeToString(function, "superscript", null);
-                string subscript = AttributeToString(function, "subscript", null);
+                string superscript = AttributeToString(function, "superscript", (string)null);
+                string subscript = AttributeToString(function, "subscript", (string)null);
                 bool supportsMacros = AttributeToString(function, "supportsMacros", new string[] { "true", "false" }, "false") == "true";
                 bool supportsSolver = AttributeToString(function, "supportsSolver", new string[] { "true", "false" }, "false") == "true";
                 int parameters = AttributeToInt(function, "parameters", 0);
@@ -2195,7 +2195,7 @@ namespace RPNCalculator
                 {
                     throw new Exception("Attribute 'parameters' expects an integer value greater than or equal to 0.  Received '" + parameters + "'.");
                 }
-                if (AttributeToString(subroutine, "parameters", null) == null)
+                if (AttributeToString(subroutine, "parameters", (string)null) == null)
                 {
                     parameters = -1;
                 }
@@ -2291,7 +2291,7 @@ namespace RPNCalculator
                             Func<StackBox, bool> popHandler = (s) =>
                             {
                                 if (!succeeded) return false;
-                                IrrationalNumber.IComputable consoleValue = s.Console.ConsoleValue();
+                                MathValue consoleValue = s.Console.ConsoleValue();
                                 if (consoleValue != null)
                                 {
                                     // Screen console MathValues
@@ -2365,7 +2365,7 @@ namespace RPNCalculator
 
         private object AttributeToAction(XmlNode node, string attribute, object defaultValue)
         {
-            string actionName = AttributeToString(node, attribute, null);
+            string actionName = AttributeToString(node, attribute, (string)null);
             if (actionName == null) return defaultValue;
             try
             {

@@ -1,7 +1,6 @@
 using Android.Graphics;
 using Android.Content.Res;
 #if __ANDROID__
-using XamarinFormsTextEditor.Android;
 #elif __DESKTOP__
 using RPNCalculatorDesktop;
 #else

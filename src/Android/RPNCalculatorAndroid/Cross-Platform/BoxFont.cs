@@ -2,7 +2,6 @@ using System;
 using Android.Graphics;
 using Android.Content.Res;
 #if __ANDROID__
-using XamarinFormsTextEditor.Android;
 #elif __DESKTOP__
 using RPNCalculatorDesktop;
 #else

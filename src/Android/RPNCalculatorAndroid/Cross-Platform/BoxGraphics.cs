@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using Android.Graphics;
 #if __ANDROID__
-using XamarinFormsTextEditor.Android;
 #elif __DESKTOP__
 using RPNCalculatorDesktop;
 #else

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-using MathLibrary.StackComputer;
 using IrrationalNumber;
 
 namespace RPNCalculator

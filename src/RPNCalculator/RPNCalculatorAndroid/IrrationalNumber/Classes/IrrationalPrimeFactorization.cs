@@ -304,12 +304,12 @@ namespace IrrationalNumber
 
         public IIrrationalInteger Base(int index)
         {
-            return IrrationalInteger.Create(this.bases[index]);
+            return (IIrrationalInteger)IrrationalInteger.Create(this.bases[index]);
         }
 
         public IIrrationalInteger Exponent(int index)
         {
-            return IrrationalInteger.Create(this.exponents[index]);
+            return (IIrrationalInteger)IrrationalInteger.Create(this.exponents[index]);
         }
 
         public int Factors

@@ -1,0 +1,6 @@
+namespace IrrationalNumber
+{
+	public interface IIrrationalCubeRoot : IIrrational, IIrrationalTerm, IIrrationalApproximate, IIrrationalSum, IIrrationalComplex, IIrrationalRoot
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace IrrationalNumber
+{
+	public interface IIrrationalSqrt : IIrrational, IIrrationalTerm, IIrrationalApproximate, IIrrationalSum, IIrrationalComplex, IIrrationalRoot
+	{
+	}
+}

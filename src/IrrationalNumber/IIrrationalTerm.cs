@@ -1,0 +1,6 @@
+namespace IrrationalNumber
+{
+	public interface IIrrationalTerm : IIrrational, IIrrationalApproximate, IIrrationalSum, IIrrationalComplex
+	{
+	}
+}

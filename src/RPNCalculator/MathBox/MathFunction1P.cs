@@ -1,0 +1,23 @@
+using IrrationalNumber;
+
+namespace RPNCalculator
+{
+  /// <summary>One-argument function "name(arg)": Child[0] is the name, Child[1] the argument.</summary>
+  public abstract class MathFunction1P : MathDouble
+  {
+    public override int Priority
+    {
+      get
+      {
+        return 8;
+      }
+    }
+
+    public override MathValue LHS { get { return base.RHS; } }
+
+    public MathFunction1P(string name, MathValue lhs, Irrational value, DrawProps draw)
+      : base(new MathStringAtom(name, draw), lhs, value, draw) { }
+    public MathFunction1P(MathStringAtom name, MathValue lhs, Irrational value, DrawProps draw)
+      : base(name, lhs, value, draw) { }
+  }
+}
