@@ -39,6 +39,7 @@ namespace RPNCalculatorHost
         static readonly List<AlertDialog> dialogs = new List<AlertDialog>();
         static MainActivity activity;
         static int? pendingRequest;
+        static int drawnAt;
 
         static EverythingView Everything => activity.ContentView as EverythingView;
         static AlertDialog OpenDialog => dialogs.LastOrDefault(d => d.IsShowing && d.Buttons.Any());
@@ -179,6 +180,7 @@ namespace RPNCalculatorHost
         static void Start(Intent intent)
         {
             activity = new MainActivity();
+            drawnAt = -1;
             if (intent != null) activity.Intent = intent;
             activity.PerformCreate(null);
             activity.PerformResume();
@@ -201,17 +203,29 @@ namespace RPNCalculatorHost
         static void Pump(int milliseconds)
         {
             var clock = Stopwatch.StartNew();
-            while (clock.ElapsedMilliseconds < milliseconds) loop.RunOne((int)Math.Max(1, milliseconds - clock.ElapsedMilliseconds));
+            while (clock.ElapsedMilliseconds < milliseconds) Step((int)Math.Max(1, milliseconds - clock.ElapsedMilliseconds));
         }
 
-        /// <summary>Runs posted work until the app is idle: nothing posted for 100 ms while the view is loaded or a dialog waits for an answer.</summary>
+        /// <summary>Runs the next posted work, or else draws a frame if the view asked for one (as Android's display does,
+        /// and the boxes learn their places when drawn); false when there was nothing to do.</summary>
+        static bool Step(int timeout)
+        {
+            if (loop.RunOne(timeout)) return true;
+            var view = activity.ContentView;
+            if (view.InvalidateCount == drawnAt) return false;
+            drawnAt = view.InvalidateCount;
+            view.Draw(new Canvas(Bitmap.CreateBitmap(Host.WidthPixels, Host.HeightPixels, Bitmap.Config.Rgb565)));
+            return true;
+        }
+
+        /// <summary>Runs posted work and draws frames until the app is idle: nothing to do for 100 ms while the view is loaded or a dialog waits for an answer.</summary>
         static void WaitIdle()
         {
             var quiet = Stopwatch.StartNew();
             var total = Stopwatch.StartNew();
             while (quiet.ElapsedMilliseconds < 100 || !(Everything.Loaded || OpenDialog != null))
             {
-                if (loop.RunOne(20)) quiet.Restart();
+                if (Step(20)) quiet.Restart();
                 if (total.ElapsedMilliseconds > 30000)
                 {
                     Console.WriteLine("(the app did not become idle within 30 s)");

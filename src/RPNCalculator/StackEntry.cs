@@ -76,7 +76,7 @@ namespace RPNCalculator {
 			}else{
 				if(!(value.Value is IIrrationalInt64)) return false;
 				if(!(value is MathAtom)) return false;
-				resultingText = (value.Value as IIrrationalInt64).ToString(Stack.ModeBase);
+				resultingText = (value.Value as IIrrationalInt64).ToString(Stack.ModeBase, false);
 				return true;
 			}
 			return false;

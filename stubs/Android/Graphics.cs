@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.Content.Res;
 using SkiaSharp;
 
@@ -179,16 +180,50 @@ namespace Android.Graphics
             return typeface;
         }
 
-        public float MeasureText(string text) => F.MeasureText(text, P);
+        public float MeasureText(string text) => Runs(text).Sum(run => run.Font.MeasureText(run.Text, P));
 
         public void GetTextBounds(string text, int start, int end, Rect bounds)
         {
-            F.MeasureText(text.Substring(start, end - start), out SKRect r, P);
+            float x = 0;
+            var r = SKRect.Empty;
+            foreach (var run in Runs(text.Substring(start, end - start)))
+            {
+                float width = run.Font.MeasureText(run.Text, out SKRect b, P);
+                b.Offset(x, 0);
+                if (!b.IsEmpty) r = r.IsEmpty ? b : SKRect.Union(r, b);
+                x += width;
+            }
             bounds.Left = (int)MathF.Floor(r.Left);
             bounds.Top = (int)MathF.Floor(r.Top);
             bounds.Right = (int)MathF.Ceiling(r.Right);
             bounds.Bottom = (int)MathF.Ceiling(r.Bottom);
         }
+
+        /// <summary>The text in runs, each with a font that has its glyphs: as on Android, a glyph the typeface lacks comes from a system font.</summary>
+        internal List<(string Text, SKFont Font)> Runs(string text)
+        {
+            var typeface = F.Typeface ?? SKTypeface.Default;
+            var runs = new List<(string Text, SKFont Font)>();
+            if (F.ContainsGlyphs(text)) runs.Add((text, F));
+            else
+            {
+                SKTypeface current = typeface;
+                int start = 0;
+                for (int i = 0; i < text.Length; i += char.IsSurrogatePair(text, i) ? 2 : 1)
+                {
+                    int cp = char.IsSurrogatePair(text, i) ? char.ConvertToUtf32(text, i) : text[i];
+                    var t = F.ContainsGlyph(cp) ? typeface : SKFontManager.Default.MatchCharacter(typeface.FamilyName, typeface.FontStyle, null, cp) ?? typeface;
+                    if (t.Handle == current.Handle) continue;
+                    if (i > start) runs.Add((text.Substring(start, i - start), FontWith(current, typeface)));
+                    start = i;
+                    current = t;
+                }
+                runs.Add((text.Substring(start), FontWith(current, typeface)));
+            }
+            return runs;
+        }
+
+        SKFont FontWith(SKTypeface t, SKTypeface own) => t.Handle == own.Handle ? F : new SKFont(t, F.Size, F.ScaleX, F.SkewX) { Edging = F.Edging, Embolden = F.Embolden };
     }
 
     public sealed class Bitmap
@@ -300,7 +335,16 @@ namespace Android.Graphics
         public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) => c.DrawLine(startX, startY, stopX, stopY, paint.P);
         public void DrawRect(float left, float top, float right, float bottom, Paint paint) => c.DrawRect(new SKRect(left, top, right, bottom), paint.P);
         public void DrawRect(RectF rect, Paint paint) => c.DrawRect(rect.SK, paint.P);
-        public void DrawText(string text, float x, float y, Paint paint) => c.DrawText(text, x, y, SKTextAlign.Left, paint.F, paint.P);
+
+        public void DrawText(string text, float x, float y, Paint paint)
+        {
+            foreach (var run in paint.Runs(text))
+            {
+                c.DrawText(run.Text, x, y, SKTextAlign.Left, run.Font, paint.P);
+                x += run.Font.MeasureText(run.Text, paint.P);
+            }
+        }
+
         public void DrawPath(Path path, Paint paint)
         {
             using (var p = path.P.Snapshot()) c.DrawPath(p, paint.P);

@@ -1,5 +1,6 @@
 // Stand-in for Android (Mono.Android): Android.Views and Android.Util; only what the app calls.
 using System;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -13,8 +14,12 @@ namespace Android.Views
         public View(Context context) { Context = context; }
         public Context Context { get; }
         public StatusBarVisibility SystemUiVisibility { get; set; }
-        public void Invalidate() { }
-        public void PostInvalidate() { }
+        int invalidated;
+        public void Invalidate() => Interlocked.Increment(ref invalidated);
+        public void PostInvalidate() => Interlocked.Increment(ref invalidated);
+
+        /// <summary>Stand-in only: how often the view asked to be drawn again, so the host knows when to draw a frame.</summary>
+        public int InvalidateCount => invalidated;
         public void CancelPendingInputEvents() { }
         public bool PerformHapticFeedback(FeedbackConstants feedbackConstant) => true;
 
