@@ -38,16 +38,30 @@ namespace RPNCalculatorHost
         static readonly MainLoop loop = new MainLoop();
         static readonly List<AlertDialog> dialogs = new List<AlertDialog>();
         static MainActivity activity;
+        public static MainActivity Activity => activity;
         static int? pendingRequest;
         static int drawnAt;
 
-        static EverythingView Everything => activity.ContentView as EverythingView;
-        static AlertDialog OpenDialog => dialogs.LastOrDefault(d => d.IsShowing && d.Buttons.Any());
+        public static EverythingView Everything => activity.ContentView as EverythingView;
+        public static AlertDialog OpenDialog => dialogs.LastOrDefault(d => d.IsShowing && d.Buttons.Any());
         static long Now => Environment.TickCount64;
+
+        static Program()
+        {
+            Host.DialogShown += dialog =>
+            {
+                dialogs.Add(dialog);
+                Console.WriteLine($"dialog: {dialog.Title} | {dialog.Message?.Replace("\n", "\\n")} | {string.Join(", ", dialog.Buttons)}");
+            };
+            Host.ActivityStarted += (intent, requestCode) =>
+            {
+                if (requestCode >= 0) pendingRequest = requestCode;
+                Console.WriteLine("intent: " + Describe(intent) + (requestCode >= 0 ? " (for result " + requestCode + ")" : ""));
+            };
+        }
 
         public static void Main(string[] args)
         {
-            SynchronizationContext.SetSynchronizationContext(loop);
             string file = null;
             for (int i = 0; i < args.Length; i++)
             {
@@ -61,41 +75,31 @@ namespace RPNCalculatorHost
                 }
             }
 
-            Host.DialogShown += dialog =>
-            {
-                dialogs.Add(dialog);
-                Console.WriteLine($"dialog: {dialog.Title} | {dialog.Message?.Replace("\n", "\\n")} | {string.Join(", ", dialog.Buttons)}");
-            };
-            Host.ActivityStarted += (intent, requestCode) =>
-            {
-                if (requestCode >= 0) pendingRequest = requestCode;
-                Console.WriteLine("intent: " + Describe(intent) + (requestCode >= 0 ? " (for result " + requestCode + ")" : ""));
-            };
-
-            Start(file == null ? null : new Intent(Intent.ActionView, FileUri(file)));
+            Start(file);
 
             string line;
             while ((line = Console.ReadLine()) != null)
+                if (!Execute(line)) Console.WriteLine("unknown command or bad arguments: " + line);
+        }
+
+        /// <summary>Runs one command line and waits until the app is idle; false for an unknown command.</summary>
+        public static bool Execute(string line)
+        {
+            var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return true;
+            Action command;
+            try
             {
-                var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0) continue;
-                Action command;
-                try
-                {
-                    command = Parse(words, line.Trim().Substring(words[0].Length).Trim());
-                }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
-                {
-                    command = null;
-                }
-                if (command == null)
-                {
-                    Console.WriteLine("unknown command or bad arguments: " + line);
-                    continue;
-                }
-                command();
-                WaitIdle();
+                command = Parse(words, line.Trim().Substring(words[0].Length).Trim());
             }
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+            {
+                command = null;
+            }
+            if (command == null) return false;
+            command();
+            WaitIdle();
+            return true;
         }
 
         static Action Parse(string[] w, string rest)
@@ -170,15 +174,23 @@ namespace RPNCalculatorHost
                     return () =>
                     {
                         activity.PerformPause();
-                        Start(null);
+                        Start((Intent)null);
                     };
                 case "draw": return () => Draw(rest);
                 default: return null;
             }
         }
 
+        /// <summary>Starts a fresh MainActivity on the main loop, opening FILE when given.</summary>
+        public static void Start(string file)
+        {
+            Start(file == null ? null : new Intent(Intent.ActionView, FileUri(file)));
+        }
+
         static void Start(Intent intent)
         {
+            SynchronizationContext.SetSynchronizationContext(loop);
+            dialogs.Clear();
             activity = new MainActivity();
             drawnAt = -1;
             if (intent != null) activity.Intent = intent;
