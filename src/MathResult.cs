@@ -178,7 +178,6 @@ namespace RPNCalculator
         }
         public static MathValue IrrationalToEquation(Irrational value, DrawProps draw, bool separator, NumberFormat format, int intBase)
         {
-            format &= ~NumberFormat.Perfect;
             if (value is IrrationalComplex)
             {
                 var complex = value as IrrationalComplex;

@@ -151,6 +151,9 @@ namespace RPNCalculatorAndroid
             MathStatistics.Deserialize(outputBox, stack);
 
             outputBox.Console.Text = "";
+            if (int.TryParse(_base, out int modeBase)) outputBox.ModeBaseRaw = modeBase;
+            if (int.TryParse(bits, out int modeBits)) outputBox.ModeBitsRaw = modeBits;
+            if (bool.TryParse(scientific, out bool isScientific)) (isScientific ? StackBox.ModeScientific : modeBase == 2 ? StackBox.ModeBin : modeBase == 16 ? StackBox.ModeHex : StackBox.ModeDec)(outputBox);
 
             if (!MergeDocument)
             {

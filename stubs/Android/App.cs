@@ -29,6 +29,9 @@ namespace Android.App
         /// <summary>The app started an activity: the intent and the request code (-1 without a result).</summary>
         public static event Action<Intent, int> ActivityStarted;
 
+        /// <summary>What JavaSystem.Exit does: ends the process, as on Android; a host or test may set it to observe the exit instead.</summary>
+        public static Action<int> Exit { get; set; } = Environment.Exit;
+
         internal static void Show(AlertDialog dialog) => DialogShown?.Invoke(dialog);
         internal static void Start(Intent intent, int requestCode) => ActivityStarted?.Invoke(intent, requestCode);
     }

@@ -103,7 +103,7 @@ namespace Java.Lang
 {
     public static class JavaSystem
     {
-        public static void Exit(int status) => Environment.Exit(status);
+        public static void Exit(int status) => Android.App.Host.Exit(status);
     }
 }
 

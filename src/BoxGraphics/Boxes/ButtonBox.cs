@@ -138,9 +138,17 @@ namespace RPNCalculator
         {
             if (!_enabled || _longPressed)
                 return false;
-            Click?.Invoke();
-            Click_Stack?.Invoke(_stack);
-            Click_Macro?.Invoke(_macro);
+            IrrationalNumber.TimeoutTimer.BeginScope(); // a key's work gets TimeoutTimer's 5 s (integrals, factoring, layout loops)
+            try
+            {
+                Click?.Invoke();
+                Click_Stack?.Invoke(_stack);
+                Click_Macro?.Invoke(_macro);
+            }
+            finally
+            {
+                IrrationalNumber.TimeoutTimer.EndScope();
+            }
             return true;
         }
     }

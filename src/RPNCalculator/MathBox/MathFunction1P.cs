@@ -19,5 +19,18 @@ namespace RPNCalculator
       : base(new MathStringAtom(name, draw), lhs, value, draw) { }
     public MathFunction1P(MathStringAtom name, MathValue lhs, Irrational value, DrawProps draw)
       : base(name, lhs, value, draw) { }
+
+    /// <summary>The argument only: a name (a MathConstant with a subscript) is not a part to push or serialize.</summary>
+    public override MathBoxArray Explode()
+    {
+      MathBoxArray array = new MathBoxArray(this);
+      MathBox arg = _rhs.InternalExplode();
+      if (arg != null)
+      {
+        arg.TransformScale(1f / arg.Transform.Elements[0], 1f / arg.Transform.Elements[0]);
+        array.Add(arg);
+      }
+      return array;
+    }
   }
 }

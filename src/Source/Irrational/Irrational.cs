@@ -86,16 +86,18 @@ namespace IrrationalNumber {
 			}
 			return IrrationalApproximate.Create(Math.Pow(approximate, b));
 		}
-		public virtual Irrational Rationalize(Irrational tolerance) {
-			double x = approximate, f = x, tol = Math.Abs(tolerance.approximate);
-			if (!IsFinite() || double.IsNaN(tol)) return NaN;
+		///<summary>The last continued-fraction convergent of this value whose denominator is at most bound.</summary>
+		public virtual Irrational Rationalize(Irrational bound) {
+			double x = approximate, f = x, max = Math.Abs(bound.approximate);
+			if (!IsFinite() || double.IsNaN(max)) return NaN;
 			long h0 = 0, h1 = 1, k0 = 1, k1 = 0;
 			try {
-				while (true) { // continued fraction convergents until one is close enough
+				while (true) { // continued fraction convergents while the denominator stays within the bound
 					double a = Math.Floor(f);
 					long h = checked((long) a * h1 + h0), k = checked((long) a * k1 + k0);
+					if (k1 != 0 && k > max) break;
 					h0 = h1; h1 = h; k0 = k1; k1 = k;
-					if (f == a || Math.Abs(x - (double) h / k) <= tol) break;
+					if (f == a || (double) h / k == x) break;
 					f = 1 / (f - a);
 				}
 			} catch (OverflowException) {

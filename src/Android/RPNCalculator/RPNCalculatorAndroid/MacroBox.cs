@@ -1004,7 +1004,7 @@ namespace RPNCalculator
                     StackBox.Beep();
                 else
                 {
-                    m.Console.SetText(m.Stack.Memory.Results);
+                    m.Console.SetText(MathAtom.EquationFromResult(m.Stack.Memory.Results, m.ModeBase));
                     m.Console.Highlight = false;
                 }
             }

@@ -91,7 +91,7 @@ namespace RPNCalculator
 
         public static StackBox.StackAction Action = delegate(StackBox s)
         {
-            if (!s.EnsureParameters(x => x is MathPercent, y => true))
+            if (!s.EnsureParameters(x => x.Value is IrrationalPercent, y => true))
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
@@ -187,7 +187,7 @@ namespace RPNCalculator
 
         public static StackBox.StackAction Action = delegate(StackBox s)
         {
-            if (!s.EnsureParameters(x => x is MathPercent, y => true))
+            if (!s.EnsureParameters(x => x.Value is IrrationalPercent, y => true))
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
@@ -287,6 +287,7 @@ namespace RPNCalculator
 
         public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
         {
+            if (!_multiply) return x => LHS.MultiVarFunction(variableId)(x) / RHS.MultiVarFunction(variableId)(x);
             return x => LHS.MultiVarFunction(variableId)(x) * RHS.MultiVarFunction(variableId)(x);
         }
         
@@ -306,7 +307,7 @@ namespace RPNCalculator
             MathValue betterLHS = LHS.BetterNegate();
             if (betterLHS != null)
             {
-                return new MathMultiply(betterLHS, RHS, StackBox.EquationDrawProps);
+                return new MathMultiplyConstant(betterLHS, RHS, _multiply, StackBox.EquationDrawProps);
             }
             return base.BetterNegate();
         }
@@ -316,7 +317,7 @@ namespace RPNCalculator
             MathValue betterLHS = LHS.BetterUnNegate();
             if (betterLHS != null)
             {
-                return new MathMultiply(betterLHS, RHS, StackBox.EquationDrawProps);
+                return new MathMultiplyConstant(betterLHS, RHS, _multiply, StackBox.EquationDrawProps);
             }
             return base.BetterUnNegate();
         }

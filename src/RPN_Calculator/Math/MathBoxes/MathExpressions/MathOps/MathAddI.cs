@@ -25,7 +25,7 @@ namespace RPNCalculator
         }
 
         /// <summary>Rebuilds the form from its two deserialized parts.</summary>
-        public static new StackBox.StackAction Action = delegate(StackBox s)
+        public static void Deserialize(StackBox s, System.Xml.XmlNode x)
         {
             if (!s.EnsureParameters(2))
                 return;
@@ -35,7 +35,7 @@ namespace RPNCalculator
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             MathValue value = new MathAddI(lhs, rhs, StackBox.EquationDrawProps);
             s.Push(new StackItem(value, new MathResult(value.Value, StackBox.ResultsDrawProps)));
-        };
+        }
     }
 
     /// <summary>
@@ -59,7 +59,7 @@ namespace RPNCalculator
         }
 
         /// <summary>Rebuilds the form from its two deserialized parts.</summary>
-        public static new StackBox.StackAction Action = delegate(StackBox s)
+        public static void Deserialize(StackBox s, System.Xml.XmlNode x)
         {
             if (!s.EnsureParameters(2))
                 return;
@@ -69,6 +69,6 @@ namespace RPNCalculator
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             MathValue value = new MathSubtractI(lhs, rhs, StackBox.EquationDrawProps);
             s.Push(new StackItem(value, new MathResult(value.Value, StackBox.ResultsDrawProps)));
-        };
+        }
     }
 }
