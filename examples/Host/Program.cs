@@ -41,6 +41,7 @@ namespace RPNCalculatorHost
         public static MainActivity Activity => activity;
         static int? pendingRequest;
         static int drawnAt;
+        static bool drawnLoaded;
 
         public static EverythingView Everything => activity.ContentView as EverythingView;
         public static AlertDialog OpenDialog => dialogs.LastOrDefault(d => d.IsShowing && d.Buttons.Any());
@@ -226,17 +227,20 @@ namespace RPNCalculatorHost
             var view = activity.ContentView;
             if (view.InvalidateCount == drawnAt) return false;
             drawnAt = view.InvalidateCount;
+            drawnLoaded = Everything.Loaded;
             view.Draw(new Canvas(Bitmap.CreateBitmap(Host.WidthPixels, Host.HeightPixels, Bitmap.Config.Rgb565)));
             return true;
         }
 
-        /// <summary>Runs posted work and draws frames until the app is idle: nothing to do for 100 ms while the view is loaded or a dialog waits for an answer.</summary>
+        /// <summary>Runs posted work and draws frames until the app is idle: nothing to do for 100 ms while the view is loaded
+        /// and drawn since, or a dialog waits for an answer.</summary>
         static void WaitIdle()
         {
             var quiet = Stopwatch.StartNew();
             var total = Stopwatch.StartNew();
-            while (quiet.ElapsedMilliseconds < 100 || !(Everything.Loaded || OpenDialog != null))
+            while (quiet.ElapsedMilliseconds < 100 || !(Everything.Loaded && drawnLoaded || OpenDialog != null))
             {
+                if (!Everything.Loaded) drawnLoaded = false;
                 if (Step(20)) quiet.Restart();
                 if (total.ElapsedMilliseconds > 30000)
                 {
