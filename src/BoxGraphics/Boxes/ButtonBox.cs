@@ -125,11 +125,7 @@ namespace RPNCalculator
                 SetPressed(false);
                 _longPressed = Environment.TickCount64 - _downTime >= Android.Views.ViewConfiguration.LongPressTimeout;
                 if (_longPressed && (_enabled || EnableLongPressWhileDisabled))
-                {
-                    LongPress?.Invoke();
-                    LongPress_Stack?.Invoke(_stack);
-                    LongPress_Macro?.Invoke(_macro);
-                }
+                    Run(LongPress, LongPress_Stack, LongPress_Macro);
             }
             base.MouseUp();
         }
@@ -138,18 +134,23 @@ namespace RPNCalculator
         {
             if (!_enabled || _longPressed)
                 return false;
+            Run(Click, Click_Stack, Click_Macro);
+            return true;
+        }
+
+        private void Run(Action action, StackBox.StackAction stackAction, MacroBox.MacroAction macroAction)
+        {
             IrrationalNumber.TimeoutTimer.BeginScope(); // a key's work gets TimeoutTimer's 5 s (integrals, factoring, layout loops)
             try
             {
-                Click?.Invoke();
-                Click_Stack?.Invoke(_stack);
-                Click_Macro?.Invoke(_macro);
+                action?.Invoke();
+                stackAction?.Invoke(_stack);
+                macroAction?.Invoke(_macro);
             }
             finally
             {
                 IrrationalNumber.TimeoutTimer.EndScope();
             }
-            return true;
         }
     }
 }

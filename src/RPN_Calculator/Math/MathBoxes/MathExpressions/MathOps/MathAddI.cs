@@ -27,13 +27,18 @@ namespace RPNCalculator
         /// <summary>Rebuilds the form from its two deserialized parts.</summary>
         public static void Deserialize(StackBox s, System.Xml.XmlNode x)
         {
+            Rebuild(s, (lhs, rhs) => new MathAddI(lhs, rhs, StackBox.EquationDrawProps));
+        }
+
+        internal static void Rebuild(StackBox s, Func<MathValue, MathValue, MathValue> make)
+        {
             if (!s.EnsureParameters(2))
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
             if (lhs.Priority < 5)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
-            MathValue value = new MathAddI(lhs, rhs, StackBox.EquationDrawProps);
+            MathValue value = make(lhs, rhs);
             s.Push(new StackItem(value, new MathResult(value.Value, StackBox.ResultsDrawProps)));
         }
     }
@@ -61,14 +66,7 @@ namespace RPNCalculator
         /// <summary>Rebuilds the form from its two deserialized parts.</summary>
         public static void Deserialize(StackBox s, System.Xml.XmlNode x)
         {
-            if (!s.EnsureParameters(2))
-                return;
-            MathValue rhs = s.Pop().Equation.StripDisplay();
-            MathValue lhs = s.Pop(false).Equation.StripDisplay();
-            if (lhs.Priority < 5)
-                lhs = new MathParen(lhs, StackBox.EquationDrawProps);
-            MathValue value = new MathSubtractI(lhs, rhs, StackBox.EquationDrawProps);
-            s.Push(new StackItem(value, new MathResult(value.Value, StackBox.ResultsDrawProps)));
+            MathAddI.Rebuild(s, (lhs, rhs) => new MathSubtractI(lhs, rhs, StackBox.EquationDrawProps));
         }
     }
 }
