@@ -38,7 +38,7 @@ namespace Android.App
 
     public enum Result
     {
-        Canceled = 0, Ok = -1
+        Ok = -1
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -108,7 +108,7 @@ namespace Android.App
 
     public class AlertDialog
     {
-        readonly List<(string Text, int Which, EventHandler<DialogClickEventArgs> Handler)> buttons = new List<(string, int, EventHandler<DialogClickEventArgs>)>();
+        readonly List<(string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new List<(string, EventHandler<DialogClickEventArgs>)>();
 
         protected AlertDialog(Context context) { Window = new Window(context); }
 
@@ -129,7 +129,7 @@ namespace Android.App
         {
             var button = buttons.Find(b => b.Text == buttonText);
             if (button.Text == null) return false;
-            button.Handler?.Invoke(this, new DialogClickEventArgs(button.Which));
+            button.Handler?.Invoke(this, new DialogClickEventArgs());
             Dismiss();
             return true;
         }
@@ -141,13 +141,13 @@ namespace Android.App
             public Builder SetTitle(string title) { dialog.Title = title; return this; }
             public Builder SetMessage(string message) { dialog.Message = message; return this; }
             public Builder SetCancelable(bool cancelable) => this;
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, -1, handler);
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, -2, handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, -3, handler);
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, handler);
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, handler);
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, handler);
 
-            Builder Add(string text, int which, EventHandler<DialogClickEventArgs> handler)
+            Builder Add(string text, EventHandler<DialogClickEventArgs> handler)
             {
-                dialog.buttons.Add((text, which, handler));
+                dialog.buttons.Add((text, handler));
                 return this;
             }
 

@@ -28,7 +28,7 @@ namespace Android.Content
         public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.Scheme == "file" ? uri.Path : uri.ToString());
     }
 
-    public class Intent : IParcelable
+    public class Intent
     {
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
@@ -154,8 +154,6 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
     }
 }
 
@@ -176,12 +174,11 @@ namespace Android.Content.PM
         internal PackageManager(Context context) { this.context = context; }
 
         /// <summary>The version code is the major version of the app's assembly.</summary>
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { PackageName = packageName, VersionCode = context.GetType().Assembly.GetName().Version.Major };
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { VersionCode = context.GetType().Assembly.GetName().Version.Major };
     }
 
     public class PackageInfo
     {
-        public string PackageName;
         public int VersionCode;
     }
 }

@@ -57,7 +57,7 @@ namespace Android.Graphics
     {
         public enum Op
         {
-            Intersect = 1, Replace = 5
+            Replace = 5
         }
     }
 

@@ -11,7 +11,6 @@ namespace Android.Net
     {
         readonly string uriString;
         Uri(string uriString) { this.uriString = uriString; }
-        public static Uri Parse(string uriString) => new Uri(uriString);
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + string.Join("/", file.AbsolutePath.Split('/').Select(System.Uri.EscapeDataString)));
 
         public string Scheme

@@ -77,7 +77,6 @@ namespace Android.Views
     public class KeyEvent
     {
         readonly MetaKeyStates metaState;
-        public KeyEvent(KeyEventActions action, Keycode code) { }
         public KeyEvent(long downTime, long eventTime, KeyEventActions action, Keycode code, int repeat, MetaKeyStates metaState) { this.metaState = metaState; }
         public bool HasNoModifiers => metaState == MetaKeyStates.None;
         public bool HasModifiers(MetaKeyStates modifiers) => metaState == modifiers;
@@ -95,7 +94,7 @@ namespace Android.Views
 
     public enum KeyEventActions
     {
-        Down = 0, Up = 1
+        Up = 1
     }
 
     [Flags]
@@ -133,12 +132,11 @@ namespace Android.Views
     [Flags]
     public enum SystemUiFlags
     {
-        Visible = 0, HideNavigation = 2, Fullscreen = 4, ImmersiveSticky = 0x1000
+        HideNavigation = 2, Fullscreen = 4, ImmersiveSticky = 0x1000
     }
 
     public enum StatusBarVisibility
     {
-        Visible = 0, Hidden = 1
     }
 }
 
