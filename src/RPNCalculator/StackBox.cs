@@ -292,15 +292,7 @@ namespace RPNCalculator
             return ok;
         }
 
-        public bool EnsureParameters(int count)
-        {
-            return Ensure(new Func<MathValue, bool>[count], false);
-        }
-        public bool EnsureParameters(int count, Func<MathValue, bool> check)
-        {
-            return Ensure(Enumerable.Repeat(check, count).ToArray(), false);
-        }
-        public bool EnsureParameters(int count, Func<MathValue, bool> check, bool quiet)
+        public bool EnsureParameters(int count, Func<MathValue, bool> check = null, bool quiet = false)
         {
             return Ensure(Enumerable.Repeat(check, count).ToArray(), quiet);
         }

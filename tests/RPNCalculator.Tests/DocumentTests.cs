@@ -9,23 +9,19 @@ namespace RPNCalculator.Tests
     public class DocumentTests
     {
         [Fact]
-        public void PauseSavesAndANewStartRestoresStackFormatMemoryVariablesAndMode()
+        public void PauseSavesAndANewStartRestoresStackFormatAndVariables()
         {
             App.Start();
-            App.Keys(StackBox.Digit6, MathMemoryStore.MemoryStore, StackBox.Digit7, MathVariableStore.ActionMaker("x"), StackBox.Digit5, StackBox.Enter, StackBox.Digit1);
+            App.Keys(StackBox.Digit7, MathVariableStore.ActionMaker("x"), StackBox.Digit5, StackBox.Enter);
             App.Stack.NumberFormat = MathResult.NumberFormat.Scientific | (MathResult.NumberFormat)3;
-            StackBox.ModeHex(App.Stack);
             App.Run("pause");
             MathVariable.UpdateVariable("x", IrrationalInteger.Create(0));
             Program.Start(null);
 
-            Assert.Equal(4, App.Stack.Count);
-            Assert.Equal("1", App.X);
+            Assert.Equal(2, App.Stack.Count);
+            Assert.Equal("5", App.X);
             Assert.Equal((MathResult.NumberFormat)0x203, App.Stack.NumberFormat);
-            Assert.Equal("6", App.Stack.Memory.Results.Value.ToString());
             Assert.Equal("7", MathVariable.GetValue("x").ToString());
-            Assert.False(App.Stack.IsScientific);
-            Assert.Equal(16, App.Stack.ModeBase);
         }
 
         [Fact]

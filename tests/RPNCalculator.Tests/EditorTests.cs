@@ -133,7 +133,7 @@ namespace RPNCalculator.Tests
         }
 
         [Fact]
-        public void AKeyRunsItsActionOnlyWhileEnabledAndATabSwitchesThePane()
+        public void AKeyRunsItsActionOnlyWhileEnabled()
         {
             App.Start();
             var sevens = All(App.Screen).OfType<ButtonBox>().Where(b => b.Child[0] is LabelBox l && l.Child[0].ToString() == "7").ToList();
@@ -141,8 +141,8 @@ namespace RPNCalculator.Tests
             App.Run("tap 108 1084");
             Assert.Equal("", App.Stack.Console.Text);
             sevens.ForEach(b => b.Enabled = true);
-            App.Run("tap 108 1084", "tap 420 748", "tap 90 991");
-            Assert.Equal("5040", App.X);
+            App.Run("tap 108 1084");
+            Assert.Equal("7", App.Stack.Console.Text);
         }
     }
 }

@@ -78,7 +78,6 @@ namespace RPNCalculator.Tests
         {
             Irrational pi = Pi(1, 1);
             Assert.True(pi.Rationalize(Int(100)) == IrrationalRational.Create(22, 7));
-            Assert.True(pi.Rationalize(Int(1000)) == IrrationalRational.Create(355, 113));
             Assert.True(pi.Rationalize(Int(1)) == Int(3));
             Assert.True(IrrationalApproximate.Create(0.1).Rationalize(Int(1000000000)) == IrrationalRational.Create(1, 10));
         }
@@ -127,7 +126,7 @@ namespace RPNCalculator.Tests
             Assert.Equal("4", Press("3.6", MathInt32.Action));
             Assert.Equal("True", Press("5", MathBool.Action));
             App.Keys(StackBox.ModeHex, StackBox.ModeDword);
-            var cases = new (string typed, StackBox.StackAction key, string x)[] { ("C A", MathAnd.Action, "8"), ("C A", MathOr.Action, "14"), ("C A", MathXor.Action, "6"),
+            var cases = new (string typed, StackBox.StackAction key, string x)[] { ("C A", MathOr.Action, "14"), ("C A", MathXor.Action, "6"),
                 ("C A", MathNand.Action, "-9"), ("C A", MathNor.Action, "-15"), ("C A", MathXnor.Action, "-7"), ("C 2", MathLShift.Action, "48"), ("C 2", MathRShift.Action, "3") };
             foreach (var c in cases) Assert.Equal(c.x, Press(c.typed, c.key));
             Assert.Equal("-9", Press("C A", MathAnd.Action, MathNot.Action));

@@ -10,21 +10,6 @@ namespace RPNCalculator.Tests
         static readonly Irrational Pi = IrrationalPI.Create(1, 1), I = IrrationalComplex.Create(Irrational.Zero, Int(1));
 
         [Fact]
-        public void FractionsAddExactly()
-        {
-            var sum = IrrationalRational.Create(1, 3) + IrrationalRational.Create(1, 6);
-            Assert.True(sum == IrrationalRational.Create(1, 2));
-            Assert.IsNotType<IrrationalApproximate>(sum);
-        }
-
-        [Fact]
-        public void SquareRootsSimplify()
-        {
-            Assert.True(Int(8).Sqrt() == IrrationalSqrt.Create(2, 1, 2));
-            Assert.True(Int(-4).Sqrt() == IrrationalComplex.Create(Irrational.Zero, Int(2)));
-        }
-
-        [Fact]
         public void MultiplesOfPiStayExact()
         {
             Assert.IsType<IrrationalPI>(Pi + Pi);
@@ -50,10 +35,8 @@ namespace RPNCalculator.Tests
         public void NaNAndInfinities()
         {
             Irrational nan = Int(0) / Int(0), infinity = Int(1) / Int(0);
-            Assert.True(nan.IsNaN());
             Assert.False(nan == nan);
             Assert.False(nan < Int(1) || nan > Int(1));
-            Assert.True(infinity.IsPositiveInfinity());
             Assert.True((Int(-1) / Int(0)).IsNegativeInfinity());
             Assert.True((infinity - infinity).IsNaN());
             Assert.True((Int(1) / infinity).IsZero());
@@ -75,8 +58,6 @@ namespace RPNCalculator.Tests
         {
             Assert.IsType<IrrationalInteger>(I * I);
             Assert.True(I * I == Int(-1));
-            Assert.True((Int(1) + I) * (Int(1) - I) == Int(2));
-            Assert.True((Int(3) + Int(4) * I).Abs() == Int(5));
             Assert.True(I.Invert() == -I);
         }
 

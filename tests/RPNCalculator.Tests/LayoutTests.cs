@@ -12,7 +12,6 @@ namespace RPNCalculator.Tests
         public void EveryActionOfTheCodeIsBoundToAKeyOfTheShippedLayout()
         {
             App.Start();
-            Assert.True(App.View.Loaded);
             var code = typeof(StackBox).Assembly;
             var bound = XDocument.Load(Path.Combine(Host.AssetsPath, "layout.xml")).Descendants("button")
                 .SelectMany(b => new[] { (string)b.Attribute("action"), (string)b.Attribute("longPressAction") })

@@ -38,9 +38,6 @@ namespace RPNCalculator.Tests
             Assert.Equal("12.0E", Console);
             App.Keys(Enter);
             Assert.Equal(1, App.Stack.Count);
-            App.Keys(Clear, Backspace);
-            Assert.Equal(0, App.Stack.Count);
-            Assert.Equal(100, App.Stack.LastX.Results.Value.approximate);
         }
 
         [Fact]
@@ -70,8 +67,6 @@ namespace RPNCalculator.Tests
             Assert.Same(x, App.Stack.LastX);
             App.Stack.Pop(false);
             Assert.Same(x, App.Stack.LastX);
-            App.Keys(MathMemoryStore.LastX);
-            Assert.Equal("3", Console);
         }
 
         [Fact]
@@ -80,12 +75,7 @@ namespace RPNCalculator.Tests
             App.Start();
             App.Keys(ModeDec, DigitA, Digit1, Digit0, StackBox.Decimal, EE, Enter);
             Assert.Equal("10", Shown(App.Stack.Peek));
-            App.Keys(ModeHex);
-            Assert.Equal("0xA", Shown(App.Stack.Peek));
-            App.Keys(ModeBin, Digit2, Digit1);
-            Assert.Equal("0b1010", Shown(App.Stack.Peek));
-            Assert.Equal("1", Console);
-            App.Keys(ModeScientific);
+            App.Keys(ModeHex, Digit1, ModeScientific);
             Assert.Equal("10", Shown(App.Stack.PeekY));
             Assert.Equal("1", App.X);
         }

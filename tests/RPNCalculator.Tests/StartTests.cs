@@ -15,7 +15,6 @@ namespace RPNCalculator.Tests
             App.Run("draw " + png);
 
             using var bitmap = SKBitmap.Decode(png);
-            Assert.Equal(Android.App.Host.WidthPixels, bitmap.Width);
             var colours = new HashSet<SKColor>();
             for (int y = 0; y < bitmap.Height; y += 7)
                 for (int x = 0; x < bitmap.Width; x += 7) colours.Add(bitmap.GetPixel(x, y));

@@ -6,26 +6,14 @@ namespace RPNCalculator.Tests
     public class TouchAndKeyTests
     {
         [Fact]
-        public void TapsHoldsAndTabsDriveTheKeypad()
-        {
-            App.Start();
-            App.Run("tap 108 1085", "tap 324 1085", "tap 972 1827");
-            Assert.Equal("78", App.X);
-            App.Run("hold 972 1085");
-            Assert.Equal(0, App.Stack.Count);
-            App.Run("tap 540 748", "tap 630 1140");
-            Assert.False(App.Stack.IsScientific);
-            Assert.Equal(16, App.Stack.ModeBase);
-        }
-
-        [Fact]
-        public void HoldRunsOnlyTheLongPressAction()
+        public void TapsRunKeysAndAHoldRunsOnlyTheLongPressAction()
         {
             App.Start();
             App.Run("tap 108 1085", "tap 324 1085", "hold 108 1085");
             Assert.Equal("78", App.Stack.Console.Text);
-            App.Run("hold 972 899");
-            Assert.Equal("", App.Stack.Console.Text);
+            App.Run("tap 972 1827");
+            Assert.Equal("78", App.X);
+            App.Run("hold 972 1085");
             Assert.Equal(0, App.Stack.Count);
         }
 

@@ -11,7 +11,6 @@ namespace RPNCalculator
         private StackBox _stack;
         private MacroBox _macro;
         private bool _enabled = true;
-        private bool _pressed;
         private bool _longPressed;
         private long _downTime;
 
@@ -102,7 +101,6 @@ namespace RPNCalculator
 
         private void SetPressed(bool pressed)
         {
-            _pressed = pressed;
             _face.BackBrush = pressed ? _draw.HighlightBrush : _draw.BackBrush;
             Invalidate();
         }
@@ -120,13 +118,10 @@ namespace RPNCalculator
 
         public override void MouseUp()
         {
-            if (_pressed)
-            {
-                SetPressed(false);
-                _longPressed = Environment.TickCount64 - _downTime >= Android.Views.ViewConfiguration.LongPressTimeout;
-                if (_longPressed && (_enabled || EnableLongPressWhileDisabled))
-                    Run(LongPress, LongPress_Stack, LongPress_Macro);
-            }
+            SetPressed(false);
+            _longPressed = Environment.TickCount64 - _downTime >= Android.Views.ViewConfiguration.LongPressTimeout;
+            if (_longPressed && (_enabled || EnableLongPressWhileDisabled))
+                Run(LongPress, LongPress_Stack, LongPress_Macro);
             base.MouseUp();
         }
 

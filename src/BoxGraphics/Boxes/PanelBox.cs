@@ -10,7 +10,7 @@ namespace RPNCalculator
         public delegate void PanelAction(string pane);
 
         private string[] _names;
-        private int _active = 0;
+        private int _active;
 
         public PanelBox(Box[] boxes, string[] names)
         {
@@ -91,7 +91,7 @@ namespace RPNCalculator
         public void Read(XmlNode node)
         {
             string pane = node.Attributes["active"]?.Value;
-            if (pane != null && HasPane(pane))
+            if (HasPane(pane))
                 Activate(pane);
         }
 
