@@ -288,9 +288,9 @@ namespace RPNCalculator
 
                 string formatString = "0.";
                 if (format.HasFlag(NumberFormat.Fixed))
-                    formatString += "".PadRight((int)format & (int)NumberFormat.Default, '0');
+                    formatString += "".PadRight((int)format & (int)NumberFormat.PrecisionMask, '0');
                 else
-                    formatString += "".PadRight((int)format & (int)NumberFormat.Default, '#');
+                    formatString += "".PadRight((int)format & (int)NumberFormat.PrecisionMask, '#');
                 if (separator)
                     formatString = "#," + formatString;
 

@@ -533,7 +533,7 @@ namespace RPNCalculator
         {
             Regression(x => x, out _statLinRegA, out _statLinRegB);
             _statLinRegR2 = R2(x => _statLinRegA + _statLinRegB * x);
-            _statLinRegR = Math.Sqrt(Math.Abs(_statLinRegR2));
+            _statLinRegR = Math.Sign(_statLinRegB) * Math.Sqrt(Math.Abs(_statLinRegR2));
 
             UpdateRegVariables(s);
             _statRegMode = 0;
@@ -641,7 +641,7 @@ namespace RPNCalculator
         {
             Regression(x => Math.Log(x), out _statLinRegA, out _statLinRegB);
             _statLinRegR2 = R2(x => _statLinRegA + _statLinRegB * Math.Log(x));
-            _statLinRegR = Math.Sqrt(Math.Abs(_statLinRegR2));
+            _statLinRegR = Math.Sign(_statLinRegB) * Math.Sqrt(Math.Abs(_statLinRegR2));
 
             UpdateRegVariables(s);
             _statRegMode = 1;
@@ -752,7 +752,7 @@ namespace RPNCalculator
             Regression(x => Math.Log(x), y => Math.Log(y), out var tmpA, out _statLinRegB);
             _statLinRegA = Math.Exp(tmpA);
             _statLinRegR2 = R2(x => tmpA + _statLinRegB * Math.Log(x), y => Math.Log(y));
-            _statLinRegR = Math.Sqrt(Math.Abs(_statLinRegR2));
+            _statLinRegR = Math.Sign(_statLinRegB) * Math.Sqrt(Math.Abs(_statLinRegR2));
 
             UpdateRegVariables(s);
             _statRegMode = 2;
@@ -857,7 +857,7 @@ namespace RPNCalculator
             _statLinRegA = Math.Exp(tmpA);
             _statLinRegB = Math.Exp(tmpB);
             _statLinRegR2 = R2(x => tmpA + tmpB * x, y => Math.Log(y));
-            _statLinRegR = Math.Sqrt(Math.Abs(_statLinRegR2));
+            _statLinRegR = Math.Sign(tmpB) * Math.Sqrt(Math.Abs(_statLinRegR2));
 
             UpdateRegVariables(s);
             _statRegMode = 3;

@@ -130,6 +130,9 @@ namespace RPNCalculator.Tests
             App.Stack.NumberFormat = MathResult.NumberFormat.Engineering | (MathResult.NumberFormat)3;
             Assert.IsType<MathEngAtom>(((MathResult)root.Results).TopChild.Child[1]);
             Assert.Equal("fix approx 3 eng approx 3 ", raised);
+            App.Keys(StackBox.Digit1, StackBox.Decimal, StackBox.Digit0, StackBox.Enter, StackBox.Digit7, MathDivide.Action);
+            App.Stack.NumberFormat = MathResult.NumberFormat.Perfect | (MathResult.NumberFormat)4;
+            Assert.Equal("0.1429", Shown(App.Stack.Peek));
         }
 
         [Fact]

@@ -131,6 +131,10 @@ namespace RPNCalculator.Tests
             foreach (var c in cases) Assert.Equal(c.x, Press(c.typed, c.key));
             Assert.Equal("-9", Press("C A", MathAnd.Action, MathNot.Action));
             Assert.IsType<MathNand>(App.Stack.Peek.Equation);
+            App.Keys(StackBox.ModeByte);
+            Assert.Equal("2", Press("81 1", MathLShift.Action));
+            Press("80 1", MathRShift.Action);
+            Assert.Equal("0xC0", Shown);
         }
     }
 }

@@ -43,6 +43,13 @@ namespace RPNCalculator.Tests
             Assert.Equal(48.4 / 48.75, Stat(MathStatistics.StatLinRegRSquared), 12);
             Assert.Equal(7.25, Stat(s => { s.Console.Text = "3"; MathStatistics.StatRegressionWhere(s); }), 12);
             Assert.Equal(6.35 / 2.2, Stat(s => { s.Console.Text = "7"; MathStatistics.StatRegressionWhereInverse(s); }), 12);
+            App.Keys(MathStatistics.ClearStatistics);
+            foreach (var (x, y) in new[] { (1, 3), (2, 2), (3, 1) })
+                App.Keys(N(y.ToString()), StackBox.Enter, N(x.ToString()), MathStatistics.AppendXY);
+            App.Keys(MathStatistics.CalcLinearRegression);
+            Assert.Equal(-1, Stat(MathStatistics.StatLinRegR), 12);
+            App.Keys(MathStatistics.CalcExponentialRegression);
+            Assert.True(Stat(MathStatistics.StatLinRegR) < 0);
         }
 
         [Fact]

@@ -147,6 +147,7 @@ namespace RPNCalculator.Tests
         {
             App.Start();
             Press("calc 2 Enter c ÷c");
+            Assert.Equal("÷", App.Stack.Peek.Equation.Child[1].ToString());
             App.Keys(MathNegation.Action);
             Assert.Equal("-1/149896229", App.X);
             Press("5 ›x x c ÷c 7 ›x");

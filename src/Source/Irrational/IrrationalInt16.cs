@@ -24,7 +24,7 @@ namespace IrrationalNumber {
 			return allowBased && _value == 0;
 		}
 		public override Irrational LShift(Irrational value) {
-			if (value is IIrrationalInt64) return IrrationalInt32.Create(_value << (Int32) ((IIrrationalInt64) value).Int64);
+			if (value is IIrrationalInt64) return IrrationalInt16.Create((Int16) (_value << (Int32) ((IIrrationalInt64) value).Int64));
 			return base.LShift(value);
 		}
 		public override Irrational Multiply(Irrational value) {
@@ -55,7 +55,7 @@ namespace IrrationalNumber {
 			return IrrationalInt16.Create(Convert.ToInt16(value, 10));
 		}
 		public override Irrational RShift(Irrational value) {
-			if (value is IIrrationalInt64) return IrrationalInt32.Create(_value >> (Int32) ((IIrrationalInt64) value).Int64);
+			if (value is IIrrationalInt64) return IrrationalInt16.Create((Int16) (_value >> (Int32) ((IIrrationalInt64) value).Int64));
 			return base.RShift(value);
 		}
 		public override Irrational Subtract(Irrational value) {

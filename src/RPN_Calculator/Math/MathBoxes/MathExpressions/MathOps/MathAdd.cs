@@ -297,7 +297,7 @@ namespace RPNCalculator
         }
 
         public MathMultiplyConstant(MathValue lhs, MathValue rhs, bool multiply, DrawProps draw)
-            : base(lhs, new MathStringAtom("·", draw), rhs, multiply ? lhs.Value * rhs.Value : lhs.Value / rhs.Value, draw)
+            : base(lhs, new MathStringAtom(multiply ? "·" : "÷", draw), rhs, multiply ? lhs.Value * rhs.Value : lhs.Value / rhs.Value, draw)
         {
             _multiply = multiply;
         }
