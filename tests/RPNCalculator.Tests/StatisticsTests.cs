@@ -12,10 +12,16 @@ namespace RPNCalculator.Tests
         static void StartWithPairs()
         {
             App.Start();
-            App.Keys(MathStatistics.ClearStatistics);
-            foreach (var (x, y) in new[] { (1, 3), (2, 5), (4, 9), (5, 12) })
-                App.Keys(N(y.ToString()), StackBox.Enter, N(x.ToString()), MathStatistics.AppendXY);
+            AppendPairs((1, 3), (2, 5), (4, 9), (5, 12));
             App.Keys(StackBox.ClearStack);
+        }
+
+        /// <summary>Clears the statistics and enters the pairs with Σ+ (y, ENTER, x, Σ+).</summary>
+        static void AppendPairs(params (int x, int y)[] pairs)
+        {
+            App.Keys(MathStatistics.ClearStatistics);
+            foreach (var (x, y) in pairs)
+                App.Keys(N(y.ToString()), StackBox.Enter, N(x.ToString()), MathStatistics.AppendXY);
         }
 
         static double Stat(StackBox.StackAction action)
@@ -43,9 +49,7 @@ namespace RPNCalculator.Tests
             Assert.Equal(48.4 / 48.75, Stat(MathStatistics.StatLinRegRSquared), 12);
             Assert.Equal(7.25, Stat(s => { s.Console.Text = "3"; MathStatistics.StatRegressionWhere(s); }), 12);
             Assert.Equal(6.35 / 2.2, Stat(s => { s.Console.Text = "7"; MathStatistics.StatRegressionWhereInverse(s); }), 12);
-            App.Keys(MathStatistics.ClearStatistics);
-            foreach (var (x, y) in new[] { (1, 3), (2, 2), (3, 1) })
-                App.Keys(N(y.ToString()), StackBox.Enter, N(x.ToString()), MathStatistics.AppendXY);
+            AppendPairs((1, 3), (2, 2), (3, 1));
             App.Keys(MathStatistics.CalcLinearRegression);
             Assert.Equal(-1, Stat(MathStatistics.StatLinRegR), 12);
             App.Keys(MathStatistics.CalcExponentialRegression);
