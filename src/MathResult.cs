@@ -23,7 +23,7 @@ namespace RPNCalculator
         public override MathValue Clone(DrawProps draw)
         {
             if (_stack != null)
-                return new MathResult((IIrrationalInt64)_topDec.Value, _stack, _draw);
+                return new MathResult((IIrrationalInt64)_topDec.Value, _stack, draw);
             return new MathResult(_top.Value, draw);
         }
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)

@@ -134,6 +134,12 @@ namespace RPNCalculator
                 ClearVar(s, "x̅", null, "w", null); // clear the variablex baravg w
                 ClearVar(s, "σx", null, "w", null); // clear the variablestDev w
                 ClearVar(s, "sx", null, "w", null); // clear the variablesample w
+                ClearVar(s, "x̃", null, null, null); // clear the variablex wave x
+                ClearVar(s, "ỹ", null, null, null); // clear the variablex wave y
+                ClearVar(s, "x", null, "min", null); // clear the variableExtremes of x.min
+                ClearVar(s, "x", null, "max", null); // clear the variableExtremes of x.max
+                ClearVar(s, "y", null, "min", null); // clear the variableExtremes of y.min
+                ClearVar(s, "y", null, "max", null); // clear the variableExtremes of y.max
                 ClearVar(s, "a", null, null, null); // clear the variablea
                 ClearVar(s, "b", null, null, null); // clear the variableb
                 ClearVar(s, "r", null, null, null); // clear the variabler
@@ -177,6 +183,12 @@ namespace RPNCalculator
                     ClearVar(s, "x̅", null, "w", null); // clear the variablex baravg w
                     ClearVar(s, "σx", null, "w", null); // clear the variablestDev w
                     ClearVar(s, "sx", null, "w", null); // clear the variablesample w
+                    ClearVar(s, "x̃", null, null, null); // clear the variablex wave x
+                    ClearVar(s, "ỹ", null, null, null); // clear the variablex wave y
+                    ClearVar(s, "x", null, "min", null); // clear the variableExtremes of x.min
+                    ClearVar(s, "x", null, "max", null); // clear the variableExtremes of x.max
+                    ClearVar(s, "y", null, "min", null); // clear the variableExtremes of y.min
+                    ClearVar(s, "y", null, "max", null); // clear the variableExtremes of y.max
                     ClearVar(s, "a", null, null, null); // clear the variablea
                     ClearVar(s, "b", null, null, null); // clear the variableb
                     ClearVar(s, "r", null, null, null); // clear the variabler
@@ -389,6 +401,7 @@ namespace RPNCalculator
             _statLinRegA = 0;
             _statLinRegB = 0;
             _statLinRegR2 = 0;
+            _statLinRegR = 0;
 
             s.RaiseStatsUnavailable();
 
@@ -533,7 +546,7 @@ namespace RPNCalculator
         {
             Regression(x => x, out _statLinRegA, out _statLinRegB);
             _statLinRegR2 = R2(x => _statLinRegA + _statLinRegB * x);
-            _statLinRegR = Math.Sign(_statLinRegB) * Math.Sqrt(Math.Abs(_statLinRegR2));
+            _statLinRegR = (_statLinRegB < 0 ? -1 : 1) * Math.Sqrt(Math.Abs(_statLinRegR2));
 
             UpdateRegVariables(s);
             _statRegMode = 0;
@@ -641,7 +654,7 @@ namespace RPNCalculator
         {
             Regression(x => Math.Log(x), out _statLinRegA, out _statLinRegB);
             _statLinRegR2 = R2(x => _statLinRegA + _statLinRegB * Math.Log(x));
-            _statLinRegR = Math.Sign(_statLinRegB) * Math.Sqrt(Math.Abs(_statLinRegR2));
+            _statLinRegR = (_statLinRegB < 0 ? -1 : 1) * Math.Sqrt(Math.Abs(_statLinRegR2));
 
             UpdateRegVariables(s);
             _statRegMode = 1;
@@ -752,7 +765,7 @@ namespace RPNCalculator
             Regression(x => Math.Log(x), y => Math.Log(y), out var tmpA, out _statLinRegB);
             _statLinRegA = Math.Exp(tmpA);
             _statLinRegR2 = R2(x => tmpA + _statLinRegB * Math.Log(x), y => Math.Log(y));
-            _statLinRegR = Math.Sign(_statLinRegB) * Math.Sqrt(Math.Abs(_statLinRegR2));
+            _statLinRegR = (_statLinRegB < 0 ? -1 : 1) * Math.Sqrt(Math.Abs(_statLinRegR2));
 
             UpdateRegVariables(s);
             _statRegMode = 2;
@@ -857,7 +870,7 @@ namespace RPNCalculator
             _statLinRegA = Math.Exp(tmpA);
             _statLinRegB = Math.Exp(tmpB);
             _statLinRegR2 = R2(x => tmpA + tmpB * x, y => Math.Log(y));
-            _statLinRegR = Math.Sign(tmpB) * Math.Sqrt(Math.Abs(_statLinRegR2));
+            _statLinRegR = (tmpB < 0 ? -1 : 1) * Math.Sqrt(Math.Abs(_statLinRegR2));
 
             UpdateRegVariables(s);
             _statRegMode = 3;

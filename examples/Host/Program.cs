@@ -144,7 +144,11 @@ namespace RPNCalculatorHost
                 {
                     var code = Enum.Parse<Keycode>(w[1], true);
                     var meta = w.Length < 3 ? MetaKeyStates.None : w[2] == "shift" ? MetaKeyStates.ShiftOn : w[2] == "ctrl" ? MetaKeyStates.CtrlOn : throw new ArgumentException();
-                    return () => activity.OnKeyUp(code, new KeyEvent(Now, Now, KeyEventActions.Up, code, 0, meta));
+                    return () =>
+                    {
+                        if (code == Keycode.Back && OpenDialog != null) OpenDialog.PressBack();   // the open dialog takes the back key
+                        else activity.OnKeyUp(code, new KeyEvent(Now, Now, KeyEventActions.Up, code, 0, meta));
+                    };
                 }
                 case "dialog":
                     return () =>

@@ -11,6 +11,7 @@ namespace RPNCalculator
 		{
 			Paint = new Paint();
 			Paint.StrokeWidth = width;
+			Width = width;
 			Paint.SetStyle(Paint.Style.Stroke);
 			Paint.SetARGB(color.A, color.R, color.G, color.B);
 			Paint.Flags |= PaintFlags.AntiAlias;
@@ -20,6 +21,7 @@ namespace RPNCalculator
 		{
 			Paint = new Paint();
 			Paint.StrokeWidth = width;
+			Width = width;
 			Paint.SetStyle(Paint.Style.Stroke);
 			Paint.SetARGB(color.A, color.R, color.G, color.B);
 			Paint.Flags |= PaintFlags.AntiAlias;
@@ -29,9 +31,11 @@ namespace RPNCalculator
 		{
 			Paint = new Paint();
 			Paint.StrokeWidth = width;
+			Width = width;
 			Paint.SetStyle(Paint.Style.Stroke);
 			Paint.SetARGB(color.A, color.R, color.G, color.B);
 			Paint.Flags |= PaintFlags.AntiAlias;
+			DashStyle = dashStyle;
 
 			if (dashStyle == "dash") {
 				Paint.SetPathEffect(new DashPathEffect(new float[] { 4 * BoxGraphics.Density, 4 * BoxGraphics.Density}, 0.0f));

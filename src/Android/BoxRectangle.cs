@@ -40,16 +40,16 @@ namespace RPNCalculator
 
 		public bool Contains(BoxRectangleF rect)
 		{
-			if (RectF.Top > rect.RectF.Bottom) {
+			if (RectF.Top > rect.RectF.Top) {
 				return false;
 			}
-			if (RectF.Bottom < rect.RectF.Top) {
+			if (RectF.Bottom < rect.RectF.Bottom) {
 				return false;
 			}
-			if (RectF.Left > rect.RectF.Right) {
+			if (RectF.Left > rect.RectF.Left) {
 				return false;
 			}
-			if (RectF.Right < rect.RectF.Left) {
+			if (RectF.Right < rect.RectF.Right) {
 				return false;
 			}
 
@@ -58,7 +58,7 @@ namespace RPNCalculator
 
 		public bool IntersectsWith(BoxRectangleF rect)
 		{
-			return Contains(rect);
+			return RectF.Top <= rect.RectF.Bottom && RectF.Bottom >= rect.RectF.Top && RectF.Left <= rect.RectF.Right && RectF.Right >= rect.RectF.Left;
 		}
 	}
 }

@@ -133,7 +133,7 @@ namespace RPNCalculator
             if (lhs is MathParen && !(oldValues[0] is MathVariable))
                 if (lhs.Child[0] as MathValue != null && ((MathValue)lhs.Child[0]).Priority > (int)Priorities.Pow)
                     lhs = (MathValue)lhs.Child[0];
-            if (lhs.Priority < (int)Priorities.Pow)
+            if (lhs.Priority <= (int)Priorities.Pow)
                 lhs = new MathParen(lhs, draw);
             return new MathPowInvert(lhs, draw);
         }

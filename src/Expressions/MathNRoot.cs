@@ -224,7 +224,7 @@ namespace RPNCalculator
         {
             get
             {
-                return base.RHS;
+                return base.LHS;
             }
         }
 

@@ -42,7 +42,7 @@ namespace RPNCalculator
 		}
 		public override bool MacroMouseClick(PointF pt)
 		{
-			if (RHS.Bounds.Contains(pt) && RHS.MacroMouseClick(LHS.Transform.InvertTransformPoint(pt)))
+			if (RHS.Bounds.Contains(pt) && RHS.MacroMouseClick(RHS.Transform.InvertTransformPoint(pt)))
 				return true;
 
 			return false;

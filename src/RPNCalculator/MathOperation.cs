@@ -101,7 +101,7 @@ namespace RPNCalculator {
 		public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId) {
 			return delegate(Irrational[] input) {
 				return LHS.MultiVarFunction(variableId)(input) < Irrational.One
-					? Irrational.NaN
+					? (LHS.MultiVarFunction(variableId)(input).IsZero() ? Irrational.One : Irrational.NaN)
 					: (LHS.MultiVarFunction(variableId)(input).Factorial() / Irrational.E).Round();
 			};
 		}
@@ -115,7 +115,7 @@ namespace RPNCalculator {
 			var result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 			s.Push(new StackItem(equation, result));
 		};
-		public MathSubFactorial(MathValue lhs, DrawProps draw) : base(new MathStringAtom("!", draw), lhs, lhs.Value < Irrational.One ? Irrational.NaN : ( lhs.Value.Factorial() / Irrational.E ).Round() , draw) {}
+		public MathSubFactorial(MathValue lhs, DrawProps draw) : base(new MathStringAtom("!", draw), lhs, lhs.Value < Irrational.One ? (lhs.Value.IsZero() ? Irrational.One : Irrational.NaN) : ( lhs.Value.Factorial() / Irrational.E ).Round() , draw) {}
 		public override MathValue LHS {get{return RHS;}}
 	}
 }

@@ -263,6 +263,7 @@ namespace RPNCalculator {
                 MathBoxArray array = s.Peek.Equation.Clone().Explode();
                 if (array.Count < 2) {
                     StackBox.Beep();
+                    s.Push(s.LastX);
                     return;
                 }
                 MathValue function = array[0] as MathValue;

@@ -222,7 +222,7 @@ namespace RPNCalculatorAndroid
             if (uint.TryParse(numberFormat, out uint _NumberFormat)) outputBox.NumberFormat = (MathResult.NumberFormat)_NumberFormat;
 
             float ScrollOffset;
-            if (float.TryParse(scroll, NumberStyles.Integer, CultureInfo.InvariantCulture, out ScrollOffset)) outputBox.ScrollOffset = ScrollOffset;
+            if (float.TryParse(scroll, NumberStyles.Float, CultureInfo.InvariantCulture, out ScrollOffset)) outputBox.ScrollOffset = ScrollOffset;
 
             outputBox.Console.Text = console ?? "";
 
@@ -780,7 +780,7 @@ namespace RPNCalculatorAndroid
                 msgBox.SetNegativeButton(negativeButton, (sender, args) => { ResetUI(); tcs.SetResult(negativeButton); });
             (Context as Android.App.Activity)?.RunOnUiThread(() =>
             {
-                msgBox.Show();
+                msgBox.Show().CancelEvent += (sender, args) => { ResetUI(); tcs.SetResult(negativeButton); };
             });
 
             return tcs.Task;
@@ -788,7 +788,7 @@ namespace RPNCalculatorAndroid
 
         public static RPNCalculator.StackBox.StackAction Share = (RPNCalculator.StackBox s) =>
         {
-            var fileName = Box.ParentControl.Context.CacheDir.Path + DateTime.Now.ToString("/yyyyMMddHHmm.acronrpn");
+            var fileName = Box.ParentControl.Context.CacheDir.Path + DateTime.Now.ToString("/yyyyMMddHHmm.acronrpn", CultureInfo.InvariantCulture);
 
             System.IO.Stream MemoryStream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
 
@@ -855,7 +855,7 @@ namespace RPNCalculatorAndroid
             {
                 try
                 {
-                    System.IO.Stream stream = (Context as Android.App.Activity)?.ContentResolver.OpenInputStream(filename);
+                    using System.IO.Stream stream = (Context as Android.App.Activity)?.ContentResolver.OpenInputStream(filename);
                     fromFile = new XmlDocument();
                     fromFile.Load(stream);
 
@@ -899,12 +899,12 @@ namespace RPNCalculatorAndroid
 
                 if (Math.Sqrt(Math.Pow(metrics.WidthPixels / (double)metrics.Xdpi, 2) + Math.Pow(metrics.HeightPixels / (double)metrics.Ydpi, 2)) > 6.5)
                 {
-                    var InStream = (Context as Activity)?.Assets.Open("tablet.xml");
+                    using var InStream = (Context as Activity)?.Assets.Open("tablet.xml");
                     layoutFromRegistry.Load(InStream);
                 }
                 else
                 {
-                    var InStream = (Context as Activity)?.Assets.Open("layout.xml");
+                    using var InStream = (Context as Activity)?.Assets.Open("layout.xml");
                     layoutFromRegistry.Load(InStream);
                 }
 

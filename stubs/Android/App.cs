@@ -109,15 +109,17 @@ namespace Android.App
     public class AlertDialog
     {
         readonly List<(string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new List<(string, EventHandler<DialogClickEventArgs>)>();
+        bool cancelable = true;
 
         protected AlertDialog(Context context) { Window = new Window(context); }
 
         public Window Window { get; }
         public bool IsShowing { get; private set; }
         public void SetMessage(string message) => Message = message;
-        public void SetCancelable(bool flag) { }
+        public void SetCancelable(bool flag) => cancelable = flag;
         public void Show() { IsShowing = true; Host.Show(this); }
         public void Dismiss() => IsShowing = false;
+        public event EventHandler CancelEvent;
 
         // Stand-in only: what the host shows and presses.
         public string Title { get; private set; }
@@ -134,13 +136,21 @@ namespace Android.App
             return true;
         }
 
+        /// <summary>Stand-in only: what the back key does to a dialog; a cancelable one runs its cancel handlers, then dismisses.</summary>
+        public void PressBack()
+        {
+            if (!cancelable) return;
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+            Dismiss();
+        }
+
         public class Builder
         {
             readonly AlertDialog dialog;
             public Builder(Context context) { dialog = new AlertDialog(context); }
             public Builder SetTitle(string title) { dialog.Title = title; return this; }
             public Builder SetMessage(string message) { dialog.Message = message; return this; }
-            public Builder SetCancelable(bool cancelable) => this;
+            public Builder SetCancelable(bool cancelable) { dialog.cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, handler);
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(text, handler);

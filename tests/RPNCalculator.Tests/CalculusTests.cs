@@ -51,6 +51,9 @@ namespace RPNCalculator.Tests
             Assert.Equal(1, App.Stack.Peek.Results.Value.approximate, 9);
             App.Keys(StackBox.ClearStack, X, MathSquare.Action, X, N("1"), E, N("2.5"), MathSummation.Action);
             Assert.Equal(4, App.Stack.Count);                        // Σ needs integer bounds
+            App.Keys(StackBox.ClearStack, X, Y, MathMultiply.Action, X, N("0"), E, N("1"), MathIntegral.Action, N("5"), MathVariableStore.ActionMaker("y"), StackBox.Backspace);
+            App.Keys(N("3"), MathWhere.Action);                      // a where around an ∫ takes no new value: the 3 stays
+            Assert.Equal(new[] { "MathWhere", "MathAtom" }, App.Stack.Child.OfType<StackItem>().Select(i => i.Equation.GetType().Name));
         }
 
         [Fact]
@@ -61,7 +64,8 @@ namespace RPNCalculator.Tests
             Assert.Equal(new[] { 42, 2.5 }, App.Stack.Child.OfType<StackItem>().Select(i => ((MathAtom)i.Equation).Value.approximate));
             Assert.IsType<IrrationalNumber.IrrationalInteger>(App.Stack.PeekY.Equation.Value);
             App.Keys(StackBox.ClearStack, X, MathLn.Action, X, N("1"), MathWhere.Action, X, MathLn.Action, X, N("2"), MathDerivative.Action);
-            Assert.Equal(new[] { 0, 0.5 }, Values, (a, b) => System.Math.Abs(a - b) < 1e-6);
+            App.Keys(X, MathCubeRoot.Action, X, N("8"), MathWhere.Action);
+            Assert.Equal(new[] { 0, 0.5, 2 }, Values, (a, b) => System.Math.Abs(a - b) < 1e-6);
         }
 
         [Fact]

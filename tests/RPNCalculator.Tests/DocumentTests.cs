@@ -12,16 +12,18 @@ namespace RPNCalculator.Tests
         public void PauseSavesAndANewStartRestoresStackFormatAndVariables()
         {
             App.Start();
-            App.Keys(StackBox.Digit7, MathVariableStore.ActionMaker("x"), StackBox.Digit5, StackBox.Enter);
+            App.Keys(StackBox.Digit7, MathVariableStore.ActionMaker("x"), StackBox.Digit1, StackBox.Enter, StackBox.Digit3, MathDivide.Action, MathVariableStore.ActionMaker("y"), StackBox.Digit5, StackBox.Enter);
             App.Stack.NumberFormat = MathResult.NumberFormat.Scientific | (MathResult.NumberFormat)3;
             App.Run("pause");
             MathVariable.UpdateVariable("x", IrrationalInteger.Create(0));
+            MathVariable.UpdateVariable("y", IrrationalInteger.Create(0));
             Program.Start(null);
 
-            Assert.Equal(2, App.Stack.Count);
+            Assert.Equal(3, App.Stack.Count);
             Assert.Equal("5", App.X);
             Assert.Equal((MathResult.NumberFormat)0x203, App.Stack.NumberFormat);
             Assert.Equal("7", MathVariable.GetValue("x").ToString());
+            Assert.Equal("1/3", MathVariable.GetValue("y").ToString());
         }
 
         [Fact]
@@ -30,7 +32,10 @@ namespace RPNCalculator.Tests
             Intent chooser = null;
             Host.ActivityStarted += (intent, request) => chooser = intent;
             App.Start();
-            App.Keys(StackBox.Digit4, StackBox.Enter, StackBox.Share);
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // dates as 11.12.2026
+            try { App.Keys(StackBox.Digit4, StackBox.Enter, StackBox.Share); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
             var doc = Directory.GetFiles(Path.Combine(Host.DataPath, "cache"), "*.acronrpn").Single();
             var send = (Intent)chooser.Extras.Get(Intent.ExtraIntent);
             Assert.Equal(Intent.ActionSend, send.Action);
@@ -58,7 +63,10 @@ namespace RPNCalculator.Tests
             File.WriteAllText(doc, File.ReadAllText(Path.Combine(Host.AssetsPath, "layout.xml")).Replace("StackBox.ClearStack", "MathSquare.Action"));
             App.Run("open " + doc);
             Assert.Equal("Change Layouts?", Program.OpenDialog.Title);
-            App.Run("dialog No", "open " + doc, "dialog Yes");
+            App.Run("dialog No", "open " + doc, "key Back");       // the back key answers No
+            Assert.True(App.View.Loaded);
+            Assert.Null(Program.OpenDialog);
+            App.Run("open " + doc, "dialog Yes");
             Assert.Empty(exits);
             Assert.Equal("Success", Program.OpenDialog.Title);
             App.Run("dialog OK");

@@ -82,6 +82,8 @@ namespace RPNCalculator.Tests
             Assert.Equal("0xA", App.Macro.Console.DrawnText);
             Tap("F NEXT ± NEXT UPD");
             Assert.Equal("10", App.X);
+            Tap("EDIT E 0");
+            Assert.Equal("E0", App.Macro.Console.Text);
         }
 
         [Fact]
@@ -96,6 +98,29 @@ namespace RPNCalculator.Tests
             App.Keys(StackBox.Digit3, StackBox.Enter, StackBox.Digit4, MathAdd.Action);
             Tap("MACRO SOLVE");
             Assert.Equal("3", App.Macro.Console.Text);
+            Tap("OK");
+            App.Keys(MathVariable.ActionMaker("x"), MathSquare.Action, StackBox.Digit2, MathSubtract.Action, MathVariable.ActionMaker("x"), StackBox.Digit3, MathSqrt.Action, MathWhere.Action);
+            Tap("MACRO");
+            MacroBox.MacroSolve(App.Macro);                          // the 3 of x = √3 is no variable
+            Assert.Equal("3", App.Macro.Console.Text);
+        }
+
+        [Fact]
+        public void ATapOnAnExponentSelectsItsAtom()
+        {
+            foreach (var power in new[] { Math2x.Action, Math10x.Action, MathExp.Action })
+            {
+                App.Start();
+                App.Keys(StackBox.Digit3, StackBox.Enter, StackBox.Digit4, MathAdd.Action, power);
+                Tap("MACRO NEXT");
+                var four = MathBox.GetSelected();
+                Tap("PREV");
+                Assert.Equal("3", Selected);
+                float[] at = { four.Bounds.Location.X + four.Bounds.Width / 2, four.Bounds.Location.Y + four.Bounds.Height / 2 };
+                four.AccumulateParentTransform()._matrix.MapPoints(at);
+                App.Run(FormattableString.Invariant($"tap {at[0]} {at[1]}"));
+                Assert.Equal("4", Selected);
+            }
         }
 
         [Fact]

@@ -72,5 +72,15 @@ namespace RPNCalculator.Tests
             Assert.IsType<IrrationalLn>(Int(2).Log() + Int(3).Log());
             Assert.True(Int(2).Log() + Int(3).Log() == Int(6).Log());
         }
+
+        [Fact]
+        public void RootsKeepTheirCoefficientUnderNegativeDegreesAndPowers()
+        {
+            Assert.Equal(2.0 / 3 * Math.Pow(5, -0.25), IrrationalNRoot.Create(2, 3, -4, 5).approximate, 12);
+            Assert.Equal(2.0 / 3 * Math.Pow(5, -0.75), IrrationalNRoot.Create(2, 3, -4, 5, 3).approximate, 12);
+            Assert.Equal(2.0 / 3 * Math.Pow(5, -0.75), IrrationalNRoot.Create(2, 3, 4, 5, -3).approximate, 12);
+            const long p = 65539;   // a prime above the sieve: (2p³)^(2/3) = p²·∛4
+            Assert.Equal(1, IrrationalNRoot.Create(1, 1, 3, p * p * p * 2, 2).approximate / (p * p * Math.Cbrt(4)), 12);
+        }
     }
 }

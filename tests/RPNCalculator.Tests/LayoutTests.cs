@@ -35,6 +35,7 @@ namespace RPNCalculator.Tests
 <foldaway ID='f' alignment='bottom' size='0.5'>
 <stack equationStyle='s' resultsStyle='s' consoleStyle='s' highlightBrush='b' scrollbarBrush='b' highlightPen='p' dividerPen='p'/>
 <button ID='sq' size='0.5' action='MathSquare.Action' label='x²'/>
+<button ID='cu' size='0.5' action='MathCube.Action' label='x³'/>
 </foldaway>
 <panel ID='keys'>
 <array ID='a' alignment='horizontal'>
@@ -84,6 +85,24 @@ namespace RPNCalculator.Tests
             App.Run("tap 135 1440");
             Assert.Equal("2", App.X);
             Assert.Equal(3, App.Stack.Count);
+
+            var fold = Boxes(App.Screen).OfType<FoldawayBox>().Single();
+            string Panes()
+            {
+                var text = new System.Text.StringBuilder();
+                using (var writer = System.Xml.XmlWriter.Create(text, new System.Xml.XmlWriterSettings { OmitXmlDeclaration = true })) fold.Write("f", writer);
+                return text.ToString();
+            }
+            fold.CollapseAll();
+            fold.TogglePane("sq");
+            fold.TogglePane("cu");                                   // not stacking: a later pane shows alone
+            Assert.Equal("<f sq=\"false\" cu=\"true\" />", Panes());
+            fold.ToggleSolo("sq");
+            Assert.Equal("<f sq=\"true\" cu=\"false\" />", Panes());
+            fold.ToggleSolo("sq");
+            Assert.Equal("<f sq=\"false\" cu=\"false\" />", Panes());
         }
+
+        static IEnumerable<Box> Boxes(Box b) => b.Child.Cast<Box>().SelectMany(Boxes).Prepend(b);
     }
 }

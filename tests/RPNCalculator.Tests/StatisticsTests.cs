@@ -69,6 +69,18 @@ namespace RPNCalculator.Tests
         }
 
         [Fact]
+        public void FitsOfASinglePairGiveNaN()
+        {
+            StartWithPairs();
+            AppendPairs((1, 3));
+            foreach (var fit in new[] { MathStatistics.CalcLinearRegression, MathStatistics.CalcLogarithmicRegression, MathStatistics.CalcPowerRegression, MathStatistics.CalcExponentialRegression })
+            {
+                App.Keys(fit);
+                Assert.True(double.IsNaN(Stat(MathStatistics.StatLinRegR)));
+            }
+        }
+
+        [Fact]
         public void StackDataRunsFromXUpToTheSelectedItem()
         {
             StartWithPairs();

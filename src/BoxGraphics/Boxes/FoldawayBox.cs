@@ -76,7 +76,7 @@ namespace RPNCalculator
                     {
                         _expanded[kvp.Value] = false;
                         Collapsed?.Invoke(kvp.Key);
-                        ExpandChanged?.Invoke(name);
+                        ExpandChanged?.Invoke(kvp.Key);
                     }
                 }
             }
@@ -128,6 +128,11 @@ namespace RPNCalculator
                 for (int i = 1; i < index; ++i)
                     needSolo |= _expanded[i];
             }
+            if (needSolo)
+            {
+                ExpandSolo(name);
+                return;
+            }
             _expanded[index] = !_expanded[index] | needSolo;
             if (_expanded[index])
                 Expanded?.Invoke(name);
@@ -141,10 +146,6 @@ namespace RPNCalculator
 
         public void ToggleSolo(string name)
         {
-            foreach (KeyValuePair<string, int> kvp in _namedIndices)
-            {
-                _expanded[kvp.Value] = kvp.Key == name && !_expanded[kvp.Value];
-            }
             foreach (KeyValuePair<string, int> kvp in _namedIndices)
             {
                 if (_expanded[kvp.Value] != (kvp.Key == name && !_expanded[kvp.Value]))
@@ -162,7 +163,7 @@ namespace RPNCalculator
                     {
                         _expanded[kvp.Value] = false;
                         Collapsed?.Invoke(kvp.Key);
-                        ExpandChanged?.Invoke(name);
+                        ExpandChanged?.Invoke(kvp.Key);
                     }
                 }
             }

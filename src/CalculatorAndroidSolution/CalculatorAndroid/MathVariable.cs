@@ -6,6 +6,7 @@ using IrrationalNumber;
 using System.Collections.Generic;
 using System.CodeDom;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using static RPNCalculator.StackBox;
 
@@ -206,7 +207,7 @@ namespace RPNCalculator
 				if (!IsVariableDefined(id))
 					DefineVariable(name, superscript, subscript, parameter, id);
 				if (integer != null)
-					UpdateVariable(id, IrrationalNumber.IrrationalInteger.Create(Int64.Parse(integer)));
+					UpdateVariable(id, IrrationalNumber.IrrationalInteger.Create(Int64.Parse(integer, System.Globalization.CultureInfo.InvariantCulture)));
 				else if (approximate != null)
 					UpdateVariable(id,
 						IrrationalNumber.IrrationalApproximate.Create(
@@ -216,6 +217,7 @@ namespace RPNCalculator
 					byte[] bytes = Convert.FromBase64String(node.InnerText);
 					MemoryStream ms = new MemoryStream(bytes);
 					BinaryFormatter formatter = new BinaryFormatter();
+					formatter.Binder = new IrrationalBinder();
 					object value = formatter.Deserialize(ms);
 					UpdateVariable(id, value as Irrational);
 				}
@@ -304,6 +306,25 @@ namespace RPNCalculator
 			}
 			// No variables used.
 			return box;
+		}
+
+		/*
+		 * Lets Read rebuild only what Write stores: the number types and the lists of their
+		 * terms and factors.
+		 */
+		private class IrrationalBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				string assembly = new System.Reflection.AssemblyName(assemblyName).Name;
+				Type type = null;
+				if (assembly == typeof(Irrational).Assembly.GetName().Name || assembly == "mscorlib" || assembly == typeof(List<>).Assembly.GetName().Name)
+					type = Type.GetType(typeName + ", " + assemblyName);
+				Type element = (type?.IsGenericType == true && type.GetGenericTypeDefinition() == typeof(List<>)) ? type.GetGenericArguments()[0] : type?.IsArray == true ? type.GetElementType() : type;
+				if (element == null || !(element.IsPrimitive || element.Namespace == "IrrationalNumber"))
+					throw new SerializationException("Unexpected type " + typeName);
+				return type;
+			}
 		}
 	}
 }

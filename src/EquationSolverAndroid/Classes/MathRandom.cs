@@ -26,7 +26,7 @@ namespace RPNCalculator
                         {
                             byte[] buff = new byte[12];
                             _r.NextBytes(buff);
-                            decimal val = new decimal(BitConverter.ToInt32(buff, 0), BitConverter.ToInt32(buff, 2), BitConverter.ToInt32(buff, 8), false, 0);
+                            decimal val = new decimal(BitConverter.ToInt32(buff, 0), BitConverter.ToInt32(buff, 4), BitConverter.ToInt32(buff, 8), false, 0);
                             val /= new decimal(-1, -1, -1, false, 0);
                             s.Console.Text = Math.Round(val * imaxx.integer).ToString();
                             return;

@@ -86,7 +86,7 @@ namespace IrrationalNumber
                     }
                     while (test % i == 0) { test /= i; }
                     if (TimeoutTimer.TimeExceeded(25)) throw new TimeoutException();
-                    i += 6;
+                    i += (i % 6 == 5) ? 2 : 4;
                     iToPow = npow(i, _root1);
                 }
             }
@@ -118,7 +118,7 @@ namespace IrrationalNumber
                     }
                     while (test % i == 0) { test /= i; }
                     if (TimeoutTimer.TimeExceeded(25)) throw new TimeoutException();
-                    i += 6;
+                    i += (i % 6 == 5) ? 2 : 4;
                     iToPow = npow(i, _root2);
                 }
             }

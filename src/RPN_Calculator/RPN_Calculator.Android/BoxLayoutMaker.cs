@@ -858,7 +858,7 @@ namespace RPNCalculator
                 {
                     for (int i = 0; i < sizes.Count; i++)
                     {
-                        if (sizes[i] <= 0)
+                        if (sizes[i] < 0)
                         {
                             sizes[i] = (1 - specifiedSize) / autoHeightItems;
                         }

@@ -55,7 +55,7 @@ namespace IrrationalNumber {
 			numberFormatInfo.PositiveInfinitySymbol = "∞";
 			numberFormatInfo.NegativeInfinitySymbol = numberFormatInfo.NegativeSign + "∞";
 			String returnValue = _value.ToString(numberFormatInfo);
-			if (returnValue.Contains(numberFormatInfo.NumberDecimalSeparator)) return returnValue;
+			if (returnValue.Contains(numberFormatInfo.NumberDecimalSeparator) || !IsFinite()) return returnValue;
 			if (returnValue.Contains("E")) return returnValue.Insert(returnValue.IndexOf('E'), numberFormatInfo.NumberDecimalSeparator + "0");
 			return returnValue + numberFormatInfo.NumberDecimalSeparator;
 		}
@@ -64,7 +64,7 @@ namespace IrrationalNumber {
 			numberFormatInfo.PositiveInfinitySymbol = "∞";
 			numberFormatInfo.NegativeInfinitySymbol = numberFormatInfo.NegativeSign + "∞";
 			String returnValue = _value.ToString(format, numberFormatInfo);
-			if (returnValue.Contains(numberFormatInfo.NumberDecimalSeparator)) return returnValue;
+			if (returnValue.Contains(numberFormatInfo.NumberDecimalSeparator) || !IsFinite()) return returnValue;
 			if (returnValue.Contains("E")) return returnValue.Insert(returnValue.IndexOf('E'), numberFormatInfo.NumberDecimalSeparator + "0");
 			return returnValue + numberFormatInfo.NumberDecimalSeparator;
 		}

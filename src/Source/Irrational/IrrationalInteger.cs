@@ -42,7 +42,7 @@ namespace IrrationalNumber {
 		}
 		public override Irrational Factorial() {
 			if (this.integer < 0) return Irrational.NaN;
-			if (this.integer > 166) return Irrational.PositiveInfinity;
+			if (this.integer > 170) return Irrational.PositiveInfinity;
 			Irrational result = One;
 			for (var i = 2; i <= this.integer; i++) result *= IrrationalInteger.Create(i);
 			return result;

@@ -95,7 +95,7 @@ namespace RPNCalculator
 		
 		public override void Add(Box value)
 		{
-			if (Count > Rows * Columns)
+			if (Count >= Rows * Columns)
 			{
 				throw new IndexOutOfRangeException();
 			}
@@ -136,6 +136,11 @@ namespace RPNCalculator
 		public StackEntry EditBox
 		{
 			get { return (StackEntry)_boxes[0]; }
+		}
+
+		public override void Clear()
+		{
+			_boxes.RemoveRange(1, _boxes.Count - 1); // keep the edit box
 		}
 		
 		public void Push(Box value)

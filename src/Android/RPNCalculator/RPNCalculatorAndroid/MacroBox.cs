@@ -209,7 +209,7 @@ namespace RPNCalculator
                     _matchingAtomIndices.Last().Add(index);
                     for (int index2 = 0; index2 < _allAtoms.Count; index2++)
                     {
-                        if (((index != index2) && (_allAtoms[index] is MathVariable) || (_allAtoms[index2] is MathVariable)))
+                        if ((index != index2) && ((_allAtoms[index] is MathVariable) || (_allAtoms[index2] is MathVariable)))
                         {
                             if ((_allAtoms[index] as MathVariable)?.ID == (_allAtoms[index2] as MathVariable)?.ID)
                                 _matchingAtomIndices.Last().Add(index2);
@@ -340,7 +340,8 @@ namespace RPNCalculator
                 int oldCount = sum.Count;
                 sum.AddRange(FindAtoms(mcf?.OriginalFunction, offset + sum.Count));
                 for (int i = oldCount; i < sum.Count; i++)
-                    _disabledIndices.Add(offset + i);
+                    if (!_disabledIndices.Contains(offset + i))
+                        _disabledIndices.Add(offset + i);
             }
             return sum;
         }
@@ -622,7 +623,7 @@ namespace RPNCalculator
                 return;
             if (m.Console.Highlight)
                 m.Console.Text = "";
-            if ((m.Console.Text != "0") && !m.Console.Text.EndsWith("E") && !m.Console.Text.EndsWith("E-"))
+            if ((m.Console.Text != "0") && !(m.IsScientific && (m.Console.Text.EndsWith("E") || m.Console.Text.EndsWith("E-"))))
                 m.Console.Text += "0";
         });
         public static MacroAction Digit1 = (m =>
@@ -1253,7 +1254,7 @@ namespace RPNCalculator
                     return;
                 }
             MathValue eq = ((MathBox.GetSelected() as MathValue)?.Clone(StackBox.EquationDrawProps));
-            MathValue res = new MathResult(eq.Value, m.Stack, StackBox.ResultsDrawProps);
+            MathValue res = (eq == null) ? null : new MathResult(eq.Value, m.Stack, StackBox.ResultsDrawProps);
             MathBox mb = MathBox.GetSelected();
             if (mb == null)
             {
@@ -1395,7 +1396,7 @@ namespace RPNCalculator
             }
             if ((variable == null) && (equation is MathWhere))
             {
-                variable = ((MathBox.GetSelected()?.Parent as MathTriple).LHS as MathVariable);
+                variable = ((MathBox.GetSelected()?.Parent as MathTriple)?.LHS as MathVariable);
                 if (initialValue == null)
                     initialValue = ((MathBox.GetSelected() as MathValue)?.Value);
             }

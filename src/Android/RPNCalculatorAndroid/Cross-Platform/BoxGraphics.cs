@@ -106,7 +106,7 @@ namespace RPNCalculator
 
     public void MultiplyTransform(BoxMatrix matrix)
     {
-      _transform._matrix.PreConcat(matrix._matrix);
+      _transform.Multiply(matrix);
       _g.Matrix = _transform._matrix;
     }
 

@@ -243,7 +243,7 @@ namespace RPNCalculator
             if (attrInteger != null)
             {
                 long i;
-                if (Int64.TryParse(attrInteger, out i))
+                if (Int64.TryParse(attrInteger, NumberStyles.Integer, CultureInfo.InvariantCulture, out i))
                 {
                     if (display == null)
                         return new MathAtom(i, draw);

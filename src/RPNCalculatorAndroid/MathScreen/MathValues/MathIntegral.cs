@@ -629,6 +629,8 @@ namespace RPNCalculator
                 if (peek.Count < 2)
                 {
                     StackBox.Beep();
+                    s.Push(new StackItem(start, new MathResult(start.Value, StackBox.ResultsDrawProps)));
+                    s.Push(s.LastX);
                     return;
                 }
                 MathValue func = peek[0] as MathValue;

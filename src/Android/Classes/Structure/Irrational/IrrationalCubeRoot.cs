@@ -40,7 +40,7 @@ namespace IrrationalNumber
 			if (radicant < 0L)
 			{
 				Complex left = new Complex(IrrationalInteger.Create(radicant), Irrational.Zero);
-				Complex right = new Complex(IrrationalRational.Create(1L, 3L), Irrational.Zero);
+				Complex right = new Complex(IrrationalRational.Create(radPower, 3L), Irrational.Zero);
 				Complex complex = Complex.Pow(left, right);
 				return IrrationalComplex.Create(complex.Real, complex.Imaginary) * IrrationalRational.Create(numerator, denominator);
 			}

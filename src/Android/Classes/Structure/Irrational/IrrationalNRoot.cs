@@ -167,7 +167,7 @@ namespace IrrationalNumber
 					long num5 = this.npow(num4);
 					while (this._radicant % num5 == 0L)
 					{
-						this._numerator = checked(this._numerator * num4);
+						this._numerator = checked(this._numerator * Irrational.npow(num4, this._radPower));
 						this._radicant /= num5;
 						num3 /= num5;
 					}
@@ -178,7 +178,7 @@ namespace IrrationalNumber
 					num5 = this.npow(num4 + 2L);
 					while (this._radicant % num5 == 0L)
 					{
-						this._numerator = checked(this._numerator * (num4 + 2L));
+						this._numerator = checked(this._numerator * Irrational.npow(num4 + 2L, this._radPower));
 						this._radicant /= num5;
 						num3 /= num5;
 					}
@@ -198,7 +198,7 @@ namespace IrrationalNumber
 			long num6 = (long)Math.Round(Math.Pow((double)num3, 1.0 / (double)root));
 			if (this.npow(num6) == num3)
 			{
-				this._numerator = checked(this._numerator * num6);
+				this._numerator = checked(this._numerator * Irrational.npow(num6, this._radPower));
 				this._radicant /= this.npow(num6);
 			}
 			IrrationalLn irrationalLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
@@ -249,7 +249,7 @@ namespace IrrationalNumber
 			{
 				if (root < 0L)
 				{
-					return IrrationalNRoot.Create(numerator, denominator, checked(0L - root), radicant).Invert();
+					return IrrationalNRoot.Create(denominator, numerator, checked(0L - root), radicant).Invert();
 				}
 				if (root == 2L)
 				{
@@ -324,11 +324,11 @@ namespace IrrationalNumber
 				}
 				if (root < 0L)
 				{
-					return IrrationalNRoot.Create(numerator, denominator, checked(0L - root), radicant, radPower).Invert();
+					return IrrationalNRoot.Create(denominator, numerator, checked(0L - root), radicant, radPower).Invert();
 				}
 				if (radPower < 0L)
 				{
-					return IrrationalNRoot.Create(numerator, denominator, root, radicant, checked(0L - radPower)).Invert();
+					return IrrationalNRoot.Create(denominator, numerator, root, radicant, checked(0L - radPower)).Invert();
 				}
 				if (root == 2L)
 				{

@@ -174,6 +174,8 @@ namespace RPNCalculator
                             if (__parms_.Count < 2)
                             {
                                 StackBox.Beep();
+                                s.Push(new StackItem(pow___, new MathResult(pow___.Value, StackBox.ResultsDrawProps)));
+                                s.Push(s.LastX);
                                 return;
                             }
 

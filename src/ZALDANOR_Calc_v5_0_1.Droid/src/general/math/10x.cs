@@ -59,7 +59,7 @@ namespace RPNCalculator
         {
             if (RHS.Bounds.Contains(pt))
             {
-                if (RHS.MacroMouseClick(LHS.Transform.InvertTransformPoint(pt)))
+                if (RHS.MacroMouseClick(RHS.Transform.InvertTransformPoint(pt)))
                 {
                     return true;
                 }

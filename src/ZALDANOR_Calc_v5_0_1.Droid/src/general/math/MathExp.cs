@@ -57,9 +57,9 @@ namespace RPNCalculator
 
         public override bool MacroMouseClick(PointF pt)
         {
-            if (LHS.Bounds.Contains(pt))
+            if (RHS.Bounds.Contains(pt))
             {
-                if (RHS.MacroMouseClick(LHS.Transform.InvertTransformPoint(pt)))
+                if (RHS.MacroMouseClick(RHS.Transform.InvertTransformPoint(pt)))
                 {
                     return true;
                 }

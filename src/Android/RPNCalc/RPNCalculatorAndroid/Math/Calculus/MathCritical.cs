@@ -99,6 +99,7 @@ namespace RPNCalculator
 				if (e.Count < 2)
 				{
 					StackBox.Beep();
+					s.Push(s.LastX);
 
 					return;
 				}

@@ -126,6 +126,7 @@ namespace RPNCalculator
 				if (e.Count < 2)
 				{
 					StackBox.Beep();
+					s.Push(s.LastX);
 
 					return;
 				}

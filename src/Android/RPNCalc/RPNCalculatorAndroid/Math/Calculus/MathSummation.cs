@@ -46,6 +46,8 @@ namespace RPNCalculator
 				if (e.Count < 2)
 				{
 					StackBox.Beep();
+					s.Push(new StackItem(start, new MathResult(start.Value, StackBox.ResultsDrawProps)));
+					s.Push(s.LastX);
 
 					return;
 				}

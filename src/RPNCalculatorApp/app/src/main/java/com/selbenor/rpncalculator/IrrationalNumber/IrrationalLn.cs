@@ -61,7 +61,7 @@ namespace IrrationalNumber
 				else if (dExp == 0)
 					return NaN;
 				else if(nExp == 0)
-					return NegativeInfinity;
+					return IrrationalApproximate.Create(numerator * double.NegativeInfinity / denominator);
 				else if (numerator == 0)
 					return Zero;
 				if (nExp == dExp)
