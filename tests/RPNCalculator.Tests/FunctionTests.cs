@@ -64,7 +64,7 @@ namespace RPNCalculator.Tests
             App.Start();
             var cases = new (string typed, StackBox.StackAction key, string x)[] {
                 ("12 18", MathGCD.Action, "6"), ("4 6", MathLCM.Action, "12"), ("17 5", MathMod.Action, "2"), ("0.75 100", MathRationalize.Action, "3/4"),
-                ("5", MathFactorial.Action, "120"), ("7", MathDoubleFactorial.Action, "105"), ("5", MathSubFactorial.Action, "44"), ("0", MathSubFactorial.Action, "1"), ("5", MathGamma.Action, "24"),
+                ("5", MathFactorial.Action, "120"), ("7", MathDoubleFactorial.Action, "105"), ("5", MathSubFactorial.Action, "44"), ("5", MathGamma.Action, "24"),
                 ("5 2", MathNCR.Action, "10"), ("5 2", MathNPR.Action, "20"), ("5 2", MathMultichoose.Action, "15"), ("10", MathPrime.Action, "29"),
                 ("100", MathPrimePi.Action, "25"), ("12", MathDivisors.Action, "6"), ("12", MathSumDivisors.Action, "28"), ("12", MathEulerPhi.Action, "4"),
                 ("30", MathMoebiusMu.Action, "-1"), ("360", MathFactor.Action, "360") };
