@@ -133,7 +133,7 @@ namespace RPNCalculator
                 ExpandSolo(name);
                 return;
             }
-            _expanded[index] = !_expanded[index] | needSolo;
+            _expanded[index] = !_expanded[index];
             if (_expanded[index])
                 Expanded?.Invoke(name);
             else
