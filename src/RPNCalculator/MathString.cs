@@ -96,7 +96,7 @@ namespace RPNCalculator
         public const int PriorityMultiplyDivide = 6;
         public const int PriorityPower = 7;
         public const int PriorityFunction = 8;
-        public const int PriorityPerenthises = 9;
+        public const int PriorityParentheses = 9;
         public const int PriorityConstant = int.MaxValue;
 
         public abstract int Priority { get; }
