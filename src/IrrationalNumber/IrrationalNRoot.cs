@@ -28,55 +28,55 @@ namespace IrrationalNumber
 				this._numerator = checked(-1L * this._numerator);
 				this._denominator = checked(-1L * this._denominator);
 			}
-			foreach (long value in Irrational.primes)
+			foreach (long prime in Irrational.primes)
 			{
-				long num = 0L;
+				long primePower = 0L;
 				try
 				{
-					num = this.npow(value);
+					primePower = this.npow(prime);
 				}
 				catch (OverflowException)
 				{
 					break;
 				}
-				if (num > this._radicant)
+				if (primePower > this._radicant)
 				{
 					break;
 				}
-				while (this._radicant % num == 0L)
+				while (this._radicant % primePower == 0L)
 				{
-					this._numerator = checked(this._numerator * value);
-					this._radicant /= num;
+					this._numerator = checked(this._numerator * prime);
+					this._radicant /= primePower;
 				}
 			}
-			long num2 = primemax;
-			num2 -= (num2 + 1L) % 6L;
-			long num3 = remove16BitFactors(this._radicant);
+			long firstCandidate = primemax;
+			firstCandidate -= (firstCandidate + 1L) % 6L;
+			long remaining = remove16BitFactors(this._radicant);
 			try
 			{
-				for (long num4 = num2; this.npowplus(num4) <= num3; num4 += 6L)
+				for (long candidate = firstCandidate; this.npowplus(candidate) <= remaining; candidate += 6L)
 				{
-					long num5 = this.npow(num4);
-					while (this._radicant % num5 == 0L)
+					long candidatePower = this.npow(candidate);
+					while (this._radicant % candidatePower == 0L)
 					{
-						this._numerator = checked(this._numerator * num4);
-						this._radicant /= num5;
-						num3 /= num5;
+						this._numerator = checked(this._numerator * candidate);
+						this._radicant /= candidatePower;
+						remaining /= candidatePower;
 					}
-					while (num3 % num4 == 0L)
+					while (remaining % candidate == 0L)
 					{
-						num3 /= num4;
+						remaining /= candidate;
 					}
-					num5 = this.npow(num4 + 2L);
-					while (this._radicant % num5 == 0L)
+					candidatePower = this.npow(candidate + 2L);
+					while (this._radicant % candidatePower == 0L)
 					{
-						this._numerator = checked(this._numerator * (num4 + 2L));
-						this._radicant /= num5;
-						num3 /= num5;
+						this._numerator = checked(this._numerator * (candidate + 2L));
+						this._radicant /= candidatePower;
+						remaining /= candidatePower;
 					}
-					while (num3 % (num4 + 2L) == 0L)
+					while (remaining % (candidate + 2L) == 0L)
 					{
-						num3 /= num4 + 2L;
+						remaining /= candidate + 2L;
 					}
 					if (TimeoutTimer.TimeExceeded(25))
 					{
@@ -87,11 +87,11 @@ namespace IrrationalNumber
 			catch (OverflowException)
 			{
 			}
-			long num6 = (long)Math.Round(Math.Pow((double)num3, 1.0 / (double)root));
-			if (this.npow(num6) == num3)
+			long remainingRoot = (long)Math.Round(Math.Pow((double)remaining, 1.0 / (double)root));
+			if (this.npow(remainingRoot) == remaining)
 			{
-				this._numerator = checked(this._numerator * num6);
-				this._radicant /= this.npow(num6);
+				this._numerator = checked(this._numerator * remainingRoot);
+				this._radicant /= this.npow(remainingRoot);
 			}
 			IrrationalLn irrationalLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
 			if (irrationalLn != null && irrationalLn.coefficient.numerator > 1L)
@@ -136,55 +136,55 @@ namespace IrrationalNumber
 				this._numerator = checked(-1L * this._numerator);
 				this._denominator = checked(-1L * this._denominator);
 			}
-			foreach (long value in Irrational.primes)
+			foreach (long prime in Irrational.primes)
 			{
-				long num = 0L;
+				long primePower = 0L;
 				try
 				{
-					num = this.npow(value);
+					primePower = this.npow(prime);
 				}
 				catch (OverflowException)
 				{
 					break;
 				}
-				if (num > this._radicant)
+				if (primePower > this._radicant)
 				{
 					break;
 				}
-				while (this._radicant % num == 0L)
+				while (this._radicant % primePower == 0L)
 				{
-					this._numerator = checked(this._numerator * Irrational.npow(value, this._radPower));
-					this._radicant /= num;
+					this._numerator = checked(this._numerator * Irrational.npow(prime, this._radPower));
+					this._radicant /= primePower;
 				}
 			}
-			long num2 = primemax;
-			num2 -= (num2 + 1L) % 6L;
-			long num3 = remove16BitFactors(this._radicant);
+			long firstCandidate = primemax;
+			firstCandidate -= (firstCandidate + 1L) % 6L;
+			long remaining = remove16BitFactors(this._radicant);
 			try
 			{
-				for (long num4 = num2; this.npowplus(num4) <= num3; num4 += 6L)
+				for (long candidate = firstCandidate; this.npowplus(candidate) <= remaining; candidate += 6L)
 				{
-					long num5 = this.npow(num4);
-					while (this._radicant % num5 == 0L)
+					long candidatePower = this.npow(candidate);
+					while (this._radicant % candidatePower == 0L)
 					{
-						this._numerator = checked(this._numerator * Irrational.npow(num4, this._radPower));
-						this._radicant /= num5;
-						num3 /= num5;
+						this._numerator = checked(this._numerator * Irrational.npow(candidate, this._radPower));
+						this._radicant /= candidatePower;
+						remaining /= candidatePower;
 					}
-					while (num3 % num4 == 0L)
+					while (remaining % candidate == 0L)
 					{
-						num3 /= num4;
+						remaining /= candidate;
 					}
-					num5 = this.npow(num4 + 2L);
-					while (this._radicant % num5 == 0L)
+					candidatePower = this.npow(candidate + 2L);
+					while (this._radicant % candidatePower == 0L)
 					{
-						this._numerator = checked(this._numerator * Irrational.npow(num4 + 2L, this._radPower));
-						this._radicant /= num5;
-						num3 /= num5;
+						this._numerator = checked(this._numerator * Irrational.npow(candidate + 2L, this._radPower));
+						this._radicant /= candidatePower;
+						remaining /= candidatePower;
 					}
-					while (num3 % (num4 + 2L) == 0L)
+					while (remaining % (candidate + 2L) == 0L)
 					{
-						num3 /= num4 + 2L;
+						remaining /= candidate + 2L;
 					}
 					if (TimeoutTimer.TimeExceeded(25))
 					{
@@ -195,11 +195,11 @@ namespace IrrationalNumber
 			catch (OverflowException)
 			{
 			}
-			long num6 = (long)Math.Round(Math.Pow((double)num3, 1.0 / (double)root));
-			if (this.npow(num6) == num3)
+			long remainingRoot = (long)Math.Round(Math.Pow((double)remaining, 1.0 / (double)root));
+			if (this.npow(remainingRoot) == remaining)
 			{
-				this._numerator = checked(this._numerator * Irrational.npow(num6, this._radPower));
-				this._radicant /= this.npow(num6);
+				this._numerator = checked(this._numerator * Irrational.npow(remainingRoot, this._radPower));
+				this._radicant /= this.npow(remainingRoot);
 			}
 			IrrationalLn irrationalLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
 			if (irrationalLn != null && irrationalLn.coefficient.numerator > 1L)
@@ -496,8 +496,8 @@ namespace IrrationalNumber
 			Irrational result;
 			try
 			{
-				long power = checked(Irrational.npow(this._radicant, this._radPower) * this._numerator);
-				result = IrrationalNRoot.Create(this._denominator, power, this._root, this._radicant, this._radPower * (this._root - 1L));
+				long denominator = checked(Irrational.npow(this._radicant, this._radPower) * this._numerator);
+				result = IrrationalNRoot.Create(this._denominator, denominator, this._root, this._radicant, this._radPower * (this._root - 1L));
 			}
 			catch (OverflowException)
 			{
@@ -556,16 +556,16 @@ namespace IrrationalNumber
 				IIrrationalRoot irrationalRoot = value as IIrrationalRoot;
 				if (irrationalRoot != null)
 				{
-					long num = checked(this._numerator * irrationalRoot.coefficient.numerator);
+					long numerator = checked(this._numerator * irrationalRoot.coefficient.numerator);
 					long denominator = checked(this._denominator * irrationalRoot.coefficient.denominator);
 					IrrationalInteger irrationalInteger = IrrationalInteger.Create(this._root).LCM(IrrationalInteger.Create(irrationalRoot.root)) as IrrationalInteger;
 					if (irrationalInteger == null)
 					{
 						throw new OverflowException();
 					}
-					long num2 = irrationalInteger.integer;
-					long power = checked(Irrational.npow(this._radicant, this._radPower * num2 / this._root) * Irrational.npow(irrationalRoot.radicant.integer, irrationalRoot.radPow.integer * num2 / irrationalRoot.root));
-					return IrrationalNRoot.Create(num, denominator, num2, power);
+					long commonRoot = irrationalInteger.integer;
+					long combinedRadicant = checked(Irrational.npow(this._radicant, this._radPower * commonRoot / this._root) * Irrational.npow(irrationalRoot.radicant.integer, irrationalRoot.radPow.integer * commonRoot / irrationalRoot.root));
+					return IrrationalNRoot.Create(numerator, denominator, commonRoot, combinedRadicant);
 				}
 			}
 			catch (OverflowException)
@@ -591,24 +591,24 @@ namespace IrrationalNumber
 					IIrrationalRational irrationalRational;
 					if ((irrationalRational = (irrational as IIrrationalRational)) != null)
 					{
-						long num = checked(this._radPower * ((IIrrationalRational)value).numerator);
-						if (num >= 0L)
+						long newRadPower = checked(this._radPower * ((IIrrationalRational)value).numerator);
+						if (newRadPower >= 0L)
 						{
-							return IrrationalNRoot.Create(irrationalRational.numerator, irrationalRational.denominator, this._root * ((IIrrationalRational)value).denominator, Irrational.npow(this._radicant, num));
+							return IrrationalNRoot.Create(irrationalRational.numerator, irrationalRational.denominator, this._root * ((IIrrationalRational)value).denominator, Irrational.npow(this._radicant, newRadPower));
 						}
-						return IrrationalNRoot.Create(irrationalRational.denominator, irrationalRational.numerator, this._root * ((IIrrationalRational)value).denominator, Irrational.npow(this._radicant, checked(0L - num))).Invert();
+						return IrrationalNRoot.Create(irrationalRational.denominator, irrationalRational.numerator, this._root * ((IIrrationalRational)value).denominator, Irrational.npow(this._radicant, checked(0L - newRadPower))).Invert();
 					}
 					else if (irrational is IIrrationalRoot)
 					{
 						Irrational right = null;
-						long num2 = checked(this._radPower * ((IIrrationalRational)value).numerator);
-						if (num2 >= 0L)
+						long newRadPower = checked(this._radPower * ((IIrrationalRational)value).numerator);
+						if (newRadPower >= 0L)
 						{
-							right = IrrationalNRoot.Create(1L, 1L, this._root * ((IIrrationalRational)value).denominator, this._radicant, num2);
+							right = IrrationalNRoot.Create(1L, 1L, this._root * ((IIrrationalRational)value).denominator, this._radicant, newRadPower);
 						}
 						else
 						{
-							right = IrrationalNRoot.Create(1L, 1L, this._root * ((IIrrationalRational)value).denominator, this._radicant, checked(0L - num2)).Invert();
+							right = IrrationalNRoot.Create(1L, 1L, this._root * ((IIrrationalRational)value).denominator, this._radicant, checked(0L - newRadPower)).Invert();
 						}
 						return irrational * right;
 					}
