@@ -87,7 +87,7 @@ namespace IrrationalNumber
 			catch (OverflowException)
 			{
 			}
-			long remainingRoot = (long)Math.Round(Math.Pow((double)remaining, 1.0 / (double)root));
+			long remainingRoot = (long)Math.Round(Math.Pow(remaining, 1.0 / root));
 			if (this.npow(remainingRoot) == remaining)
 			{
 				this._numerator = checked(this._numerator * remainingRoot);
@@ -195,7 +195,7 @@ namespace IrrationalNumber
 			catch (OverflowException)
 			{
 			}
-			long remainingRoot = (long)Math.Round(Math.Pow((double)remaining, 1.0 / (double)root));
+			long remainingRoot = (long)Math.Round(Math.Pow(remaining, 1.0 / root));
 			if (this.npow(remainingRoot) == remaining)
 			{
 				this._numerator = checked(this._numerator * Irrational.npow(remainingRoot, this._radPower));
@@ -283,7 +283,7 @@ namespace IrrationalNumber
 			catch (OverflowException)
 			{
 			}
-			return IrrationalApproximate.Create((double)numerator * Math.Pow((double)radicant, 1.0 / (double)root) / (double)denominator);
+			return IrrationalApproximate.Create(numerator * Math.Pow(radicant, 1.0 / root) / denominator);
 		}
 
 		public new static Irrational Create(long numerator, long denominator, long root, long radicant, long radPower)
@@ -362,7 +362,7 @@ namespace IrrationalNumber
 			catch (OverflowException)
 			{
 			}
-			return IrrationalApproximate.Create((double)numerator * Math.Pow((double)radicant, (double)radPower / (double)root) / (double)denominator);
+			return IrrationalApproximate.Create(numerator * Math.Pow(radicant, (double)radPower / root) / denominator);
 		}
 
 		private new static Irrational Create(long numerator, long denominator, long root, long radicant, long radPower, bool alreadyOptimized)
@@ -445,7 +445,7 @@ namespace IrrationalNumber
 		{
 			get
 			{
-				return (double)this._numerator * Math.Pow((double)this._radicant, (double)this._radPower / (double)this._root) / (double)this._denominator;
+				return this._numerator * Math.Pow(this._radicant, (double)this._radPower / this._root) / this._denominator;
 			}
 		}
 
@@ -479,7 +479,7 @@ namespace IrrationalNumber
 			{
 				return IrrationalApproximate.Create(this.approximate + value.approximate);
 			}
-			return IrrationalSum.Create((Irrational)this, value);
+			return IrrationalSum.Create(this, value);
 		}
 
 		public override Irrational Divide(Irrational value)

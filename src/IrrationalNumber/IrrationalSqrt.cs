@@ -59,7 +59,7 @@ namespace IrrationalNumber
 			catch (TimeoutException)
 			{
 			}
-			return IrrationalApproximate.Create((double)Math.Sign(radicant) * (double)numerator * Math.Pow((double)Math.Abs(radicant), (double)radPower / 2.0) / (double)denominator);
+			return IrrationalApproximate.Create((double)Math.Sign(radicant) * numerator * Math.Pow(Math.Abs(radicant), radPower / 2.0) / denominator);
 		}
 
 		public override Irrational Atan()

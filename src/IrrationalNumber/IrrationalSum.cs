@@ -123,7 +123,7 @@ namespace IrrationalNumber
         }
         public override Irrational Add(Irrational value)
         {
-            return Condense(IrrationalSum.Create((Irrational)this, value));
+            return Condense(IrrationalSum.Create(this, value));
         }
         public override Irrational Divide(Irrational value)
         {
