@@ -644,8 +644,7 @@ namespace IrrationalNumber
 			}
 			else if (this._numerator == 1L)
 			{
-				string text2 = text;
-				text = ((text2 != null) ? text2 : "");
+				text ??= "";
 			}
 			else
 			{

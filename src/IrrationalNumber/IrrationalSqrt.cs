@@ -96,8 +96,7 @@ namespace IrrationalNumber
 			}
 			else if (this.coefficient.numerator == 1L)
 			{
-				string text2 = text;
-				text = ((text2 != null) ? text2 : "");
+				text ??= "";
 			}
 			else
 			{
