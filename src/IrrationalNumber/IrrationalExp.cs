@@ -43,11 +43,11 @@ namespace IrrationalNumber
 			}
 			catch (OverflowException)
 			{
-				return IrrationalApproximate.Create(numerator * Math.Exp((double)nExp / (double)dExp) / denominator);
+				return IrrationalApproximate.Create(numerator * Math.Exp((double)nExp / dExp) / denominator);
 			}
 		}
 
-        public override double approximate => _numerator*Math.Exp((double)_nExp/_dExp) / (double)_denominator;
+        public override double approximate => _numerator*Math.Exp((double)_nExp/_dExp) / _denominator;
 
 		public IIrrationalRational coefficient => (IIrrationalRational)IrrationalRational.Create(_numerator, _denominator);
 

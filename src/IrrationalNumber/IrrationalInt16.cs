@@ -50,8 +50,8 @@ namespace IrrationalNumber {
 			return base.Or(value);
 		}
 		public static new Irrational Parse(String value) {
-			if (value.StartsWith("0b")) return IrrationalInt16.Create((Int16) Convert.ToInt16(value.Substring(2), 2));
-			if (value.StartsWith("0x")) return IrrationalInt16.Create((Int16) Convert.ToInt16(value.Substring(2), 16));
+			if (value.StartsWith("0b")) return IrrationalInt16.Create(Convert.ToInt16(value.Substring(2), 2));
+			if (value.StartsWith("0x")) return IrrationalInt16.Create(Convert.ToInt16(value.Substring(2), 16));
 			return IrrationalInt16.Create(Convert.ToInt16(value, 10));
 		}
 		public override Irrational RShift(Irrational value) {

@@ -50,8 +50,8 @@ namespace IrrationalNumber {
 			return base.Or(value);
 		}
 		public static new Irrational Parse(String value) {
-			if (value.StartsWith("0b")) return IrrationalInt8.Create((SByte) Convert.ToSByte(value.Substring(2), 2));
-			if (value.StartsWith("0x")) return IrrationalInt8.Create((SByte) Convert.ToSByte(value.Substring(2), 16));
+			if (value.StartsWith("0b")) return IrrationalInt8.Create(Convert.ToSByte(value.Substring(2), 2));
+			if (value.StartsWith("0x")) return IrrationalInt8.Create(Convert.ToSByte(value.Substring(2), 16));
 			return IrrationalInt8.Create(Convert.ToSByte(value, 10));
 		}
 		public override Irrational RShift(Irrational value) {

@@ -78,11 +78,11 @@ namespace IrrationalNumber
 			}
 			catch (OverflowException)
 			{
-				return IrrationalApproximate.Create(numerator * Math.Log((double)nExp / (double)dExp) / denominator);
+				return IrrationalApproximate.Create(numerator * Math.Log((double)nExp / dExp) / denominator);
 			}
 		}
 
-        public override double approximate => _numerator * Math.Log((double)_nExp / (double)_dExp) / (double)_denominator;
+        public override double approximate => _numerator * Math.Log((double)_nExp / _dExp) / _denominator;
 
 		public IIrrationalRational coefficient => (IIrrationalRational)IrrationalRational.Create(_numerator, _denominator);
 

@@ -93,11 +93,11 @@ namespace IrrationalNumber
 				return log;
 			} catch (OverflowException)
             {
-				return IrrationalApproximate.Create(numerator * Math.Log((double)nExp / (double)dExp, lbase) / denominator);
+				return IrrationalApproximate.Create(numerator * Math.Log((double)nExp / dExp, lbase) / denominator);
             }
 		}
 
-		public override double approximate => _numerator * Math.Log((double)_nExp / (double)_dExp, _lbase) / (double)_denominator;
+		public override double approximate => _numerator * Math.Log((double)_nExp / _dExp, _lbase) / _denominator;
 
 		public IIrrationalRational coefficient => (IIrrationalRational)IrrationalRational.Create(_numerator, _denominator);
 

@@ -44,7 +44,7 @@ namespace IrrationalNumber
 
 		#endregion
 
-		public override double approximate => _numerator * Math.PI / (double)_denominator;
+		public override double approximate => _numerator * Math.PI / _denominator;
 
 		public IIrrationalRational coefficient => (IIrrationalRational)IrrationalRational.Create(_numerator, _denominator);
 		#region operators

@@ -48,17 +48,17 @@ namespace IrrationalNumber
 			}
 			catch (OverflowException)
 			{
-				return IrrationalApproximate.Create((double)numerator / (double)denominator);
+				return IrrationalApproximate.Create((double)numerator / denominator);
 			}
 			catch (TimeoutException)
 			{
-				return IrrationalApproximate.Create((double)numerator / (double)denominator);
+				return IrrationalApproximate.Create((double)numerator / denominator);
 			}
 		}
 
 		#endregion
 
-		public override double approximate => (double)_numerator / (double)_denominator;
+		public override double approximate => (double)_numerator / _denominator;
 
 		public IIrrationalRational coefficient => this;
 
