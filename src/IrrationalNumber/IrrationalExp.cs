@@ -68,9 +68,9 @@ namespace IrrationalNumber
                 #endregion
                 if (exponent.numerator == exp.exponent.numerator && exponent.denominator == exp.exponent.denominator)
 				{
-					var neCoefficient = coefficient.Add((Irrational)exp.coefficient);
+					var newCoefficient = coefficient.Add((Irrational)exp.coefficient);
 
-					if (neCoefficient is IIrrationalRational rational)
+					if (newCoefficient is IIrrationalRational rational)
 						return Create(rational.coefficient.numerator, rational.coefficient.denominator, _nExp, _dExp);
 				}
             }

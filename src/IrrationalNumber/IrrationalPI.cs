@@ -53,8 +53,8 @@ namespace IrrationalNumber
         {
 			try
 			{
-				if(value is IIrrationalPI rational)
-					return checked(Create(_numerator * rational.coefficient.denominator + rational.coefficient.numerator * _denominator, _denominator * rational.coefficient.denominator));
+				if(value is IIrrationalPI pi)
+					return checked(Create(_numerator * pi.coefficient.denominator + pi.coefficient.numerator * _denominator, _denominator * pi.coefficient.denominator));
 			}
 			catch (OverflowException)
 			{
@@ -113,8 +113,8 @@ namespace IrrationalNumber
 		{
 			try
 			{
-				if (value is IIrrationalPI rational)
-					return checked(Create(_numerator * rational.coefficient.denominator - rational.coefficient.numerator * _denominator, _denominator * rational.coefficient.denominator));
+				if (value is IIrrationalPI pi)
+					return checked(Create(_numerator * pi.coefficient.denominator - pi.coefficient.numerator * _denominator, _denominator * pi.coefficient.denominator));
 			}
 			catch (OverflowException)
 			{

@@ -123,12 +123,12 @@ namespace IrrationalNumber
 
         public override Irrational Pow(Irrational value)
         {
-			var val = (IrrationalInteger.Create(_numerator).Pow(value));
-			if (!(val is IrrationalApproximate))
+			var numeratorPower = (IrrationalInteger.Create(_numerator).Pow(value));
+			if (!(numeratorPower is IrrationalApproximate))
 			{
-				var val2 = (IrrationalInteger.Create(_denominator).Pow(value));
-				if (!(val2 is IrrationalApproximate))
-					return val.Divide(val2);
+				var denominatorPower = (IrrationalInteger.Create(_denominator).Pow(value));
+				if (!(denominatorPower is IrrationalApproximate))
+					return numeratorPower.Divide(denominatorPower);
 			}
 			return base.Pow(value);
         }

@@ -64,25 +64,25 @@ namespace IrrationalNumber
 
 		public override Irrational Atan()
 		{
-			Irrational irrational = IrrationalPI.Create(4L, 12L);
-			if (irrational.Tan() == this)
+			Irrational angle = IrrationalPI.Create(4L, 12L);
+			if (angle.Tan() == this)
 			{
-				return irrational;
+				return angle;
 			}
-			irrational = IrrationalPI.Create(2L, 12L);
-			if (irrational.Tan() == this)
+			angle = IrrationalPI.Create(2L, 12L);
+			if (angle.Tan() == this)
 			{
-				return irrational;
+				return angle;
 			}
-			irrational = IrrationalPI.Create(-2L, 12L);
-			if (irrational.Tan() == this)
+			angle = IrrationalPI.Create(-2L, 12L);
+			if (angle.Tan() == this)
 			{
-				return irrational;
+				return angle;
 			}
-			irrational = IrrationalPI.Create(-4L, 12L);
-			if (irrational.Tan() == this)
+			angle = IrrationalPI.Create(-4L, 12L);
+			if (angle.Tan() == this)
 			{
-				return irrational;
+				return angle;
 			}
 			return IrrationalApproximate.Create(Math.Atan(base.approximate));
 		}
