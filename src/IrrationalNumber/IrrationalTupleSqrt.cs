@@ -159,18 +159,18 @@ namespace IrrationalNumber
             {
                 if (value is IIrrationalRational)
                 {
-                    if (((Irrational)coefficient * value) is IIrrationalRational result)
+                    if (((Irrational)coefficient * value) is IIrrationalRational product)
                     {
-                        return Create(result.numerator, result.denominator, _radicant);
+                        return Create(product.numerator, product.denominator, _radicant);
                     }
                 }
-                if (value is IIrrationalSqrt value2)
+                if (value is IIrrationalSqrt sqrt)
                 {
-                    if (((Irrational)coefficient * (Irrational)value2.coefficient) is IIrrationalRational result2)
+                    if (((Irrational)coefficient * (Irrational)sqrt.coefficient) is IIrrationalRational coefficientProduct)
                     {
-                        if ((_radicant * (Irrational)value2.radicant) is IrrationalSqrtTuple result3)
+                        if ((_radicant * (Irrational)sqrt.radicant) is IrrationalSqrtTuple radicantProduct)
                         {
-                            return Create(result2.numerator, result2.denominator, result3);
+                            return Create(coefficientProduct.numerator, coefficientProduct.denominator, radicantProduct);
                         }
                     }
                 }
@@ -188,9 +188,9 @@ namespace IrrationalNumber
                 }
                 if (value is IIrrationalTupleSqrt t2)
                 {
-                    if (((Irrational)coefficient * (Irrational)t2.coefficient) is IIrrationalRational result2)
+                    if (((Irrational)coefficient * (Irrational)t2.coefficient) is IIrrationalRational coefficientProduct)
                     {
-                        return (_radicant == (Irrational)t2.radicant) ? (Irrational)result2 * _radicant : (_radicant * (Irrational)t2.radicant).Sqrt() * (Irrational)result2;
+                        return (_radicant == (Irrational)t2.radicant) ? (Irrational)coefficientProduct * _radicant : (_radicant * (Irrational)t2.radicant).Sqrt() * (Irrational)coefficientProduct;
                     }
                 }
             }
