@@ -85,7 +85,7 @@ namespace IrrationalNumber {
 				Irrational result = One;
 				foreach(var p in primes) {
 					if (p > n) break;
-					result *= IrrationalInteger.Create(p).Pow(IrrationalInteger.Create(checked(f(n, p) - f(r, p) - f(n - r, p))));
+					result *= IrrationalInteger.Create(p).Pow(IrrationalInteger.Create(checked(FactorialExponent(n, p) - FactorialExponent(r, p) - FactorialExponent(n - r, p))));
 					if (double.IsInfinity(result.approximate)) return result; // overflow
 					if (TimeoutTimer.TimeExceeded()) return Irrational.NaN; // timeout
 				}
@@ -165,6 +165,6 @@ namespace IrrationalNumber {
 		public override Irrational Truncate() {
 			return IrrationalInteger.Create(integer);
 		}
-		private long f(long m, long p) { if (m == 0) return 0; return (m / p) + f((m / p), p); }
+		private long FactorialExponent(long m, long p) { if (m == 0) return 0; return (m / p) + FactorialExponent((m / p), p); }
 	}
 }
