@@ -93,11 +93,11 @@ namespace IrrationalNumber
 				this._numerator = checked(this._numerator * remainingRoot);
 				this._radicant /= this.npow(remainingRoot);
 			}
-			IrrationalLn irrationalLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
-			if (irrationalLn != null && irrationalLn.coefficient.numerator > 1L)
+			IrrationalLn radicantLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
+			if (radicantLn != null && radicantLn.coefficient.numerator > 1L)
 			{
-				this._radPower = irrationalLn.coefficient.numerator;
-				this._radicant = irrationalLn.exponent.numerator;
+				this._radPower = radicantLn.coefficient.numerator;
+				this._radicant = radicantLn.exponent.numerator;
 			}
 			while (this._radPower > this._root)
 			{
@@ -201,11 +201,11 @@ namespace IrrationalNumber
 				this._numerator = checked(this._numerator * Irrational.npow(remainingRoot, this._radPower));
 				this._radicant /= this.npow(remainingRoot);
 			}
-			IrrationalLn irrationalLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
-			if (irrationalLn != null && irrationalLn.coefficient.numerator > 1L)
+			IrrationalLn radicantLn = IrrationalLn.Create(1L, 1L, this._radicant, 1L) as IrrationalLn;
+			if (radicantLn != null && radicantLn.coefficient.numerator > 1L)
 			{
-				this._radPower = checked(this._radPower * irrationalLn.coefficient.numerator);
-				this._radicant = irrationalLn.exponent.numerator;
+				this._radPower = checked(this._radPower * radicantLn.coefficient.numerator);
+				this._radicant = radicantLn.exponent.numerator;
 			}
 			while (this._radPower > this._root)
 			{
@@ -259,19 +259,19 @@ namespace IrrationalNumber
 				{
 					return IrrationalCubeRoot.Create(numerator, denominator, radicant);
 				}
-				Irrational irrational = IrrationalLn.Create(1L, root, radicant, 1L);
-				if (irrational is IrrationalApproximate || irrational is IrrationalComplex)
+				Irrational lnOfRadical = IrrationalLn.Create(1L, root, radicant, 1L);
+				if (lnOfRadical is IrrationalApproximate || lnOfRadical is IrrationalComplex)
 				{
 					throw new OverflowException();
 				}
-				if (!(irrational is IrrationalLn))
+				if (!(lnOfRadical is IrrationalLn))
 				{
-					return irrational.Exp();
+					return lnOfRadical.Exp();
 				}
-				IIrrationalRational coefficient = ((IrrationalLn)irrational).coefficient;
+				IIrrationalRational coefficient = ((IrrationalLn)lnOfRadical).coefficient;
 				if (coefficient.denominator != root)
 				{
-					return IrrationalNRoot.Create(numerator, denominator, coefficient.denominator, Irrational.npow(((IrrationalLn)irrational).exponent.numerator, coefficient.numerator));
+					return IrrationalNRoot.Create(numerator, denominator, coefficient.denominator, Irrational.npow(((IrrationalLn)lnOfRadical).exponent.numerator, coefficient.numerator));
 				}
 				IrrationalNRoot irrationalNRoot = new IrrationalNRoot(numerator, denominator, root, radicant);
 				if (irrationalNRoot.radicant.integer != 1L)
@@ -338,19 +338,19 @@ namespace IrrationalNumber
 				{
 					return IrrationalCubeRoot.Create(numerator, denominator, radicant, radPower);
 				}
-				Irrational irrational = IrrationalLn.Create(radPower, root, radicant, 1L);
-				if (irrational is IrrationalApproximate || irrational is IrrationalComplex)
+				Irrational lnOfRadical = IrrationalLn.Create(radPower, root, radicant, 1L);
+				if (lnOfRadical is IrrationalApproximate || lnOfRadical is IrrationalComplex)
 				{
 					throw new OverflowException();
 				}
-				if (!(irrational is IrrationalLn))
+				if (!(lnOfRadical is IrrationalLn))
 				{
-					return irrational.Exp();
+					return lnOfRadical.Exp();
 				}
-				IIrrationalRational coefficient = ((IrrationalLn)irrational).coefficient;
+				IIrrationalRational coefficient = ((IrrationalLn)lnOfRadical).coefficient;
 				if (coefficient.denominator != root)
 				{
-					return IrrationalNRoot.Create(numerator, denominator, coefficient.denominator, ((IrrationalLn)irrational).exponent.numerator, coefficient.numerator);
+					return IrrationalNRoot.Create(numerator, denominator, coefficient.denominator, ((IrrationalLn)lnOfRadical).exponent.numerator, coefficient.numerator);
 				}
 				IrrationalNRoot irrationalNRoot = new IrrationalNRoot(numerator, denominator, root, radicant, radPower, false);
 				if (irrationalNRoot.radicant.integer != 1L)
@@ -558,12 +558,12 @@ namespace IrrationalNumber
 				{
 					long numerator = checked(this._numerator * irrationalRoot.coefficient.numerator);
 					long denominator = checked(this._denominator * irrationalRoot.coefficient.denominator);
-					IrrationalInteger irrationalInteger = IrrationalInteger.Create(this._root).LCM(IrrationalInteger.Create(irrationalRoot.root)) as IrrationalInteger;
-					if (irrationalInteger == null)
+					IrrationalInteger lcm = IrrationalInteger.Create(this._root).LCM(IrrationalInteger.Create(irrationalRoot.root)) as IrrationalInteger;
+					if (lcm == null)
 					{
 						throw new OverflowException();
 					}
-					long commonRoot = irrationalInteger.integer;
+					long commonRoot = lcm.integer;
 					long combinedRadicant = checked(Irrational.npow(this._radicant, this._radPower * commonRoot / this._root) * Irrational.npow(irrationalRoot.radicant.integer, irrationalRoot.radPow.integer * commonRoot / irrationalRoot.root));
 					return IrrationalNRoot.Create(numerator, denominator, commonRoot, combinedRadicant);
 				}
@@ -587,9 +587,9 @@ namespace IrrationalNumber
 			{
 				if (value is IIrrationalRational)
 				{
-					Irrational irrational = this.coefficient.Pow(value);
+					Irrational coefficientPower = this.coefficient.Pow(value);
 					IIrrationalRational irrationalRational;
-					if ((irrationalRational = (irrational as IIrrationalRational)) != null)
+					if ((irrationalRational = (coefficientPower as IIrrationalRational)) != null)
 					{
 						long newRadPower = checked(this._radPower * ((IIrrationalRational)value).numerator);
 						if (newRadPower >= 0L)
@@ -598,7 +598,7 @@ namespace IrrationalNumber
 						}
 						return IrrationalNRoot.Create(irrationalRational.denominator, irrationalRational.numerator, this._root * ((IIrrationalRational)value).denominator, Irrational.npow(this._radicant, checked(0L - newRadPower))).Invert();
 					}
-					else if (irrational is IIrrationalRoot)
+					else if (coefficientPower is IIrrationalRoot)
 					{
 						Irrational right = null;
 						long newRadPower = checked(this._radPower * ((IIrrationalRational)value).numerator);
@@ -610,7 +610,7 @@ namespace IrrationalNumber
 						{
 							right = IrrationalNRoot.Create(1L, 1L, this._root * ((IIrrationalRational)value).denominator, this._radicant, checked(0L - newRadPower)).Invert();
 						}
-						return irrational * right;
+						return coefficientPower * right;
 					}
 				}
 			}
