@@ -582,7 +582,6 @@ namespace IrrationalNumber
 
 		public override Irrational Pow(Irrational value)
 		{
-			Irrational result;
 			try
 			{
 				if (value is IIrrationalRational)
@@ -617,8 +616,7 @@ namespace IrrationalNumber
 			catch (OverflowException)
 			{
 			}
-			result = base.Pow(value);
-			return result;
+			return base.Pow(value);
 		}
 
 		public override Irrational Sign()
