@@ -1958,7 +1958,7 @@ namespace RPNCalculator
                 push();
                 MathValue rhs = _stack.Pop(false).Equation.StripDisplay();
                 MathValue lhs = _stack.Pop().Equation.StripDisplay();
-                if (lhs.Priority < 6) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
+                if (lhs.Priority < MathValue.PriorityMultiplyDivide) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
                 MathValue equation = new MathMultiplyConstant(lhs, rhs, true, StackBox.EquationDrawProps);
                 MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
                 _stack.Push(new StackItem(equation, results));
@@ -2000,7 +2000,7 @@ namespace RPNCalculator
                 push();
                 MathValue rhs = _stack.Pop(false).Equation.StripDisplay();
                 MathValue lhs = _stack.Pop().Equation.StripDisplay();
-                if (lhs.Priority < 6) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
+                if (lhs.Priority < MathValue.PriorityMultiplyDivide) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
                 MathValue equation = new MathMultiplyConstant(lhs, rhs, false, StackBox.EquationDrawProps);
                 MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
                 _stack.Push(new StackItem(equation, results));
