@@ -665,20 +665,20 @@ namespace RPNCalculator
                         result.Click += (Action)action;
                     }
                 }
-                object action2 = AttributeToAction(button, "longPressAction", null);
-                if (action2 != null)
+                object longPressAction = AttributeToAction(button, "longPressAction", null);
+                if (longPressAction != null)
                 {
-                    if (action2 is StackBox.StackAction)
+                    if (longPressAction is StackBox.StackAction)
                     {
-                        result.LongPress_Stack += (StackBox.StackAction)action2;
+                        result.LongPress_Stack += (StackBox.StackAction)longPressAction;
                     }
-                    else if (action2 is MacroBox.MacroAction)
+                    else if (longPressAction is MacroBox.MacroAction)
                     {
-                        result.LongPress_Macro += (MacroBox.MacroAction)action2;
+                        result.LongPress_Macro += (MacroBox.MacroAction)longPressAction;
                     }
-                    else if (action2 is Action)
+                    else if (longPressAction is Action)
                     {
-                        result.LongPress += (Action)action2;
+                        result.LongPress += (Action)longPressAction;
                     }
                 }
                 result.Enabled = (AttributeToString(button, "enabled", new string[] { "true", "false" }, "true") == "true");
@@ -945,10 +945,10 @@ namespace RPNCalculator
                     expanded.Add(e == "true");
                 }
                 // Create foldaway box based on alignment
-                string verticalAlign = AttributeToString(foldaway, "alignment", new string[] { "top", "bottom", "left", "right" });
-                if (verticalAlign == "top") result = new FoldawayTopBox(items.ToArray(), maxSizes.ToArray(), names.ToArray(), expanded.ToArray());
-                else if (verticalAlign == "left") result = new FoldawayLeftBox(items.ToArray(), maxSizes.ToArray(), names.ToArray(), expanded.ToArray());
-                else if (verticalAlign == "right") result = new FoldawayRightBox(items.ToArray(), maxSizes.ToArray(), names.ToArray(), expanded.ToArray());
+                string alignment = AttributeToString(foldaway, "alignment", new string[] { "top", "bottom", "left", "right" });
+                if (alignment == "top") result = new FoldawayTopBox(items.ToArray(), maxSizes.ToArray(), names.ToArray(), expanded.ToArray());
+                else if (alignment == "left") result = new FoldawayLeftBox(items.ToArray(), maxSizes.ToArray(), names.ToArray(), expanded.ToArray());
+                else if (alignment == "right") result = new FoldawayRightBox(items.ToArray(), maxSizes.ToArray(), names.ToArray(), expanded.ToArray());
                 else result = new FoldawayBottomBox(items.ToArray(), maxSizes.ToArray(), names.ToArray(), expanded.ToArray());
                 // See if we are stacking
                 if (AttributeToString(foldaway, "stacking", new string[] { "true", "false" }, "false") == "true")
@@ -1707,70 +1707,70 @@ namespace RPNCalculator
                     case "elifX":
                     case "whileX":
                         {
-                            Func<bool> foo = ProcessControlCondition(control, () => _stack.PeekX);
-                            Action bar = null;
+                            Func<bool> condition = ProcessControlCondition(control, () => _stack.PeekX);
+                            Action body = null;
                             foreach (XmlNode action in control.ChildNodes)
                             {
-                                bar += ProcessActionBehavior(action);
+                                body += ProcessActionBehavior(action);
                             }
-                            if (bar == null) bar = () => { };
-                            ifList.Add(new KeyValuePair<Func<bool>, Action>(foo, bar));
+                            if (body == null) body = () => { };
+                            ifList.Add(new KeyValuePair<Func<bool>, Action>(condition, body));
                         }
                         break;
                     case "ifY":
                     case "elifY":
                     case "whileY":
                         {
-                            Func<bool> foo = ProcessControlCondition(control, () => _stack.PeekY);
-                            Action bar = null;
+                            Func<bool> condition = ProcessControlCondition(control, () => _stack.PeekY);
+                            Action body = null;
                             foreach (XmlNode action in control.ChildNodes)
                             {
-                                bar += ProcessActionBehavior(action);
+                                body += ProcessActionBehavior(action);
                             }
-                            if (bar == null) bar = () => { };
-                            ifList.Add(new KeyValuePair<Func<bool>, Action>(foo, bar));
+                            if (body == null) body = () => { };
+                            ifList.Add(new KeyValuePair<Func<bool>, Action>(condition, body));
                         }
                         break;
                     case "ifZ":
                     case "elifZ":
                     case "whileZ":
                         {
-                            Func<bool> foo = ProcessControlCondition(control, () => _stack.PeekZ);
-                            Action bar = null;
+                            Func<bool> condition = ProcessControlCondition(control, () => _stack.PeekZ);
+                            Action body = null;
                             foreach (XmlNode action in control.ChildNodes)
                             {
-                                bar += ProcessActionBehavior(action);
+                                body += ProcessActionBehavior(action);
                             }
-                            if (bar == null) bar = () => { };
-                            ifList.Add(new KeyValuePair<Func<bool>, Action>(foo, bar));
+                            if (body == null) body = () => { };
+                            ifList.Add(new KeyValuePair<Func<bool>, Action>(condition, body));
                         }
                         break;
                     case "ifT":
                     case "elifT":
                     case "whileT":
                         {
-                            Func<bool> foo = ProcessControlCondition(control, () => _stack.PeekT);
-                            Action bar = null;
+                            Func<bool> condition = ProcessControlCondition(control, () => _stack.PeekT);
+                            Action body = null;
                             foreach (XmlNode action in control.ChildNodes)
                             {
-                                bar += ProcessActionBehavior(action);
+                                body += ProcessActionBehavior(action);
                             }
-                            if (bar == null) bar = () => { };
-                            ifList.Add(new KeyValuePair<Func<bool>, Action>(foo, bar));
+                            if (body == null) body = () => { };
+                            ifList.Add(new KeyValuePair<Func<bool>, Action>(condition, body));
                         }
                         break;
                     case "ifSelection":
                     case "elifSelection":
                     case "whileSelection":
                         {
-                            Func<bool> foo = ProcessControlCondition(control, () => StackItem.GetSelected());
-                            Action bar = null;
+                            Func<bool> condition = ProcessControlCondition(control, () => StackItem.GetSelected());
+                            Action body = null;
                             foreach (XmlNode action in control.ChildNodes)
                             {
-                                bar += ProcessActionBehavior(action);
+                                body += ProcessActionBehavior(action);
                             }
-                            if (bar == null) bar = () => { };
-                            ifList.Add(new KeyValuePair<Func<bool>, Action>(foo, bar));
+                            if (body == null) body = () => { };
+                            ifList.Add(new KeyValuePair<Func<bool>, Action>(condition, body));
                         }
                         break;
                     case "ifVariable":
@@ -1779,14 +1779,14 @@ namespace RPNCalculator
                         {
                             string id = XmlHelpers.AttributeToString(control, "ref");
                             VariablePush(id, control.OwnerDocument);
-                            Func<bool> foo = ProcessControlCondition(control, () => MathVariable.GetValue(id));
-                            Action bar = null;
+                            Func<bool> condition = ProcessControlCondition(control, () => MathVariable.GetValue(id));
+                            Action body = null;
                             foreach (XmlNode action in control.ChildNodes)
                             {
-                                bar += ProcessActionBehavior(action);
+                                body += ProcessActionBehavior(action);
                             }
-                            if (bar == null) bar = () => { };
-                            ifList.Add(new KeyValuePair<Func<bool>, Action>(foo, bar));
+                            if (body == null) body = () => { };
+                            ifList.Add(new KeyValuePair<Func<bool>, Action>(condition, body));
                         }
                         break;
                     case "else":
@@ -1795,14 +1795,14 @@ namespace RPNCalculator
                             {
                                 throw new Exception("'else' cannot have attribute " + control.Attributes[0].Name);
                             }
-                            Func<bool> foo = () => true;
-                            Action bar = null;
+                            Func<bool> condition = () => true;
+                            Action body = null;
                             foreach (XmlNode action in control.ChildNodes)
                             {
-                                bar += ProcessActionBehavior(action);
+                                body += ProcessActionBehavior(action);
                             }
-                            if (bar == null) bar = () => { };
-                            ifList.Add(new KeyValuePair<Func<bool>, Action>(foo, bar));
+                            if (body == null) body = () => { };
+                            ifList.Add(new KeyValuePair<Func<bool>, Action>(condition, body));
                         }
                         break;
                     default:
@@ -2098,13 +2098,13 @@ namespace RPNCalculator
                         Action ensureParametersFailure = () => { succeeded = false; };
                         _stack.EnsureParametersFailure += ensureParametersFailure;
                         StackItem originalLastX = _stack.LastX;
-                        List<StackItem> MathValues = new List<StackItem>();
+                        List<StackItem> parameterItems = new List<StackItem>();
                         for (int i = 0; i < parameters; i++)
                         {
-                            MathValues.Insert(0, _stack.Pop());
+                            parameterItems.Insert(0, _stack.Pop());
                         }
                         int minimumCount = _stack.Count;
-                        for (int i = 0; i < parameters; i++) _stack.Push(MathValues[i]);
+                        for (int i = 0; i < parameters; i++) _stack.Push(parameterItems[i]);
                         if (originalConsole != _stack.Console.Text) StackBox.Explode(_stack);
                         // Make a temporary PrePop event handler that prevents popping too far
                         Func<StackBox, bool> popHandler = (s) =>
@@ -2137,7 +2137,7 @@ namespace RPNCalculator
                         {
                             // Undo changes to stack
                             while (_stack.Count > minimumCount) { if (_stack.Pop() == null) return; }
-                            for (int i = 0; i < MathValues.Count; i++) _stack.Push(MathValues[i]);
+                            for (int i = 0; i < parameterItems.Count; i++) _stack.Push(parameterItems[i]);
                             if (originalConsole != _stack.Console.Text) StackBox.Explode(_stack);
                             _stack.Console.Text = originalConsole;
                             _stack.LastX = originalLastX;
@@ -2145,12 +2145,12 @@ namespace RPNCalculator
                         }
                         // Finish executing actions actual push result
                         MathValue results = tempR.Results;
-                        MathBox[] arguments = MathValues.Select(s => s.Equation.Clone()).ToArray();
+                        MathBox[] arguments = parameterItems.Select(s => s.Equation.Clone()).ToArray();
                         MathCustomFunction equation = new MathCustomFunction(label, superscript, subscript, arguments, results.Value, tempR.Equation, id, StackBox.EquationDrawProps);
                         equation.SupportsMacros = supportsMacros;
                         equation.SupportsSolver = supportsSolver;
                         _stack.Push(new StackItem(equation, results));
-                        if (MathValues.Count > 0) _stack.LastX = MathValues.Last();
+                        if (parameterItems.Count > 0) _stack.LastX = parameterItems.Last();
                         else _stack.LastX = originalLastX;
                     }
                     finally
@@ -2221,13 +2221,13 @@ namespace RPNCalculator
                             Action ensureParametersFailure = () => { succeeded = false; };
                             _stack.EnsureParametersFailure += ensureParametersFailure;
                             StackItem originalLastX = _stack.LastX;
-                            List<StackItem> MathValues = new List<StackItem>();
+                            List<StackItem> parameterItems = new List<StackItem>();
                             for (int i = 0; i < parameters; i++)
                             {
-                                MathValues.Insert(0, _stack.Pop());
+                                parameterItems.Insert(0, _stack.Pop());
                             }
                             int minimumCount = _stack.Count;
-                            for (int i = 0; i < parameters; i++) _stack.Push(MathValues[i]);
+                            for (int i = 0; i < parameters; i++) _stack.Push(parameterItems[i]);
                             if (originalConsole != _stack.Console.Text) StackBox.Explode(_stack);
                             // Make a temporary PrePop event handler that prevents popping too far
                             Func<StackBox, bool> popHandler = (s) =>
@@ -2257,13 +2257,13 @@ namespace RPNCalculator
                             {
                                 // Undo changes to stack
                                 while (_stack.Count > minimumCount) { if (_stack.Pop() == null) return; }
-                                for (int i = 0; i < MathValues.Count; i++) _stack.Push(MathValues[i]);
+                                for (int i = 0; i < parameterItems.Count; i++) _stack.Push(parameterItems[i]);
                                 if (originalConsole != _stack.Console.Text) StackBox.Explode(_stack);
                                 _stack.Console.Text = originalConsole;
                                 _stack.LastX = originalLastX;
                                 return;
                             }
-                            if (MathValues.Count > 0) _stack.LastX = MathValues.Last();
+                            if (parameterItems.Count > 0) _stack.LastX = parameterItems.Last();
                             else _stack.LastX = originalLastX;
                         }
                         finally
@@ -2285,7 +2285,7 @@ namespace RPNCalculator
                             Action ensureParametersFailure = () => { succeeded = false; };
                             _stack.EnsureParametersFailure += ensureParametersFailure;
                             StackItem originalLastX = _stack.LastX;
-                            List<StackItem> MathValues = new List<StackItem>();
+                            List<StackItem> parameterItems = new List<StackItem>();
                             int minimumCount = _stack.Count;
                             // Make a temporary PrePop event handler that screens console MathValues and prevents popping too top stack MathValues
                             Func<StackBox, bool> popHandler = (s) =>
@@ -2314,7 +2314,7 @@ namespace RPNCalculator
                                 {
                                     // Next pop will come from the stack
                                     minimumCount--;
-                                    MathValues.Insert(0, _stack.Peek);
+                                    parameterItems.Insert(0, _stack.Peek);
                                 }
                                 return ret;
                             };
@@ -2339,12 +2339,12 @@ namespace RPNCalculator
                             {
                                 // Undo changes to stack
                                 while (_stack.Count > minimumCount) { if (_stack.Pop() == null) return; }
-                                for (int i = 0; i < MathValues.Count; i++) _stack.Push(MathValues[i]);
+                                for (int i = 0; i < parameterItems.Count; i++) _stack.Push(parameterItems[i]);
                                 _stack.Console.Text = originalConsole;
                                 _stack.LastX = originalLastX;
                                 return;
                             }
-                            if (MathValues.Count > 0) _stack.LastX = MathValues.Last();
+                            if (parameterItems.Count > 0) _stack.LastX = parameterItems.Last();
                             else _stack.LastX = originalLastX;
                         }
                         finally
@@ -2706,17 +2706,17 @@ namespace RPNCalculator
                 {
                     dashStyle = "solid";
                 }
-                BoxPen pen2;
-                pen2 = new BoxPen(color.Value, width.Value, dashStyle);
-                if (pen2 == null)
+                BoxPen result;
+                result = new BoxPen(color.Value, width.Value, dashStyle);
+                if (result == null)
                 {
                     throw new Exception("Unexpected error creating pen");
                 }
                 if (pen.Attributes?.GetNamedItem("ID") != null)
                 {
-                    _pens[pen.Attributes?.GetNamedItem("ID")?.Value] = pen2;
+                    _pens[pen.Attributes?.GetNamedItem("ID")?.Value] = result;
                 }
-                return pen2;
+                return result;
             }
             catch (Exception e)
             {
