@@ -577,7 +577,7 @@ namespace RPNCalculator
                     string parameter = AttributeToString(label, "parameter", "");
                     if (superscript == "" && subscript == "" && parameter == "")
                     {
-                        result = new LabelBox((MathBox)child, horizontalAlign, verticalAlign, draw);
+                        result = new LabelBox(child, horizontalAlign, verticalAlign, draw);
                     }
                     else
                     {

@@ -11,7 +11,7 @@ namespace RPNCalculator
     {
         public static string AttributeToString(XmlNode node, string attribute)
         {
-            XmlNode attr = (XmlNode)node.Attributes[attribute];
+            XmlNode attr = node.Attributes[attribute];
             if (attr == null) throw new System.Exception("Attribute '" + attribute + "' not found");
             return attr.Value;
         }
