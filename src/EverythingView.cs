@@ -790,15 +790,15 @@ namespace RPNCalculatorAndroid
         {
             var fileName = Box.ParentControl.Context.CacheDir.Path + DateTime.Now.ToString("/yyyyMMddHHmm.acronrpn", CultureInfo.InvariantCulture);
 
-            System.IO.Stream MemoryStream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
+            System.IO.Stream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
 
-            if (MemoryStream != null)
+            if (stream != null)
             {
-                using (var xtw = System.Xml.XmlWriter.Create(MemoryStream))
+                using (var xtw = System.Xml.XmlWriter.Create(stream))
                 {
                     Box.ParentControl.Serialize(xtw);
                 }
-                MemoryStream.Close();
+                stream.Close();
             }
 
             Java.IO.File file = new Java.IO.File(fileName);
