@@ -123,9 +123,8 @@ namespace RPNCalculator
             {
                 return false;
             }
-            List<Box> tempRef_boxesToInvalidate = _boxesToInvalidate;
+            List<Box> list = _boxesToInvalidate;
             _boxesToInvalidate = new List<Box>();
-            List<Box> list = tempRef_boxesToInvalidate;
             foreach (Box b in list)
             {
                 if (!b.Dirty) 
@@ -133,7 +132,7 @@ namespace RPNCalculator
                 BoxMatrix transform = b.AccumulateTransform();
                 PointF upperleft = transform.TransformPoint(b.LocalUpperLeft);
                 PointF lowerright = transform.TransformPoint(b.LocalLowerRight);
-                BoxSizeF size = new BoxSizeF((float)(lowerright.X - upperleft.X), (float)(lowerright.Y - upperleft.Y));
+                BoxSizeF size = new BoxSizeF(lowerright.X - upperleft.X, lowerright.Y - upperleft.Y);
                 b.PrePaint(g, size);
             }
             foreach (Box b in list)
@@ -150,22 +149,22 @@ namespace RPNCalculator
 
         public virtual float Left
         {
-            get { return (float)UpperLeft.X; }
+            get { return UpperLeft.X; }
         }
 
         public virtual float Right
         {
-            get { return (float)LowerRight.X; }
+            get { return LowerRight.X; }
         }
 
         public virtual float Top
         {
-            get { return (float)UpperLeft.Y; }
+            get { return UpperLeft.Y; }
         }
 
         public virtual float Bottom
         {
-            get { return (float)LowerRight.Y; }
+            get { return LowerRight.Y; }
         }
 
         public virtual float Width
@@ -425,7 +424,7 @@ namespace RPNCalculator
         {
             get
             {
-                return (float)LocalUpperLeft.X;
+                return LocalUpperLeft.X;
             }
         }
 
@@ -433,7 +432,7 @@ namespace RPNCalculator
         {
             get
             {
-                return (float)LocalLowerRight.X;
+                return LocalLowerRight.X;
             }
         }
 
@@ -441,7 +440,7 @@ namespace RPNCalculator
         {
             get
             {
-                return (float)LocalUpperLeft.Y;
+                return LocalUpperLeft.Y;
             }
         }
 
@@ -449,7 +448,7 @@ namespace RPNCalculator
         {
             get
             {
-                return (float)LocalLowerRight.Y;
+                return LocalLowerRight.Y;
             }
         }
 
@@ -457,7 +456,7 @@ namespace RPNCalculator
         {
             get
             {
-                return (float)(LocalLowerRight.X - LocalUpperLeft.X);
+                return LocalLowerRight.X - LocalUpperLeft.X;
             }
         }
 
@@ -465,7 +464,7 @@ namespace RPNCalculator
         {
             get
             {
-                return (float)(LocalLowerRight.Y - LocalUpperLeft.Y);
+                return LocalLowerRight.Y - LocalUpperLeft.Y;
             }
         }
 
