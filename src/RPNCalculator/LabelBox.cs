@@ -74,9 +74,9 @@ namespace RPNCalculator
                 LocalLowerRight = size.ToPointF();
                 var w = LocalWidth - 2 * _draw.Padding;
                 var h = LocalHeight - 2 * _draw.Padding;
-                var size2 = new BoxSizeF(w, h);
+                var innerSize = new BoxSizeF(w, h);
                 Child[0].TransformReset();
-                Child[0].PrePaint(g, size2);
+                Child[0].PrePaint(g, innerSize);
                 if ((_horizAlign & HorizontalAlignment.Fit) == HorizontalAlignment.Fit ||
                     (_vertAlign & VerticalAlignment.Fit) == VerticalAlignment.Fit)
                 {
