@@ -144,7 +144,7 @@ namespace RPNCalculator
 						return;
 					MathValue lhs = s.Pop(false).Equation.StripDisplay();
 					// Wrap lower-priority expressions in parentheses.
-					if (lhs.Priority < 6)
+					if (lhs.Priority < PriorityMultiplyDivide)
 						lhs = new MathParen(lhs, EquationDrawProps);
 					MathMultiply multiply = new MathMultiply(lhs, Clone(EquationDrawProps), EquationDrawProps);
 					MathResult result = new MathResult(multiply.Value, s, ResultsDrawProps);

@@ -61,7 +61,7 @@ namespace RPNCalculator
     {
       get
       {
-        return 8;
+        return PriorityFunction;
       }
     }
 

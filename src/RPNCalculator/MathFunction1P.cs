@@ -9,7 +9,7 @@ namespace RPNCalculator
     {
       get
       {
-        return 8;
+        return PriorityFunction;
       }
     }
 

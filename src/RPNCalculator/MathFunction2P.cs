@@ -8,7 +8,7 @@ namespace RPNCalculator
     {
       get
       {
-        return 8;
+        return PriorityFunction;
       }
     }
 

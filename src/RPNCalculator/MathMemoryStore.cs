@@ -38,7 +38,7 @@ namespace RPNCalculator
     {
       get
       {
-        return 8;
+        return PriorityFunction;
       }
     }
 

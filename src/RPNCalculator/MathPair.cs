@@ -48,6 +48,6 @@ namespace RPNCalculator
 			return results;
 		}
 
-		public override int Priority => 0;
+		public override int Priority => PriorityNone;
 	}
 }

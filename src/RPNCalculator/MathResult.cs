@@ -35,7 +35,7 @@ namespace RPNCalculator
             return delegate(Irrational[] input) { return this.Value; };
         }
 
-        public override int Priority { get { return 0; } }
+        public override int Priority { get { return PriorityNone; } }
 
         public static MathResult.NumberFormat StackNumberFormat { get; set; }
 
@@ -193,7 +193,7 @@ namespace RPNCalculator
                         return new MathNegation(new MathI(draw), draw);
 
                     var a0 = IrrationalToEquation(imag, draw, true, format, intBase);
-                    if (a0.Priority < 6)
+                    if (a0.Priority < PriorityMultiplyDivide)
                         a0 = new MathParen(a0, draw);
                     return new MathMultiply(a0, new MathI(draw), draw);
                 }
@@ -207,7 +207,7 @@ namespace RPNCalculator
                 if (imag.approximate >= 0)
                 {
                     var b1 = IrrationalToEquation(imag, draw, false, format, intBase);
-                    if (b1.Priority < 6)
+                    if (b1.Priority < PriorityMultiplyDivide)
                         b1 = new MathParen(b1, draw);
                     return new MathAdd(IrrationalToEquation(real, draw, false, format, intBase),
                         new MathMultiply(b1, new MathI(draw), draw), draw);
@@ -215,7 +215,7 @@ namespace RPNCalculator
                 else
                 {
                     var c1 = IrrationalToEquation(imag.Abs(), draw, false, format, intBase);
-                    if (c1.Priority < 6)
+                    if (c1.Priority < PriorityMultiplyDivide)
                         c1 = new MathParen(c1, draw);
                     return new MathSubtract(IrrationalToEquation(real, draw, false, format, intBase),
                     new MathMultiply(c1, new MathI(draw), draw), draw);
@@ -225,7 +225,7 @@ namespace RPNCalculator
             if (value is IrrationalPercent)
             {
                 MathValue percent = IrrationalToEquation(((IIrrationalPercent)value).actualValue * IrrationalInteger.Create(100), draw, separator);
-                if (percent.Priority < 6 || percent is MathMultiply)
+                if (percent.Priority < PriorityMultiplyDivide || percent is MathMultiply)
                     percent = new MathParen(percent, draw);
 
                 return new MathPercent(percent, draw);

@@ -33,7 +33,7 @@ namespace RPNCalculator
     {
       get
       {
-        return 0;
+        return PriorityNone;
       }
     }
 

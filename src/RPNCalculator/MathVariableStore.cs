@@ -22,7 +22,7 @@ namespace RPNCalculator
 			ID = variable.ID;
 		}
 
-		public override int Priority => 8;
+		public override int Priority => PriorityFunction;
 
 		public override MathValue StripDisplay()
 		{
