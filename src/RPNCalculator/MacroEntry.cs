@@ -99,14 +99,14 @@ namespace RPNCalculator
             }
 
             BoxSizeF size2 = g.MeasureString(DrawnText + "|", MacroBox.ConsoleDrawProps.BoxFont);
-            stackHeight = (float)size2.Height + MacroBox.ConsoleDrawProps.Padding * 2;
+            stackHeight = size2.Height + MacroBox.ConsoleDrawProps.Padding * 2;
 
             _deleteButton.PrePaint(g, new BoxSizeF(stackHeight, stackHeight));
             LocalUpperLeft = new PointF(0, 0);
             LocalLowerRight = new PointF(size.Width, stackHeight);
             _deleteButton.Translate(_deleteButton.UpperRight, LocalUpperRight);
             _textAnchor.X = Min(Width - size2.Width - _deleteButton.Width, 0);
-            _textAnchor.Y = LocalMiddle.Y - (float)size2.Height / 2;
+            _textAnchor.Y = LocalMiddle.Y - size2.Height / 2;
             _textAnchorDirty = false;
             Dirty = false;
         }
@@ -124,7 +124,7 @@ namespace RPNCalculator
             {
                 BoxSizeF size2 = g.MeasureString(DrawnText + "|", MacroBox.ConsoleDrawProps.BoxFont);
                 _textAnchor.X = Min(Width - size2.Width - _deleteButton.Width, 0);
-                _textAnchor.Y = LocalMiddle.Y - (float)size2.Height / 2;
+                _textAnchor.Y = LocalMiddle.Y - size2.Height / 2;
                 _textAnchorDirty = false;
             }
 
@@ -132,7 +132,7 @@ namespace RPNCalculator
             if (Highlight)
             {
                 BoxRectangleF textLeft = g.MeasureDisplayString(DrawnText, MacroBox.ConsoleDrawProps.BoxFont);
-                g.FillRectangle(MacroBox.ConsoleDrawProps.ForeBrush, (float)_textAnchor.X, 0, (float)textLeft.Width, (float)LocalHeight);
+                g.FillRectangle(MacroBox.ConsoleDrawProps.ForeBrush, _textAnchor.X, 0, textLeft.Width, LocalHeight);
                 g.DrawString(DrawnText, MacroBox.ConsoleDrawProps.BoxFont, MacroBox.ConsoleDrawProps.BackBrush, _textAnchor);
             }
             else

@@ -52,7 +52,7 @@ namespace RPNCalculator
                 var stringValue = q.ToString(format);
                 if (!stringValue.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator))
                     stringValue += CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-                _disp = new MathMultiply(new MathAtom(q, stringValue, draw), new Math10x(new MathAtom((long)ex, draw), draw), draw);
+                _disp = new MathMultiply(new MathAtom(q, stringValue, draw), new Math10x(new MathAtom(ex, draw), draw), draw);
             }
             catch
             {

@@ -58,7 +58,7 @@ namespace RPNCalculator
       if (sel != null)
       {
         var type = sel.SelectedSubItemType;
-        if (sel == (StackItem)s.Memory)
+        if (sel == s.Memory)
         {
           return;
         }
@@ -74,7 +74,7 @@ namespace RPNCalculator
           return;
         }
         MemoryClear(s);
-        ((StackItem)s.Peek).MemoryStore(s);
+        s.Peek.MemoryStore(s);
       }
     });
 

@@ -67,19 +67,19 @@ namespace RPNCalculator
         public PointF LowerCentroid { get { return Transform.TransformPoint(LocalLowerCentroid); } }
         public float WidthLeftCentroid
         {
-            get { return (float)(Centroid.X - Left); }
+            get { return Centroid.X - Left; }
         }
         public float WidthRightCentroid
         {
-            get { return (float)(Right - Centroid.X); }
+            get { return Right - Centroid.X; }
         }
         public float HeightTopCentroid
         {
-            get { return (float)(Centroid.Y - Top); }
+            get { return Centroid.Y - Top; }
         }
         public float HeightBottomCentroid
         {
-            get { return (float)(Bottom - Centroid.Y); }
+            get { return Bottom - Centroid.Y; }
         }
         public float LocalPadding { get { return _draw.BoxFont.SizeInPoints / 4; } }
         public float Padding { get { return LocalPadding * Transform.Elements[0]; } }

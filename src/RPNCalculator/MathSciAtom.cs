@@ -40,7 +40,7 @@ namespace RPNCalculator
                 var stringValue = q.ToString(format);
                 if (!stringValue.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator))
                     stringValue += CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-                _disp = new MathMultiply(new MathAtom(q, stringValue, draw), new Math10x(new MathAtom((long)int.Parse(es[1]), draw), draw), draw);
+                _disp = new MathMultiply(new MathAtom(q, stringValue, draw), new Math10x(new MathAtom(int.Parse(es[1]), draw), draw), draw);
             }
             catch
             {

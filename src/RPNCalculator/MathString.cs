@@ -32,7 +32,7 @@ namespace RPNCalculator
             _offset.Y = -size.Location.Y;
 
             LocalUpperLeft = new PointF(0, 0);
-            LocalLowerRight = new PointF((float)size.Width - 1, (float)size.Height);
+            LocalLowerRight = new PointF(size.Width - 1, size.Height);
             Dirty = false;
         }
         protected void LocalPaintString(BoxGraphics g)

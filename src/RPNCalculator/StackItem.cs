@@ -155,7 +155,7 @@ namespace RPNCalculator {
 			bool wasSelected = Results.Selected;
 			Child.Remove(Results);
 			if(Equation is MathToMagnitudePhase)
-				Results = new MathResult(MathToMagnitudePhase.IrrationalToEquation(Equation.Value, StackBox.ResultsDrawProps) as MathValue, StackBox.ResultsDrawProps);
+				Results = new MathResult(MathToMagnitudePhase.IrrationalToEquation(Equation.Value, StackBox.ResultsDrawProps), StackBox.ResultsDrawProps);
 			else if(Equation is MathToMagnitudePhaseD)
 				Results = new MathResult(MathToMagnitudePhaseD.IrrationalToEquation(Equation.Value, StackBox.ResultsDrawProps), StackBox.ResultsDrawProps);
 			else
