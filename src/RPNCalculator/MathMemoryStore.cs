@@ -135,15 +135,13 @@ namespace RPNCalculator
       {
         if (eq.Value is IIrrationalInt64)
         {
-          var eqa = eq;
-          var res = new MathResult((IIrrationalInt64)eqa.Value, s, ResultsDrawProps);
-          s.Push(new StackItem(eqa, res));
+          var res = new MathResult((IIrrationalInt64)eq.Value, s, ResultsDrawProps);
+          s.Push(new StackItem(eq, res));
         }
         else
         {
-          var eqa = eq;
-          var res = new MathResult(eqa.Value, ResultsDrawProps);
-          s.Push(new StackItem(eqa, res));
+          var res = new MathResult(eq.Value, ResultsDrawProps);
+          s.Push(new StackItem(eq, res));
         }
       }
     });
