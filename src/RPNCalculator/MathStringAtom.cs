@@ -1,7 +1,7 @@
 namespace RPNCalculator
 {
     /// <summary>
-    /// Leaf box showing a text: operator signs, function names (DynamicStringAtom under the name its callers use).
+    /// Leaf box showing a text: operator signs, function names.
     /// </summary>
     public class MathStringAtom : DynamicStringAtom
     {
