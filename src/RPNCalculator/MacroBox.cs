@@ -1059,7 +1059,7 @@ namespace RPNCalculator
             if (!m.MacroMode)
                 return;
             if (m.ZoomAmount == ZoomEnum.ZoomFit)
-                if (m.Equation.Transform.Elements[0] < 0.75f)
+                if (m.Equation.Transform.Elements[0] < smallEquationScale)
                     m.ZoomAmount = ZoomEnum.ZoomSmall;
                 else
                     m.ZoomAmount = ZoomEnum.ZoomBig;
@@ -1285,12 +1285,12 @@ namespace RPNCalculator
             yScrollTop -= Console.Height;
             _result.TransformScale(1 / _result.Transform.Elements[0], 1 / _result.Transform.Elements[0]);
             _result.PrePaint(g);
-            var rscale = Math.Min(1, size.Width / (_result.Width + 2 * _equation.Padding));
+            var rscale = Math.Min(maxResultScale, size.Width / (_result.Width + 2 * _equation.Padding));
             _result.TransformScale(rscale, rscale);
             _equation.TransformScale(1 / _equation.Transform.Elements[0], 1 / _equation.Transform.Elements[0]);
             _equation.PrePaint(g);
-            var smallFits = ((_equation.Width * 0.75f + 2 * _equation.Padding * 0.75f) > LocalWidth) || ((_equation.Height * 0.75f + 2 * _equation.Padding * 0.75f + (_result.Height + 2 * _result.Padding) + Console.Height) > LocalHeight);
-            var bigFits = ((_equation.Width * 1f + 2 * _equation.Padding * 1f) > LocalWidth) || ((_equation.Height * 1f + 2 * _equation.Padding * 1f + (_result.Height + 2 * _result.Padding) + Console.Height) > LocalHeight);
+            var smallFits = ((_equation.Width * smallEquationScale + 2 * _equation.Padding * smallEquationScale) > LocalWidth) || ((_equation.Height * smallEquationScale + 2 * _equation.Padding * smallEquationScale + (_result.Height + 2 * _result.Padding) + Console.Height) > LocalHeight);
+            var bigFits = ((_equation.Width * bigEquationScale + 2 * _equation.Padding * bigEquationScale) > LocalWidth) || ((_equation.Height * bigEquationScale + 2 * _equation.Padding * bigEquationScale + (_result.Height + 2 * _result.Padding) + Console.Height) > LocalHeight);
             if (bigFits)
                 ZoomAvailable?.Invoke();
             else
@@ -1298,9 +1298,9 @@ namespace RPNCalculator
             if ((ZoomAmount == ZoomEnum.ZoomBig) || ((ZoomAmount == ZoomEnum.ZoomSmall) & smallFits))
             {
                 if (ZoomAmount == ZoomEnum.ZoomBig)
-                    _equation.TransformScale(1, 1);
+                    _equation.TransformScale(bigEquationScale, bigEquationScale);
                 else if (ZoomAmount == ZoomEnum.ZoomSmall)
-                    _equation.TransformScale(0.75f, 0.75f);
+                    _equation.TransformScale(smallEquationScale, smallEquationScale);
                 BoxRectangleF eqZoomedClipRect = new BoxRectangleF(0, 0, LocalWidth, LocalHeight - Console.Height - _result.Height - 2 * _result.Padding - _equation.Padding);
                 PointF eqZoomedClipCenter = new PointF(eqZoomedClipRect.Location.X + eqZoomedClipRect.Size.Width / 2, eqZoomedClipRect.Location.Y + eqZoomedClipRect.Size.Height / 2);
                 MathBox sel = MathBox.GetSelected() ?? _equation;
