@@ -145,8 +145,8 @@ namespace RPNCalculator
 
         private void _stack_BaseChange(object sender, EventArgs e)
         {
-            bool leftTop = _top.Child[1].Selected;
-            bool leftBottom = _bottom != null && _bottom.Selected;
+            bool topSelected = _top.Child[1].Selected;
+            bool bottomSelected = _bottom != null && _bottom.Selected;
 
             if (_stack.ModeBase == 2)
                 _top = _topBin;
@@ -157,10 +157,10 @@ namespace RPNCalculator
             else
                 throw new Exception();
 
-            if (leftBottom && !HasAlternate)
+            if (bottomSelected && !HasAlternate)
                 _top.Child[1].Selected = true;
             else
-                _top.Child[1].Selected = leftTop;
+                _top.Child[1].Selected = topSelected;
 
             Dirty = true;
             TransformScale(1f / Transform.Elements[0], 1f / Transform.Elements[0]);
@@ -192,10 +192,10 @@ namespace RPNCalculator
                     if (imag.approximate == -1)
                         return new MathNegation(new MathI(draw), draw);
 
-                    var a0 = IrrationalToEquation(imag, draw, true, format, intBase);
-                    if (a0.Priority < PriorityMultiplyDivide)
-                        a0 = new MathParen(a0, draw);
-                    return new MathMultiply(a0, new MathI(draw), draw);
+                    var imagMath = IrrationalToEquation(imag, draw, true, format, intBase);
+                    if (imagMath.Priority < PriorityMultiplyDivide)
+                        imagMath = new MathParen(imagMath, draw);
+                    return new MathMultiply(imagMath, new MathI(draw), draw);
                 }
 
                 if (imag.approximate == 1)
@@ -206,19 +206,19 @@ namespace RPNCalculator
 
                 if (imag.approximate >= 0)
                 {
-                    var b1 = IrrationalToEquation(imag, draw, false, format, intBase);
-                    if (b1.Priority < PriorityMultiplyDivide)
-                        b1 = new MathParen(b1, draw);
+                    var imagMath = IrrationalToEquation(imag, draw, false, format, intBase);
+                    if (imagMath.Priority < PriorityMultiplyDivide)
+                        imagMath = new MathParen(imagMath, draw);
                     return new MathAdd(IrrationalToEquation(real, draw, false, format, intBase),
-                        new MathMultiply(b1, new MathI(draw), draw), draw);
+                        new MathMultiply(imagMath, new MathI(draw), draw), draw);
                 }
                 else
                 {
-                    var c1 = IrrationalToEquation(imag.Abs(), draw, false, format, intBase);
-                    if (c1.Priority < PriorityMultiplyDivide)
-                        c1 = new MathParen(c1, draw);
+                    var imagMath = IrrationalToEquation(imag.Abs(), draw, false, format, intBase);
+                    if (imagMath.Priority < PriorityMultiplyDivide)
+                        imagMath = new MathParen(imagMath, draw);
                     return new MathSubtract(IrrationalToEquation(real, draw, false, format, intBase),
-                    new MathMultiply(c1, new MathI(draw), draw), draw);
+                    new MathMultiply(imagMath, new MathI(draw), draw), draw);
                 }
             }
 
@@ -297,24 +297,24 @@ namespace RPNCalculator
                 if (format.HasFlag(NumberFormat.Engineering))
                     return new MathEngAtom(value.approximate, formatString, draw);
 
-                string s1 = value.approximate.ToString("g", System.Globalization.CultureInfo.InvariantCulture);
-                if (format.HasFlag(NumberFormat.Scientific) || s1.ToUpperInvariant().Contains("E"))
+                string general = value.approximate.ToString("g", System.Globalization.CultureInfo.InvariantCulture);
+                if (format.HasFlag(NumberFormat.Scientific) || general.ToUpperInvariant().Contains("E"))
                     return new MathSciAtom(value.approximate, formatString, draw);
 
-                System.Globalization.NumberFormatInfo numberFormat2 = (System.Globalization.NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone();
-                numberFormat2.PositiveInfinitySymbol = "\u221E";
-                numberFormat2.NegativeInfinitySymbol = numberFormat2.NegativeSign + "\u221E";
-                string s2 = value.approximate.ToString(formatString, numberFormat2);
-                if (!s2.Contains(numberFormat2.NumberDecimalSeparator))
-                    s2 += numberFormat2.NumberDecimalSeparator;
-                return new MathAtom(value.approximate, s2, draw);
+                System.Globalization.NumberFormatInfo formatInfo = (System.Globalization.NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone();
+                formatInfo.PositiveInfinitySymbol = "\u221E";
+                formatInfo.NegativeInfinitySymbol = formatInfo.NegativeSign + "\u221E";
+                string formatted = value.approximate.ToString(formatString, formatInfo);
+                if (!formatted.Contains(formatInfo.NumberDecimalSeparator))
+                    formatted += formatInfo.NumberDecimalSeparator;
+                return new MathAtom(value.approximate, formatted, draw);
             }
 
             if (value is IrrationalInteger)
             {
                 var integer = value as IrrationalInteger;
-                string s3 = integer.integer.ToString(separator ? "#,0" : "0");
-                return new MathAtom(value, s3, draw);
+                string formatted = integer.integer.ToString(separator ? "#,0" : "0");
+                return new MathAtom(value, formatted, draw);
             }
 
             if (value is IrrationalRational)
@@ -569,84 +569,84 @@ namespace RPNCalculator
             }
 
             var number = value.approximate;
-            string dislpayString = "";
+            string displayString = "";
 
             if (Math.Abs(number) >= 999.5 && Math.Abs(number) < 9995.0)
-                dislpayString = (number / 1000.0).ToString("(#.00" + StackBox.ThousandSuffix + ");(-#.00" + StackBox.ThousandSuffix + ")");
+                displayString = (number / 1000.0).ToString("(#.00" + StackBox.ThousandSuffix + ");(-#.00" + StackBox.ThousandSuffix + ")");
             if (Math.Abs(number) >= 9995.0 && Math.Abs(number) < 99950.0)
-                dislpayString = (number / 1000.0).ToString("(##.0" + StackBox.ThousandSuffix + ");(-##.0" + StackBox.ThousandSuffix + ")");
+                displayString = (number / 1000.0).ToString("(##.0" + StackBox.ThousandSuffix + ");(-##.0" + StackBox.ThousandSuffix + ")");
             if (Math.Abs(number) >= 99950.0 && Math.Abs(number) < 999500.0)
-                dislpayString = (number / 1000.0).ToString("(###." + StackBox.ThousandSuffix + ");(-###." + StackBox.ThousandSuffix + ")");
+                displayString = (number / 1000.0).ToString("(###." + StackBox.ThousandSuffix + ");(-###." + StackBox.ThousandSuffix + ")");
             if (Math.Abs(number) >= 999500.0 && Math.Abs(number) < 9995000.0)
-                dislpayString = (number / 1000000.0).ToString("(#.00" + StackBox.MillionSuffix + ");(-#.00" + StackBox.MillionSuffix + ")");
+                displayString = (number / 1000000.0).ToString("(#.00" + StackBox.MillionSuffix + ");(-#.00" + StackBox.MillionSuffix + ")");
             if (Math.Abs(number) >= 9995000.0 && Math.Abs(number) < 99950000.0)
-                dislpayString = (number / 1000000.0).ToString("(##.0" + StackBox.MillionSuffix + ");(-##.0" + StackBox.MillionSuffix + ")");
+                displayString = (number / 1000000.0).ToString("(##.0" + StackBox.MillionSuffix + ");(-##.0" + StackBox.MillionSuffix + ")");
             if (Math.Abs(number) >= 99950000.0 && Math.Abs(number) < 999500000.0)
-                dislpayString = (number / 1000000.0).ToString("(###." + StackBox.MillionSuffix + ");(-###." + StackBox.MillionSuffix + ")");
+                displayString = (number / 1000000.0).ToString("(###." + StackBox.MillionSuffix + ");(-###." + StackBox.MillionSuffix + ")");
             if (Math.Abs(number) >= 999500000.0 && Math.Abs(number) < 9995000000.0)
-                dislpayString = (number / 1000000000.0).ToString("(#.00" + StackBox.BillionSuffix + ");(-#.00" + StackBox.BillionSuffix + ")");
+                displayString = (number / 1000000000.0).ToString("(#.00" + StackBox.BillionSuffix + ");(-#.00" + StackBox.BillionSuffix + ")");
             if (Math.Abs(number) >= 9995000000.0 && Math.Abs(number) < 99950000000.0)
-                dislpayString = (number / 1000000000.0).ToString("(##.0" + StackBox.BillionSuffix + ");(-##.0" + StackBox.BillionSuffix + ")");
+                displayString = (number / 1000000000.0).ToString("(##.0" + StackBox.BillionSuffix + ");(-##.0" + StackBox.BillionSuffix + ")");
             if (Math.Abs(number) >= 99950000000.0 && Math.Abs(number) < 999500000000.0)
-                dislpayString = (number / 1000000000.0).ToString("(###." + StackBox.BillionSuffix + ");(-###." + StackBox.BillionSuffix + ")");
+                displayString = (number / 1000000000.0).ToString("(###." + StackBox.BillionSuffix + ");(-###." + StackBox.BillionSuffix + ")");
             if (Math.Abs(number) >= 999500000000.0 && Math.Abs(number) < 9995000000000.0)
-                dislpayString = (number / 1000000000000.0).ToString("(#.00" + StackBox.TrillionSuffix + ");(-#.00" + StackBox.TrillionSuffix + ")");
+                displayString = (number / 1000000000000.0).ToString("(#.00" + StackBox.TrillionSuffix + ");(-#.00" + StackBox.TrillionSuffix + ")");
             if (Math.Abs(number) >= 9995000000000.0 && Math.Abs(number) < 99950000000000.0)
-                dislpayString = (number / 1000000000000.0).ToString("(##.0" + StackBox.TrillionSuffix + ");(-##.0" + StackBox.TrillionSuffix + ")");
+                displayString = (number / 1000000000000.0).ToString("(##.0" + StackBox.TrillionSuffix + ");(-##.0" + StackBox.TrillionSuffix + ")");
             if (Math.Abs(number) >= 99950000000000.0 && Math.Abs(number) < 999500000000000.0)
-                dislpayString = (number / 1000000000000.0).ToString("(###." + StackBox.TrillionSuffix + ");(-###." + StackBox.TrillionSuffix + ")");
+                displayString = (number / 1000000000000.0).ToString("(###." + StackBox.TrillionSuffix + ");(-###." + StackBox.TrillionSuffix + ")");
 
-            if ((dislpayString == "") && !(value is IrrationalApproximate))
+            if ((displayString == "") && !(value is IrrationalApproximate))
             {
                 if (Math.Abs(number) >= 999500000000000.0 && Math.Abs(number) < 9995000000000000.0)
-                    dislpayString = (number / 1000000000000000.0).ToString("(#.00" + StackBox.QuadrillionSuffix + ");(-#.00" + StackBox.QuadrillionSuffix + ")");
+                    displayString = (number / 1000000000000000.0).ToString("(#.00" + StackBox.QuadrillionSuffix + ");(-#.00" + StackBox.QuadrillionSuffix + ")");
                 if (Math.Abs(number) >= 9995000000000000.0 && Math.Abs(number) < 99950000000000000.0)
-                    dislpayString = (number / 1000000000000000.0).ToString("(##.0" + StackBox.QuadrillionSuffix + ");(-##.0" + StackBox.QuadrillionSuffix + ")");
+                    displayString = (number / 1000000000000000.0).ToString("(##.0" + StackBox.QuadrillionSuffix + ");(-##.0" + StackBox.QuadrillionSuffix + ")");
                 if (Math.Abs(number) >= 99950000000000000.0 && Math.Abs(number) < 999500000000000000.0)
-                    dislpayString = (number / 1000000000000000.0).ToString("(###." + StackBox.QuadrillionSuffix + ");(-###." + StackBox.QuadrillionSuffix + ")");
+                    displayString = (number / 1000000000000000.0).ToString("(###." + StackBox.QuadrillionSuffix + ");(-###." + StackBox.QuadrillionSuffix + ")");
                 if (Math.Abs(number) >= 999500000000000000.0 && Math.Abs(number) < 9995000000000000000.0)
-                    dislpayString = (number / 1000000000000000000.0).ToString("(#.00" + StackBox.QuintillionSuffix + ");(-#.00" + StackBox.QuintillionSuffix + ")");
+                    displayString = (number / 1000000000000000000.0).ToString("(#.00" + StackBox.QuintillionSuffix + ");(-#.00" + StackBox.QuintillionSuffix + ")");
                 if (Math.Abs(number) >= 9995000000000000000.0 && Math.Abs(number) < 99950000000000000000.0)
-                    dislpayString = (number / 1000000000000000000.0).ToString("(##.0" + StackBox.QuintillionSuffix + ");(-##.0" + StackBox.QuintillionSuffix + ")");
+                    displayString = (number / 1000000000000000000.0).ToString("(##.0" + StackBox.QuintillionSuffix + ");(-##.0" + StackBox.QuintillionSuffix + ")");
                 if (Math.Abs(number) >= 99950000000000000000.0 && Math.Abs(number) < 999500000000000000000.0)
-                    dislpayString = (number / 1000000000000000000.0).ToString("(###." + StackBox.QuintillionSuffix + ");(-###." + StackBox.QuintillionSuffix + ")");
+                    displayString = (number / 1000000000000000000.0).ToString("(###." + StackBox.QuintillionSuffix + ");(-###." + StackBox.QuintillionSuffix + ")");
             }
             else
             {
                 if (Math.Abs(number) >= 999500000000000.0 && Math.Abs(number) < 1000000000000000.0)
-                    dislpayString = (number / 1000000000000000.0).ToString("(#.00" + StackBox.QuadrillionSuffix + ");(-#.00" + StackBox.QuadrillionSuffix + ")");
+                    displayString = (number / 1000000000000000.0).ToString("(#.00" + StackBox.QuadrillionSuffix + ");(-#.00" + StackBox.QuadrillionSuffix + ")");
             }
 
-            if ((dislpayString == "") && (value is IrrationalInt8))
-                dislpayString = "(" + ((value as IrrationalInt8).Int8).ToString() + ")";
-            if ((dislpayString == "") && ((value is IrrationalInt16)))
-                dislpayString = "(" + ((value as IrrationalInt16).Int16).ToString() + ")";
-            if ((dislpayString == "") && (value is IrrationalInt32))
-                dislpayString = "(" + ((value as IrrationalInt32).Int32).ToString() + ")";
-            if ((dislpayString == "") && (value is IrrationalInt64))
-                dislpayString = "(" + ((value as IrrationalInt64).Int64).ToString() + ")";
+            if ((displayString == "") && (value is IrrationalInt8))
+                displayString = "(" + ((value as IrrationalInt8).Int8).ToString() + ")";
+            if ((displayString == "") && ((value is IrrationalInt16)))
+                displayString = "(" + ((value as IrrationalInt16).Int16).ToString() + ")";
+            if ((displayString == "") && (value is IrrationalInt32))
+                displayString = "(" + ((value as IrrationalInt32).Int32).ToString() + ")";
+            if ((displayString == "") && (value is IrrationalInt64))
+                displayString = "(" + ((value as IrrationalInt64).Int64).ToString() + ")";
 
             // don't show alternate when it is entirely redudant
-            if (dislpayString == "")
+            if (displayString == "")
                 if (neverEmpty || (!(value is IrrationalInteger) && !(value is IrrationalApproximate)))
                 {
-                    var numberFormat2 = (System.Globalization.NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone();
-                    numberFormat2.PositiveInfinitySymbol = "\u221E";
-                    numberFormat2.NegativeInfinitySymbol = numberFormat2.NegativeSign + "\u221E";
-                    string ds = "(" + number.ToString("g6", numberFormat2) + ")";
+                    var numberFormat = (System.Globalization.NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone();
+                    numberFormat.PositiveInfinitySymbol = "\u221E";
+                    numberFormat.NegativeInfinitySymbol = numberFormat.NegativeSign + "\u221E";
+                    string ds = "(" + number.ToString("g6", numberFormat) + ")";
                     if (Double.IsNaN(number))
                         return ds;
                     if (Double.IsInfinity(number))
                         return ds;
-                    if (ds.Contains(numberFormat2.NumberDecimalSeparator))
+                    if (ds.Contains(numberFormat.NumberDecimalSeparator))
                         return ds;
                     if (ds.Contains("E"))
-                        return ds.Insert(ds.IndexOf('E'), numberFormat2.NumberDecimalSeparator + "0");
+                        return ds.Insert(ds.IndexOf('E'), numberFormat.NumberDecimalSeparator + "0");
                     else
-                        return ds.Insert(ds.IndexOf(')'), numberFormat2.NumberDecimalSeparator + "0");
+                        return ds.Insert(ds.IndexOf(')'), numberFormat.NumberDecimalSeparator + "0");
                 }
 
-            return dislpayString;
+            return displayString;
         }
 
         public bool HasAlternate
