@@ -116,19 +116,19 @@ namespace RPNCalculator
                 _matchingAtomIndices.Add(new List<int>());
                 _matchingAtomIndices.Last().Add(index);
                 if (macroMode)
-                    for (int index2 = 0; index2 < _allAtoms.Count; index2++)
+                    for (int otherIndex = 0; otherIndex < _allAtoms.Count; otherIndex++)
                     {
-                        if ((index != index2) && ((_allAtoms[index] is MathVariable) || (_allAtoms[index2] is MathVariable)))
+                        if ((index != otherIndex) && ((_allAtoms[index] is MathVariable) || (_allAtoms[otherIndex] is MathVariable)))
                         {
-                            if ((_allAtoms[index] as MathVariable)?.ID != (_allAtoms[index2] as MathVariable)?.ID)
+                            if ((_allAtoms[index] as MathVariable)?.ID != (_allAtoms[otherIndex] as MathVariable)?.ID)
                                 continue;
-                            _matchingAtomIndices.Last().Add(index2);
+                            _matchingAtomIndices.Last().Add(otherIndex);
                             continue;
                         }
-                        if ((index != index2) && (_allAtoms[index].Value == _allAtoms[index2].Value))
-                            _matchingAtomIndices.Last().Add(index2);
-                        else if ((index != index2) && (_allAtoms[index].Value.Negate() == _allAtoms[index2].Value))
-                            _matchingAtomIndices.Last().Add(index2);
+                        if ((index != otherIndex) && (_allAtoms[index].Value == _allAtoms[otherIndex].Value))
+                            _matchingAtomIndices.Last().Add(otherIndex);
+                        else if ((index != otherIndex) && (_allAtoms[index].Value.Negate() == _allAtoms[otherIndex].Value))
+                            _matchingAtomIndices.Last().Add(otherIndex);
                     }
             }
             _disabledIndices = _disabledIndices.Distinct().ToList();
@@ -207,18 +207,18 @@ namespace RPNCalculator
                 {
                     _matchingAtomIndices.Add(new List<int>());
                     _matchingAtomIndices.Last().Add(index);
-                    for (int index2 = 0; index2 < _allAtoms.Count; index2++)
+                    for (int otherIndex = 0; otherIndex < _allAtoms.Count; otherIndex++)
                     {
-                        if ((index != index2) && ((_allAtoms[index] is MathVariable) || (_allAtoms[index2] is MathVariable)))
+                        if ((index != otherIndex) && ((_allAtoms[index] is MathVariable) || (_allAtoms[otherIndex] is MathVariable)))
                         {
-                            if ((_allAtoms[index] as MathVariable)?.ID == (_allAtoms[index2] as MathVariable)?.ID)
-                                _matchingAtomIndices.Last().Add(index2);
+                            if ((_allAtoms[index] as MathVariable)?.ID == (_allAtoms[otherIndex] as MathVariable)?.ID)
+                                _matchingAtomIndices.Last().Add(otherIndex);
                             continue;
                         }
-                        if ((index != index2) && (_allAtoms[index].Value == _allAtoms[index2].Value))
-                            _matchingAtomIndices.Last().Add(index2);
-                        else if ((index != index2) && (_allAtoms[index].Value.Negate() == _allAtoms[index2].Value))
-                            _matchingAtomIndices.Last().Add(index2);
+                        if ((index != otherIndex) && (_allAtoms[index].Value == _allAtoms[otherIndex].Value))
+                            _matchingAtomIndices.Last().Add(otherIndex);
+                        else if ((index != otherIndex) && (_allAtoms[index].Value.Negate() == _allAtoms[otherIndex].Value))
+                            _matchingAtomIndices.Last().Add(otherIndex);
                     }
                 }
             }
@@ -516,14 +516,14 @@ namespace RPNCalculator
                         double resultDouble;
                         if (double.TryParse(Console.Text, out resultDouble))
                         {
-                            MathValue mv1 = new MathAtom(IrrationalNumber.IrrationalApproximate.Create(resultDouble), EquationDrawProps);
+                            MathValue replacement = new MathAtom(IrrationalNumber.IrrationalApproximate.Create(resultDouble), EquationDrawProps);
                             if (mv is MathVariable)
                             {
                                 Stack.VariableWhere((mv as MathVariable)?.ID);
-                                MathVariable.UpdateVariable((mv as MathVariable)?.ID, mv1.Value);
-                                mv1 = mv;
+                                MathVariable.UpdateVariable((mv as MathVariable)?.ID, replacement.Value);
+                                replacement = mv;
                             }
-                            Initialize(Equation.CloneReplace(GetMatchingAtoms(mv), mv1));
+                            Initialize(Equation.CloneReplace(GetMatchingAtoms(mv), replacement));
                             Console.SetText(MathBox.GetSelected() as MathValue);
                             NeedsPush = true;
                             return true;
@@ -533,14 +533,14 @@ namespace RPNCalculator
                     }
                     else
                     {
-                        MathValue mv1 = new MathAtom(IrrationalNumber.IrrationalInteger.Create(resultLong), EquationDrawProps);
+                        MathValue replacement = new MathAtom(IrrationalNumber.IrrationalInteger.Create(resultLong), EquationDrawProps);
                         if (mv is MathVariable)
                         {
                             Stack.VariableWhere((mv as MathVariable)?.ID);
-                            MathVariable.UpdateVariable((mv as MathVariable)?.ID, mv1.Value);
-                            mv1 = mv;
+                            MathVariable.UpdateVariable((mv as MathVariable)?.ID, replacement.Value);
+                            replacement = mv;
                         }
-                        Initialize(Equation.CloneReplace(GetMatchingAtoms(mv), mv1));
+                        Initialize(Equation.CloneReplace(GetMatchingAtoms(mv), replacement));
                         Console.SetText(MathBox.GetSelected() as MathValue);
                         NeedsPush = true;
                         return true;
@@ -561,22 +561,22 @@ namespace RPNCalculator
                         result = (IrrationalNumber.IIrrationalInt64)IrrationalNumber.IrrationalInt64.Parse(Console.DrawnText);
                     else
                         throw new Exception();
-                    MathValue temp = null;
+                    MathValue replacement = null;
                     if (ModeBase == 2)
-                        temp = new MathBinaryAtom(result, EquationDrawProps);
+                        replacement = new MathBinaryAtom(result, EquationDrawProps);
                     else if (ModeBase == 10)
-                        temp = new MathDecimalAtom(result, EquationDrawProps);
+                        replacement = new MathDecimalAtom(result, EquationDrawProps);
                     else if (ModeBase == 16)
-                        temp = new MathHexAtom(result, EquationDrawProps);
+                        replacement = new MathHexAtom(result, EquationDrawProps);
                     else
                         throw new Exception();
                     if (mv is MathVariable)
                     {
                         Stack.VariableWhere((mv as MathVariable)?.ID);
-                        MathVariable.UpdateVariable((mv as MathVariable)?.ID, temp.Value);
-                        temp = mv;
+                        MathVariable.UpdateVariable((mv as MathVariable)?.ID, replacement.Value);
+                        replacement = mv;
                     }
-                    Initialize(Equation.CloneReplace(GetMatchingAtoms(MathBox.GetSelected() as MathAtom), temp));
+                    Initialize(Equation.CloneReplace(GetMatchingAtoms(MathBox.GetSelected() as MathAtom), replacement));
                     Console.SetText(MathBox.GetSelected() as MathValue);
                     NeedsPush = true;
                     return true;
@@ -598,15 +598,15 @@ namespace RPNCalculator
             int index = GetIndex(atom);
             if (index < 0)
                 return;
-            int cs = GetIndex(MathBox.GetSelected() as MathValue);
-            if (cs < 0)
+            int selectedIndex = GetIndex(MathBox.GetSelected() as MathValue);
+            if (selectedIndex < 0)
                 return;
-            if (index == cs)
+            if (index == selectedIndex)
             {
                 BoxRectangleF p = new BoxRectangleF(atom.LocalLeft - atom.LocalPadding, atom.LocalTop - atom.LocalPadding, atom.LocalWidth + atom.LocalPadding * 2, atom.LocalHeight + atom.LocalPadding * 2);
                 g.FillRectangle(ActiveHighlightBrush, p);
             }
-            else if (_matchingAtomIndices[cs].Contains(index))
+            else if (_matchingAtomIndices[selectedIndex].Contains(index))
                 g.FillRectangle(MatchingHighlightBrush, atom.LocalBounds);
             else if (!_disabledIndices.Contains(index))
                 g.FillRectangle(EnabledHighlightBrush, atom.LocalBounds);
@@ -1289,13 +1289,13 @@ namespace RPNCalculator
             _result.TransformScale(rscale, rscale);
             _equation.TransformScale(1 / _equation.Transform.Elements[0], 1 / _equation.Transform.Elements[0]);
             _equation.PrePaint(g);
-            var smallFits = ((_equation.Width * smallEquationScale + 2 * _equation.Padding * smallEquationScale) > LocalWidth) || ((_equation.Height * smallEquationScale + 2 * _equation.Padding * smallEquationScale + (_result.Height + 2 * _result.Padding) + Console.Height) > LocalHeight);
-            var bigFits = ((_equation.Width * bigEquationScale + 2 * _equation.Padding * bigEquationScale) > LocalWidth) || ((_equation.Height * bigEquationScale + 2 * _equation.Padding * bigEquationScale + (_result.Height + 2 * _result.Padding) + Console.Height) > LocalHeight);
-            if (bigFits)
+            var smallOverflows = ((_equation.Width * smallEquationScale + 2 * _equation.Padding * smallEquationScale) > LocalWidth) || ((_equation.Height * smallEquationScale + 2 * _equation.Padding * smallEquationScale + (_result.Height + 2 * _result.Padding) + Console.Height) > LocalHeight);
+            var bigOverflows = ((_equation.Width * bigEquationScale + 2 * _equation.Padding * bigEquationScale) > LocalWidth) || ((_equation.Height * bigEquationScale + 2 * _equation.Padding * bigEquationScale + (_result.Height + 2 * _result.Padding) + Console.Height) > LocalHeight);
+            if (bigOverflows)
                 ZoomAvailable?.Invoke();
             else
                 ZoomUnavailable?.Invoke();
-            if ((ZoomAmount == ZoomEnum.ZoomBig) || ((ZoomAmount == ZoomEnum.ZoomSmall) & smallFits))
+            if ((ZoomAmount == ZoomEnum.ZoomBig) || ((ZoomAmount == ZoomEnum.ZoomSmall) & smallOverflows))
             {
                 if (ZoomAmount == ZoomEnum.ZoomBig)
                     _equation.TransformScale(bigEquationScale, bigEquationScale);
