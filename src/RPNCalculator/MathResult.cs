@@ -560,9 +560,6 @@ namespace RPNCalculator
         {
             if (value is IrrationalComplex)
             {
-                var numberFormat1 = (System.Globalization.NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone();
-                numberFormat1.PositiveInfinitySymbol = "\u221E";
-                numberFormat1.NegativeInfinitySymbol = numberFormat1.NegativeSign + "\u221E";
                 var realAlt = Alternate(value.real, true);
                 var imagAlt = Alternate(value.imaginary, true);
                 return realAlt.TrimEnd(')') + ", " + imagAlt.TrimStart('(');
