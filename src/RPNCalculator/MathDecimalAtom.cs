@@ -69,23 +69,23 @@ namespace RPNCalculator
 
             keepLooking = false;
 
-            Irrational q = null;
+            Irrational parsed = null;
 
             if (s.ModeBits == 1 && s.Console.Text.Length <= 1)
-                IrrationalBool.TryParse(s.Console.DrawnText, out q);
+                IrrationalBool.TryParse(s.Console.DrawnText, out parsed);
             if (s.ModeBits == 8)
-                IrrationalInt8.TryParse(s.Console.DrawnText, out q);
+                IrrationalInt8.TryParse(s.Console.DrawnText, out parsed);
             if (s.ModeBits == 16)
-                IrrationalInt16.TryParse(s.Console.DrawnText, out q);
+                IrrationalInt16.TryParse(s.Console.DrawnText, out parsed);
             if (s.ModeBits == 32)
-                IrrationalInt32.TryParse(s.Console.DrawnText, out q);
+                IrrationalInt32.TryParse(s.Console.DrawnText, out parsed);
             if (s.ModeBits == 64)
-                IrrationalInt64.TryParse(s.Console.DrawnText, out q);
+                IrrationalInt64.TryParse(s.Console.DrawnText, out parsed);
 
-            if (!(q is IIrrationalInt64))
+            if (!(parsed is IIrrationalInt64))
                 return null;
 
-            return new MathDecimalAtom(q as IIrrationalInt64, StackBox.EquationDrawProps);
+            return new MathDecimalAtom(parsed as IIrrationalInt64, StackBox.EquationDrawProps);
         }
 
         /// <summary>

@@ -35,24 +35,24 @@ namespace RPNCalculator
             try
             {
                 _format = format;
-                var es = value.ToString("0.0##############E000", CultureInfo.InvariantCulture).ToUpperInvariant().Split('E');
-                int ex = int.Parse(es[1]);
-                double q = double.Parse(es[0], CultureInfo.InvariantCulture);
-                if (ex < 0)
+                var parts = value.ToString("0.0##############E000", CultureInfo.InvariantCulture).ToUpperInvariant().Split('E');
+                int exponent = int.Parse(parts[1]);
+                double mantissa = double.Parse(parts[0], CultureInfo.InvariantCulture);
+                if (exponent < 0)
                 {
-                    q *= Math.Pow(10, (ex + 1) % 3 + 2);
-                    ex -= ((ex + 1) % 3) + 2;
+                    mantissa *= Math.Pow(10, (exponent + 1) % 3 + 2);
+                    exponent -= ((exponent + 1) % 3) + 2;
                 }
                 else
                 {
-                    q *= Math.Pow(10, ex % 3);
-                    ex -= ex % 3;
+                    mantissa *= Math.Pow(10, exponent % 3);
+                    exponent -= exponent % 3;
                 }
 
-                var stringValue = q.ToString(format);
+                var stringValue = mantissa.ToString(format);
                 if (!stringValue.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator))
                     stringValue += CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-                _disp = new MathMultiply(new MathAtom(q, stringValue, draw), new Math10x(new MathAtom(ex, draw), draw), draw);
+                _disp = new MathMultiply(new MathAtom(mantissa, stringValue, draw), new Math10x(new MathAtom(exponent, draw), draw), draw);
             }
             catch
             {

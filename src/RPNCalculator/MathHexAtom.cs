@@ -68,23 +68,23 @@ namespace RPNCalculator
 
             keepLooking = false;
 
-            Irrational q = null;
+            Irrational parsed = null;
 
             if (s.ModeBits == 1 && s.Console.Text.Length <= 1)
-                IrrationalBool.TryParse(s.Console.DrawnText, out q);
+                IrrationalBool.TryParse(s.Console.DrawnText, out parsed);
             if (s.ModeBits == 8 && s.Console.Text.Length <= 2)
-                IrrationalInt8.TryParse(s.Console.DrawnText, out q);
+                IrrationalInt8.TryParse(s.Console.DrawnText, out parsed);
             if (s.ModeBits == 16 && s.Console.Text.Length <= 4)
-                IrrationalInt16.TryParse(s.Console.DrawnText, out q);
+                IrrationalInt16.TryParse(s.Console.DrawnText, out parsed);
             if (s.ModeBits == 32 && s.Console.Text.Length <= 8)
-                IrrationalInt32.TryParse(s.Console.DrawnText, out q);
+                IrrationalInt32.TryParse(s.Console.DrawnText, out parsed);
             if (s.ModeBits == 64 && s.Console.Text.Length <= 16)
-                IrrationalInt64.TryParse(s.Console.DrawnText, out q);
+                IrrationalInt64.TryParse(s.Console.DrawnText, out parsed);
 
-            if (!(q is IIrrationalInt64))
+            if (!(parsed is IIrrationalInt64))
                 return null;
 
-            return new MathHexAtom(q as IIrrationalInt64, StackBox.EquationDrawProps);
+            return new MathHexAtom(parsed as IIrrationalInt64, StackBox.EquationDrawProps);
         }
 
         /// <summary>

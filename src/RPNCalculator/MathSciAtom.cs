@@ -35,12 +35,12 @@ namespace RPNCalculator
             try
             {
                 _format = format;
-                var es = value.ToString("0.0##############E000", CultureInfo.InvariantCulture).ToUpperInvariant().Split('E');
-                double q = double.Parse(es[0], CultureInfo.InvariantCulture);
-                var stringValue = q.ToString(format);
+                var parts = value.ToString("0.0##############E000", CultureInfo.InvariantCulture).ToUpperInvariant().Split('E');
+                double mantissa = double.Parse(parts[0], CultureInfo.InvariantCulture);
+                var stringValue = mantissa.ToString(format);
                 if (!stringValue.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator))
                     stringValue += CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-                _disp = new MathMultiply(new MathAtom(q, stringValue, draw), new Math10x(new MathAtom(int.Parse(es[1]), draw), draw), draw);
+                _disp = new MathMultiply(new MathAtom(mantissa, stringValue, draw), new Math10x(new MathAtom(int.Parse(parts[1]), draw), draw), draw);
             }
             catch
             {
