@@ -98,15 +98,15 @@ namespace RPNCalculator
                 Child.Add(_deleteButton);
             }
 
-            BoxSizeF size2 = g.MeasureString(DrawnText + "|", MacroBox.ConsoleDrawProps.BoxFont);
-            stackHeight = size2.Height + MacroBox.ConsoleDrawProps.Padding * 2;
+            BoxSizeF textSize = g.MeasureString(DrawnText + "|", MacroBox.ConsoleDrawProps.BoxFont);
+            stackHeight = textSize.Height + MacroBox.ConsoleDrawProps.Padding * 2;
 
             _deleteButton.PrePaint(g, new BoxSizeF(stackHeight, stackHeight));
             LocalUpperLeft = new PointF(0, 0);
             LocalLowerRight = new PointF(size.Width, stackHeight);
             _deleteButton.Translate(_deleteButton.UpperRight, LocalUpperRight);
-            _textAnchor.X = Min(Width - size2.Width - _deleteButton.Width, 0);
-            _textAnchor.Y = LocalMiddle.Y - size2.Height / 2;
+            _textAnchor.X = Min(Width - textSize.Width - _deleteButton.Width, 0);
+            _textAnchor.Y = LocalMiddle.Y - textSize.Height / 2;
             _textAnchorDirty = false;
             Dirty = false;
         }
@@ -122,17 +122,17 @@ namespace RPNCalculator
             base.Paint(g);
             if (_textAnchorDirty)
             {
-                BoxSizeF size2 = g.MeasureString(DrawnText + "|", MacroBox.ConsoleDrawProps.BoxFont);
-                _textAnchor.X = Min(Width - size2.Width - _deleteButton.Width, 0);
-                _textAnchor.Y = LocalMiddle.Y - size2.Height / 2;
+                BoxSizeF textSize = g.MeasureString(DrawnText + "|", MacroBox.ConsoleDrawProps.BoxFont);
+                _textAnchor.X = Min(Width - textSize.Width - _deleteButton.Width, 0);
+                _textAnchor.Y = LocalMiddle.Y - textSize.Height / 2;
                 _textAnchorDirty = false;
             }
 
             PushMatrix(g);
             if (Highlight)
             {
-                BoxRectangleF textLeft = g.MeasureDisplayString(DrawnText, MacroBox.ConsoleDrawProps.BoxFont);
-                g.FillRectangle(MacroBox.ConsoleDrawProps.ForeBrush, _textAnchor.X, 0, textLeft.Width, LocalHeight);
+                BoxRectangleF textBounds = g.MeasureDisplayString(DrawnText, MacroBox.ConsoleDrawProps.BoxFont);
+                g.FillRectangle(MacroBox.ConsoleDrawProps.ForeBrush, _textAnchor.X, 0, textBounds.Width, LocalHeight);
                 g.DrawString(DrawnText, MacroBox.ConsoleDrawProps.BoxFont, MacroBox.ConsoleDrawProps.BackBrush, _textAnchor);
             }
             else

@@ -98,8 +98,8 @@ namespace RPNCalculator {
 		public void VariableClear(string id) {
 			if(!(Equation.UsesVariable(id))) return;
 			Child.Remove(Equation);
-			MathValue var = new MathVariable(id, StackBox.EquationDrawProps);
-			Equation = Equation.CloneReplace(new List<MathValue>() {var}, new MathParen( MathResult.IrrationalToEquation(var.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
+			MathValue variable = new MathVariable(id, StackBox.EquationDrawProps);
+			Equation = Equation.CloneReplace(new List<MathValue>() {variable}, new MathParen( MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
 			Child.Add(Equation);
 			Dirty = true;
 			Invalidate(Parent);
@@ -112,13 +112,13 @@ namespace RPNCalculator {
 			Equation = Equation.StripDisplay();
 			Equation.TransformScale(1/Equation.Transform.Elements[0], 1/Equation.Transform.Elements[0]);
 			if(Equation is MathWhere) {
-				MathVariable var = new MathVariable(id, StackBox.EquationDrawProps);
-				MathValue val = MathResult.IrrationalToEquation(var.Value, StackBox.EquationDrawProps, false);
+				MathVariable variable = new MathVariable(id, StackBox.EquationDrawProps);
+				MathValue val = MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false);
 				MathWhere where = Equation as MathWhere;
-				Equation = where.AddConstraint(var, val);
+				Equation = where.AddConstraint(variable, val);
 			} else {
-				var var = new MathVariable(id, StackBox.EquationDrawProps);
-				Equation = new MathWhere(Equation, var, MathResult.IrrationalToEquation(var.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps);
+				var variable = new MathVariable(id, StackBox.EquationDrawProps);
+				Equation = new MathWhere(Equation, variable, MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps);
 			}
 			Child.Add(Equation);
 			if(oldEquation != Equation) {
@@ -133,11 +133,11 @@ namespace RPNCalculator {
 			if(MathVariable.GetValue(id) != Equation.Value)
 				s.VariableWhere(id);
 			MathVariable.UpdateVariable(id, Equation.Value);
-			var var = new MathVariable(id, StackBox.EquationDrawProps);
+			var variable = new MathVariable(id, StackBox.EquationDrawProps);
 			{
 				bool wasSelected = Equation.Selected;
 				Child.Remove(Equation);
-				Equation = new MathVariableStore(Equation.StripDisplay(), var, StackBox.EquationDrawProps);
+				Equation = new MathVariableStore(Equation.StripDisplay(), variable, StackBox.EquationDrawProps);
 				Child.Add(Equation);
 				Child.Remove(Results);
 				Results = new MathResult(Equation.Value, s, StackBox.ResultsDrawProps);
