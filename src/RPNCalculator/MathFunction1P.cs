@@ -23,14 +23,14 @@ namespace RPNCalculator
     /// <summary>The argument only: a name (a MathConstant with a subscript) is not a part to push or serialize.</summary>
     public override MathBoxArray Explode()
     {
-      MathBoxArray array = new MathBoxArray(this);
+      MathBoxArray parts = new MathBoxArray(this);
       MathBox arg = _rhs.InternalExplode();
       if (arg != null)
       {
         arg.TransformScale(1f / arg.Transform.Elements[0], 1f / arg.Transform.Elements[0]);
-        array.Add(arg);
+        parts.Add(arg);
       }
-      return array;
+      return parts;
     }
   }
 }

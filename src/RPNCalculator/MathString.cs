@@ -147,11 +147,11 @@ namespace RPNCalculator
             Type t = Type.GetType(name);
             if (t != null)
             {
-                MethodInfo i = t.GetMethod("DeserializeBlock");
+                MethodInfo method = t.GetMethod("DeserializeBlock");
 
-                if (i != null)
+                if (method != null)
                 {
-                    i.Invoke(null, new object[] { s, x });
+                    method.Invoke(null, new object[] { s, x });
                     return;
                 }
             }
@@ -160,11 +160,11 @@ namespace RPNCalculator
 
             if (t != null)
             {
-                MethodInfo i = t.GetMethod("Deserialize");
+                MethodInfo method = t.GetMethod("Deserialize");
 
-                if (i != null)
+                if (method != null)
                 {
-                    i.Invoke(null, new object[] { s, x });
+                    method.Invoke(null, new object[] { s, x });
                     return;
                 }
                 else
@@ -181,9 +181,9 @@ namespace RPNCalculator
                 // merge with current XML, needs to adjust Start element to start element with attributes.....
 
                 StringWriter sw = new StringWriter();
-                using (XmlWriter x2 = XmlWriter.Create(sw))
+                using (XmlWriter fragmentWriter = XmlWriter.Create(sw))
                 {
-                    v.Serialize(x2);
+                    v.Serialize(fragmentWriter);
                 }
                 XmlDocument d = new XmlDocument();
                 d.LoadXml(sw.GetStringBuilder().ToString());

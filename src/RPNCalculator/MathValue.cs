@@ -101,9 +101,9 @@ namespace RPNCalculator
         child.PrePaint(g);
       }
 
-      var mc = Child.Max(child => child.HeightTopCentroid);
-      var mn = Child.Max(child => child.HeightBottomCentroid);
-      float maxsz = mc + mn;
+      var above = Child.Max(child => child.HeightTopCentroid);
+      var below = Child.Max(child => child.HeightBottomCentroid);
+      float maxsz = above + below;
       float wid = Child.Sum(child => child.Width + LocalPadding) - LocalPadding;
 
       LocalUpperLeft = new PointF(0, 0);
@@ -111,7 +111,7 @@ namespace RPNCalculator
       Dirty = false;
 
       {
-        var temp = new PointF(0, mc); //current upper left
+        var temp = new PointF(0, above); //current upper left
         foreach (MathBox child in this.Child)
         {
           child.Translate(child.CentroidLeft, temp);
