@@ -38,16 +38,16 @@ namespace RPNCalculator
 
         public static Irrational compute_product(Func<Irrational, Irrational> function, long start, long stop)
         {
-            Irrational sum = Irrational.One;
+            Irrational product = Irrational.One;
 
             for (long var_value = start; var_value <= stop; var_value++)
             {
-                sum *= function(IrrationalInteger.Create(var_value));
-                if (sum.IsNaN())
-                    return sum;
+                product *= function(IrrationalInteger.Create(var_value));
+                if (product.IsNaN())
+                    return product;
             }
 
-            return sum;
+            return product;
         }
 
         public override MathBoxArray Explode()
@@ -71,21 +71,21 @@ namespace RPNCalculator
 
             _lhs.TransformScale(2f, 2f);
 
-            var h = Box.Max(_lhs.HeightTopCentroid, _rhs.HeightTopCentroid);
-            var i = Box.Max(_lhs.HeightBottomCentroid, _rhs.HeightBottomCentroid);
-            var j = h + i;
+            var heightTop = Box.Max(_lhs.HeightTopCentroid, _rhs.HeightTopCentroid);
+            var heightBottom = Box.Max(_lhs.HeightBottomCentroid, _rhs.HeightBottomCentroid);
+            var height = heightTop + heightBottom;
 
-            var ln = _lhs.Width;
-            var rw = _rhs.Width;
-            var wt = _lhs.Width + _rhs.Width + (LocalPadding);
+            var lhsWidth = _lhs.Width;
+            var rhsWidth = _rhs.Width;
+            var width = _lhs.Width + _rhs.Width + (LocalPadding);
 
             LocalUpperLeft = new PointF(0, 0);
-            LocalLowerRight = new PointF(wt, j);
+            LocalLowerRight = new PointF(width, height);
 
             Dirty = false;
 
-            _lhs.Translate(_lhs.CentroidLeft, new PointF(LocalLeft, h));
-            _rhs.Translate(_rhs.CentroidRight, new PointF(LocalRight, h));
+            _lhs.Translate(_lhs.CentroidLeft, new PointF(LocalLeft, heightTop));
+            _rhs.Translate(_rhs.CentroidRight, new PointF(LocalRight, heightTop));
         }
 
         public override bool UsesVariable(string id)
@@ -147,15 +147,15 @@ namespace RPNCalculator
                         t => t.UsesFunctions() == false
                         , true))
                         {
-                            var func2d = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
-                            var stop2d = MathVariable.StripVariables(s.Pop(false).Equation.StripDisplay());
-                            var varia2d = s.Pop(false).Equation.StripDisplay() as MathVariable;
-                            var start2d = s.Pop(false).Equation.StripDisplay();
+                            var stop = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
+                            var start = MathVariable.StripVariables(s.Pop(false).Equation.StripDisplay());
+                            var variable = s.Pop(false).Equation.StripDisplay() as MathVariable;
+                            var function = s.Pop(false).Equation.StripDisplay();
 
-                            stop2d = stop2d.CloneReplace(new List<MathValue>() { varia2d }, new MathParen(MathResult.IrrationalToEquation(varia2d.Value, StackBox.EquationDrawProps), StackBox.EquationDrawProps));
-                            func2d = func2d.CloneReplace(new List<MathValue>() { varia2d }, new MathParen(MathResult.IrrationalToEquation(varia2d.Value, StackBox.EquationDrawProps), StackBox.EquationDrawProps));
+                            start = start.CloneReplace(new List<MathValue>() { variable }, new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps), StackBox.EquationDrawProps));
+                            stop = stop.CloneReplace(new List<MathValue>() { variable }, new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps), StackBox.EquationDrawProps));
 
-                            var equation = new MathProduct(start2d, varia2d, stop2d, func2d, StackBox.EquationDrawProps);
+                            var equation = new MathProduct(function, variable, start, stop, StackBox.EquationDrawProps);
                             var result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
                             s.Push(new StackItem(equation, result));
                             return;
@@ -166,26 +166,26 @@ namespace RPNCalculator
                             z => (z as MathWhere)?.Multivariable == false || z is MathZero || z is MathDerivative || z is MathCritical || z is MathIntegral || z is MathSummation || z is MathProduct
                             ))
                         {
-                            var func1d = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
-                            var pow___ = MathVariable.StripVariables(s.Pop(false).Equation.StripDisplay());
+                            var stop = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
+                            var start = MathVariable.StripVariables(s.Pop(false).Equation.StripDisplay());
 
-                            var result_old = s.Peek.Equation.Clone();
-                            var __parms_ = result_old.Explode();
-                            if (__parms_.Count < 2)
+                            var peek = s.Peek.Equation.Clone();
+                            var parts = peek.Explode();
+                            if (parts.Count < 2)
                             {
                                 StackBox.Beep();
-                                s.Push(new StackItem(pow___, new MathResult(pow___.Value, StackBox.ResultsDrawProps)));
+                                s.Push(new StackItem(start, new MathResult(start.Value, StackBox.ResultsDrawProps)));
                                 s.Push(s.LastX);
                                 return;
                             }
 
-                            var br___arg = __parms_[0] as MathValue;
-                            var sq__arg = __parms_[1] as MathVariable;
+                            var function = parts[0] as MathValue;
+                            var variable = parts[1] as MathVariable;
 
-                            if (br___arg.Priority <= 0)
-                                br___arg = new MathParen(br___arg, StackBox.EquationDrawProps);
+                            if (function.Priority <= 0)
+                                function = new MathParen(function, StackBox.EquationDrawProps);
 
-                            var equation = new MathProduct((MathValue)br___arg, sq__arg, pow___, func1d, StackBox.EquationDrawProps);
+                            var equation = new MathProduct((MathValue)function, variable, start, stop, StackBox.EquationDrawProps);
                             var result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
                             s.Push(new StackItem(equation, result));
                         }
