@@ -169,8 +169,7 @@ namespace RPNCalculator
                             var stop = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
                             var start = MathVariable.StripVariables(s.Pop(false).Equation.StripDisplay());
 
-                            var peek = s.Peek.Equation.Clone();
-                            var parts = peek.Explode();
+                            var parts = s.Peek.Equation.Clone().Explode();
                             if (parts.Count < 2)
                             {
                                 StackBox.Beep();
@@ -185,7 +184,7 @@ namespace RPNCalculator
                             if (function.Priority <= 0)
                                 function = new MathParen(function, StackBox.EquationDrawProps);
 
-                            var equation = new MathProduct((MathValue)function, variable, start, stop, StackBox.EquationDrawProps);
+                            var equation = new MathProduct(function, variable, start, stop, StackBox.EquationDrawProps);
                             var result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
                             s.Push(new StackItem(equation, result));
                         }
