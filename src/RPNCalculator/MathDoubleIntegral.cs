@@ -97,19 +97,19 @@ namespace RPNCalculator
 
             _lhs.TransformScale(2, 2);
 
-            float Yel = Box.Max(_lhs.HeightTopCentroid, _rhs.HeightTopCentroid);
-            float Yvl = Box.Max(_lhs.HeightBottomCentroid, _rhs.HeightBottomCentroid);
-            float Hvl = Yel + Yvl;
+            float heightTop = Box.Max(_lhs.HeightTopCentroid, _rhs.HeightTopCentroid);
+            float heightBottom = Box.Max(_lhs.HeightBottomCentroid, _rhs.HeightBottomCentroid);
+            float height = heightTop + heightBottom;
 
-            float Wvl = _lhs.Width + _rhs.Width + LocalPadding;
+            float width = _lhs.Width + _rhs.Width + LocalPadding;
 
             LocalUpperLeft = new PointF(0, 0);
-            LocalLowerRight = new PointF(Wvl, Hvl);
+            LocalLowerRight = new PointF(width, height);
 
             Dirty = false;
 
-            _lhs.Translate(_lhs.CentroidLeft, new PointF(LocalLeft, Yel));
-            _rhs.Translate(_rhs.CentroidRight, new PointF(LocalRight, Yel));
+            _lhs.Translate(_lhs.CentroidLeft, new PointF(LocalLeft, heightTop));
+            _rhs.Translate(_rhs.CentroidRight, new PointF(LocalRight, heightTop));
         }
 
         public override bool UsesVariable(string id)
@@ -171,24 +171,24 @@ namespace RPNCalculator
                     }
                 }
 
-                MathBox item4 = vec?.Child[4];
-                if (item4 != null)
+                MathBox start = vec?.Child[4];
+                if (start != null)
                 {
-                    if (item4.Bounds.Contains(pt))
+                    if (start.Bounds.Contains(pt))
                     {
-                        if (item4.MacroMouseClick(item4.Transform.InvertTransformPoint(pt)))
+                        if (start.MacroMouseClick(start.Transform.InvertTransformPoint(pt)))
                         {
                             return true;
                         }
                     }
                 }
 
-                MathBox item6 = vec?.Child[6];
-                if (item6 != null)
+                MathBox stop = vec?.Child[6];
+                if (stop != null)
                 {
-                    if (item6.Bounds.Contains(pt))
+                    if (stop.Bounds.Contains(pt))
                     {
-                        if (item6.MacroMouseClick(item6.Transform.InvertTransformPoint(pt)))
+                        if (stop.MacroMouseClick(stop.Transform.InvertTransformPoint(pt)))
                         {
                             return true;
                         }
@@ -219,24 +219,24 @@ namespace RPNCalculator
             {
                 MathVec vec = box as MathVec;
 
-                MathBox item4 = vec?.Child[4];
-                if (item4 != null)
+                MathBox start = vec?.Child[4];
+                if (start != null)
                 {
-                    if (item4.Bounds.Contains(pt))
+                    if (start.Bounds.Contains(pt))
                     {
-                        if (item4.MacroMouseClick(item4.Transform.InvertTransformPoint(pt)))
+                        if (start.MacroMouseClick(start.Transform.InvertTransformPoint(pt)))
                         {
                             return true;
                         }
                     }
                 }
 
-                MathBox item6 = vec?.Child[6];
-                if (item6 != null)
+                MathBox stop = vec?.Child[6];
+                if (stop != null)
                 {
-                    if (item6.Bounds.Contains(pt))
+                    if (stop.Bounds.Contains(pt))
                     {
-                        if (item6.MacroMouseClick(item6.Transform.InvertTransformPoint(pt)))
+                        if (stop.MacroMouseClick(stop.Transform.InvertTransformPoint(pt)))
                         {
                             return true;
                         }
