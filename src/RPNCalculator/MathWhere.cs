@@ -98,20 +98,20 @@ namespace RPNCalculator {
             if (protectFunctions && _function.UsesFunctions()) {
                 return new MathBoxArray(Parent) { _function.Clone() };
             }
-            MathBoxArray array = new MathBoxArray(this);
+            MathBoxArray parts = new MathBoxArray(this);
             if (_variable.Count() == 1 && _initial.Count() == 1) {
-                array.Add((_function.InternalExplode() as MathValue).Clone());
-                array.Add((_variable[0].InternalExplode() as MathValue).Clone());
-                array.Add(_initial[0].InternalExplode());
+                parts.Add((_function.InternalExplode() as MathValue).Clone());
+                parts.Add((_variable[0].InternalExplode() as MathValue).Clone());
+                parts.Add(_initial[0].InternalExplode());
             } else {
                 MathValue function = (_function.InternalExplode() as MathValue).Clone();
                 MathVariable[] variable = _variable.Take(_variable.Count() - 1).Select(v => v.Clone() as MathVariable).ToArray();
                 MathValue[] initial = _initial.Take(_initial.Count() - 1).Select(i => i.Clone()).ToArray();
-                array.Add(new MathWhere(function, variable, initial, StackBox.EquationDrawProps));
-                array.Add((_variable.Last().InternalExplode() as MathValue).Clone());
-                array.Add((_initial.Last().InternalExplode() as MathValue).Clone());
+                parts.Add(new MathWhere(function, variable, initial, StackBox.EquationDrawProps));
+                parts.Add((_variable.Last().InternalExplode() as MathValue).Clone());
+                parts.Add((_initial.Last().InternalExplode() as MathValue).Clone());
             }
-            return array;
+            return parts;
         }
 
         public MathWhere AddConstraint(MathVariable variable, MathValue initial) {
@@ -153,16 +153,16 @@ namespace RPNCalculator {
         public override void Serialize(XmlWriter x) {
             x.WriteStartElement(GetType().FullName);
 
-            MathBoxArray array = Explode(false);
-            string variableId = (array[1] as MathVariable)?.ID;
-            Irrational initValue = (array[2] as MathValue)?.Value;
+            MathBoxArray parts = Explode(false);
+            string variableId = (parts[1] as MathVariable)?.ID;
+            Irrational initValue = (parts[2] as MathValue)?.Value;
 
             if (MathVariable.IsVariableDefined(variableId)) {
                 Irrational oldValue = MathVariable.GetValue(variableId);
                 MathVariable.UpdateVariable(variableId, initValue);
-                (array[0] as MathValue)?.Serialize(x);
-                (array[1] as MathValue)?.Serialize(x);
-                (array[2] as MathValue)?.Serialize(x);
+                (parts[0] as MathValue)?.Serialize(x);
+                (parts[1] as MathValue)?.Serialize(x);
+                (parts[2] as MathValue)?.Serialize(x);
                 MathVariable.UpdateVariable(variableId, oldValue);
             }
 
@@ -179,23 +179,23 @@ namespace RPNCalculator {
                 return;
             }
             if (s.EnsureParameters(x => !x.UsesFunctions(), y => y is MathVariable, z => !z.UsesFunctions(), true)) {
-                MathValue function = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
+                MathValue init = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
                 MathVariable variable = s.Pop(false).Equation.StripDisplay() as MathVariable;
-                MathValue init = s.Pop(false).Equation.StripDisplay();
-                function = function.CloneReplace(new List<MathValue>(new MathValue[] { variable }), new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
-                if (init.Priority <= 0) {
-                    init = new MathParen(init, StackBox.EquationDrawProps);
+                MathValue function = s.Pop(false).Equation.StripDisplay();
+                init = init.CloneReplace(new List<MathValue>(new MathValue[] { variable }), new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
+                if (function.Priority <= 0) {
+                    function = new MathParen(function, StackBox.EquationDrawProps);
                 }
-                MathValue equation = new MathWhere(init, variable, function, StackBox.EquationDrawProps);
+                MathValue equation = new MathWhere(function, variable, init, StackBox.EquationDrawProps);
                 MathValue result = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
                 s.Push(new StackItem(equation, result));
                 return;
             }
             if (s.EnsureParameters(x => x is MathDerivative, true)) {
-                MathBoxArray array = s.Peek.Equation.Clone().Explode();
-                MathValue function = array[0] as MathValue;
-                MathVariable variable = array[1] as MathVariable;
-                MathValue init = array[2] as MathValue;
+                MathBoxArray parts = s.Peek.Equation.Clone().Explode();
+                MathValue function = parts[0] as MathValue;
+                MathVariable variable = parts[1] as MathVariable;
+                MathValue init = parts[2] as MathValue;
                 if (function.Priority <= 0) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
@@ -205,9 +205,9 @@ namespace RPNCalculator {
                 return;
             }
             if (s.EnsureParameters(x => x is MathZero || x is MathCritical, true)) {
-                MathBoxArray array = s.Peek.Equation.Clone().Explode();
-                MathValue function = array[0] as MathValue;
-                MathVariable variable = array[1] as MathVariable;
+                MathBoxArray parts = s.Peek.Equation.Clone().Explode();
+                MathValue function = parts[0] as MathValue;
+                MathVariable variable = parts[1] as MathVariable;
                 MathValue init = MathResult.IrrationalToEquation(s.Peek.Results.Value, StackBox.EquationDrawProps, false);
                 if (function.Priority <= 0) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
@@ -218,19 +218,19 @@ namespace RPNCalculator {
                 return;
             }
             if (s.EnsureParameters(x => !x.UsesFunctions(), y => (y as MathWhere)?.Multivariable == false || y is MathZero || y is MathDerivative || y is MathCritical || y is MathIntegral || y is MathSummation || y is MathProduct)) {
-                MathValue variable = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
-                MathBoxArray array = s.Peek.Equation.Clone().Explode();
-                if (array.Count < 2) {
+                MathValue init = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
+                MathBoxArray parts = s.Peek.Equation.Clone().Explode();
+                if (parts.Count < 2) {
                     StackBox.Beep();
                     s.Push(s.LastX);
                     return;
                 }
-                MathValue function = array[0] as MathValue;
-                MathVariable init = array[1] as MathVariable;
+                MathValue function = parts[0] as MathValue;
+                MathVariable variable = parts[1] as MathVariable;
                 if (function.Priority <= 0) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
-                MathValue equation = new MathWhere(function, init, variable, StackBox.EquationDrawProps);
+                MathValue equation = new MathWhere(function, variable, init, StackBox.EquationDrawProps);
                 MathValue result = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
                 s.Push(new StackItem(equation, result));
                 return;

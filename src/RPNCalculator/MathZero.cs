@@ -224,50 +224,50 @@ namespace RPNCalculator {
                 }
                 MathValue equation = new MathZero(function, variable, initial, StackBox.EquationDrawProps);
                 if (equation.Value.IsNaN()) {
-                    Irrational result = MathCritical.compute_critical(function.SingleVarFunction(variable.ID), initial.Value);
-                    if (result.IsFinite()) {
+                    Irrational critical = MathCritical.compute_critical(function.SingleVarFunction(variable.ID), initial.Value);
+                    if (critical.IsFinite()) {
                         StackBox.Beep();
-                        equation = new MathWhere(function.Clone(), variable.Clone() as MathVariable, MathResult.IrrationalToEquation(result, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps);
+                        equation = new MathWhere(function.Clone(), variable.Clone() as MathVariable, MathResult.IrrationalToEquation(critical, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps);
                     }
                 }
-                MathValue result2 = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
-                s.Push(new StackItem(equation, result2));
+                MathValue result = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
+                s.Push(new StackItem(equation, result));
                 return;
             }
             if (s.EnsureParameters(x => (x as MathWhere)?.Multivariable == false || x is MathDerivative || x is MathCritical, true)) {
-                MathBoxArray array = s.Peek.Equation.Clone().Explode();
-                if (array.Count < 3) {
+                MathBoxArray parts = s.Peek.Equation.Clone().Explode();
+                if (parts.Count < 3) {
                     StackBox.Beep();
                     return;
                 }
-                MathValue function = array[0] as MathValue;
-                MathVariable variable = array[1] as MathVariable;
-                MathValue init = array[2] as MathValue;
+                MathValue function = parts[0] as MathValue;
+                MathVariable variable = parts[1] as MathVariable;
+                MathValue init = parts[2] as MathValue;
                 if (function.Priority <= 0) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
                 MathValue equation = new MathZero(function, variable, init, StackBox.EquationDrawProps);
                 if (equation.Value.IsNaN()) {
-                    Irrational result = MathCritical.compute_critical(function.SingleVarFunction(variable.ID), init.Value);
-                    if (result.IsFinite()) {
+                    Irrational critical = MathCritical.compute_critical(function.SingleVarFunction(variable.ID), init.Value);
+                    if (critical.IsFinite()) {
                         StackBox.Beep();
-                        equation = new MathWhere(function.Clone(), variable.Clone() as MathVariable, MathResult.IrrationalToEquation(result, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps);
+                        equation = new MathWhere(function.Clone(), variable.Clone() as MathVariable, MathResult.IrrationalToEquation(critical, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps);
                     }
                 }
-                MathValue result2 = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
-                s.Push(new StackItem(equation, result2));
+                MathValue result = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
+                s.Push(new StackItem(equation, result));
                 return;
             }
             if (s.EnsureParameters(x => x.Value.IsFinite() && !(x.Value is IrrationalComplex) && !x.UsesFunctions(), y => (y as MathWhere)?.Multivariable == false || y is MathZero || y is MathDerivative || y is MathCritical || y is MathIntegral || y is MathSummation || y is MathProduct)) {
                 MathValue initial = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
-                MathBoxArray array = s.Peek.Equation.Clone().Explode();
-                if (array.Count < 2) {
+                MathBoxArray parts = s.Peek.Equation.Clone().Explode();
+                if (parts.Count < 2) {
                     StackBox.Beep();
                     s.Push(s.LastX);
                     return;
                 }
-                MathValue function = array[0] as MathValue;
-                MathVariable variable = array[1] as MathVariable;
+                MathValue function = parts[0] as MathValue;
+                MathVariable variable = parts[1] as MathVariable;
                 if (function.Priority <= 0) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
