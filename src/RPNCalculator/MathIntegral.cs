@@ -196,12 +196,12 @@ namespace RPNCalculator
 
                 if (!fa.IsFinite())
                 {
-                    Irrational fam = (a + m) / two;
-                    Irrational fmb = (m + b) / two;
-                    Irrational famf = function(fam);
-                    Irrational fmbf = function(fmb);
+                    Irrational am = (a + m) / two;
+                    Irrational mb = (m + b) / two;
+                    Irrational fam = function(am);
+                    Irrational fmb = function(mb);
 
-                    Irrational Milnem = Milne(b - a, famf, fmbf, fm);
+                    Irrational Milnem = Milne(b - a, fam, fmb, fm);
                     Irrational tolm = (Milnem * IrrationalApproximate.Create(tolScale)).Abs();
 
                     if (!fb.IsFinite())
@@ -209,20 +209,20 @@ namespace RPNCalculator
                         return TaskCreatorNoFANoFB(function, a, b, m, fm, Milnem, tolm, tolScale, 1);
                     }
 
-                    return TaskCreatorNoFA(function, a, b, fam, fb, famf, Milnem, tolm, tolScale, 1);
+                    return TaskCreatorNoFA(function, a, b, am, fb, fam, Milnem, tolm, tolScale, 1);
                 }
 
                 if (!fb.IsFinite())
                 {
-                    Irrational fam = (a + m) / two;
-                    Irrational fmb = (m + b) / two;
-                    Irrational famf = function(fam);
-                    Irrational fmbf = function(fmb);
+                    Irrational am = (a + m) / two;
+                    Irrational mb = (m + b) / two;
+                    Irrational fam = function(am);
+                    Irrational fmb = function(mb);
 
-                    Irrational Milnem = Milne(b - a, famf, fmbf, fm);
+                    Irrational Milnem = Milne(b - a, fam, fmb, fm);
                     Irrational tolm = (Milnem * IrrationalApproximate.Create(tolScale)).Abs();
 
-                    return TaskCreatorNoFB(function, a, b, fmb, fa, fmbf, Milnem, tolm, tolScale, 1);
+                    return TaskCreatorNoFB(function, a, b, mb, fa, fmb, Milnem, tolm, tolScale, 1);
                 }
 
                 Irrational S = Simpson(b - a, fa, fb, fm);
