@@ -251,8 +251,7 @@ namespace RPNCalculator
 			Irrational eight = IrrationalApproximate.Create(8);
 			Irrational twelve = IrrationalApproximate.Create(12);
 
-			Irrational Initial = initial;
-			Irrational h = (IrrationalApproximate.Create(newxn1) - Initial).Abs().Max((IrrationalApproximate.Create(newx1) - Initial).Abs());
+			Irrational h = (IrrationalApproximate.Create(newxn1) - initial).Abs().Max((IrrationalApproximate.Create(newx1) - initial).Abs());
 			
 			Irrational dh = h * two;
 			Func<Irrational> Left = () =>
@@ -260,11 +259,11 @@ namespace RPNCalculator
 				Irrational three = IrrationalApproximate.Create(3);
 
 				return (
-				 IrrationalApproximate.Create(25) * function(Initial)
-				- IrrationalApproximate.Create(48) * function(Initial - h)
-				+ IrrationalApproximate.Create(36) * function(Initial - dh)
-				- IrrationalApproximate.Create(16) * function(Initial - three * h)
-				+ three * function(Initial - IrrationalApproximate.Create(4) * h)
+				 IrrationalApproximate.Create(25) * function(initial)
+				- IrrationalApproximate.Create(48) * function(initial - h)
+				+ IrrationalApproximate.Create(36) * function(initial - dh)
+				- IrrationalApproximate.Create(16) * function(initial - three * h)
+				+ three * function(initial - IrrationalApproximate.Create(4) * h)
 			   ) / (twelve * h);
 			};
 
@@ -273,39 +272,39 @@ namespace RPNCalculator
 				Irrational three = IrrationalApproximate.Create(3);
 
 				return (
-				 -IrrationalApproximate.Create(25) * function(Initial)
-				+ IrrationalApproximate.Create(48) * function(Initial + h)
-				- IrrationalApproximate.Create(36) * function(Initial + dh)
-				+ IrrationalApproximate.Create(16) * function(Initial + three * h)
-				- three * function(Initial + IrrationalApproximate.Create(4) * h)
+				 -IrrationalApproximate.Create(25) * function(initial)
+				+ IrrationalApproximate.Create(48) * function(initial + h)
+				- IrrationalApproximate.Create(36) * function(initial + dh)
+				+ IrrationalApproximate.Create(16) * function(initial + three * h)
+				- three * function(initial + IrrationalApproximate.Create(4) * h)
 			   ) / (twelve * h);
 			};
 
 			// center difference
 			return new Func<Irrational>(() =>
 			{
-				Irrational fV = function(Initial - dh);
+				Irrational fV = function(initial - dh);
 
 				if (!fV.IsFinite() || fV is IrrationalComplex)
 				{
 					return Right();
 				}
 
-				Irrational fh = function(Initial - h);
+				Irrational fh = function(initial - h);
 
 				if (!fh.IsFinite() || fh is IrrationalComplex)
 				{
 					return Right();
 				}
 
-				Irrational fV2 = function(Initial + dh);
+				Irrational fV2 = function(initial + dh);
 
 				if (!fV2.IsFinite() || fV2 is IrrationalComplex)
 				{
 					return Left();
 				}
 
-				Irrational fh2 = function(Initial + h);
+				Irrational fh2 = function(initial + h);
 
 				if (!fh2.IsFinite() || fh2 is IrrationalComplex)
 				{
