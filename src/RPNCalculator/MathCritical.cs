@@ -49,7 +49,7 @@ namespace RPNCalculator
 
 				initial = initial.CloneReplace(new List<MathValue>() { variable }, new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
 
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
@@ -77,7 +77,7 @@ namespace RPNCalculator
 				MathVariable variable = e[1] as MathVariable;
 				MathValue initial = e[2] as MathValue;
 
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
@@ -108,7 +108,7 @@ namespace RPNCalculator
 
 				MathVariable variable = e[1] as MathVariable;
 
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}

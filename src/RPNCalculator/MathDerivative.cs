@@ -30,7 +30,7 @@ namespace RPNCalculator
 
 				initial = initial.CloneReplace(new List<MathValue>() {  variable }, new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
 
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
@@ -56,7 +56,7 @@ namespace RPNCalculator
 				initial = initial.CloneReplace(new List<MathValue>() { variable}, new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
 				h = h.CloneReplace(new List<MathValue>() { variable}, new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
 				
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
@@ -84,7 +84,7 @@ namespace RPNCalculator
 				MathVariable variable = e[1] as MathVariable;
 				MathValue initial = e[2] as MathValue;
 				
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
@@ -104,7 +104,7 @@ namespace RPNCalculator
 				MathVariable variable = e[1] as MathVariable;
 				MathValue initial = MathResult.IrrationalToEquation(s.Peek.Results.Value, StackBox.EquationDrawProps, false);
 
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
@@ -135,7 +135,7 @@ namespace RPNCalculator
 
 				MathVariable variable = e[1] as MathVariable;
 
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
@@ -327,7 +327,7 @@ namespace RPNCalculator
 		{
 			get
 			{
-				return 8;
+				return PriorityFunction;
 			}
 		}
 

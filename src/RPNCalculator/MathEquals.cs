@@ -15,8 +15,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority <= 0) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority <= 0) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority <= PriorityNone) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= PriorityNone) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathEquals(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult(ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -38,7 +38,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x) == RHS.MultiVarFunction(variableId)(x) ? Irrational.True : Irrational.False;
         }
 
-        public override int Priority { get => 0; }
+        public override int Priority { get => PriorityNone; }
 
         public MathEquals(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("=", draw), rhs, lhs.Value == rhs.Value ? Irrational.True : Irrational.False, draw)
         {
@@ -54,8 +54,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority <= 0) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority <= 0) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority <= PriorityNone) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= PriorityNone) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathNotEqual(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult(ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -77,7 +77,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x) != RHS.MultiVarFunction(variableId)(x) ? Irrational.True : Irrational.False;
         }
 
-        public override int Priority { get => 0; }
+        public override int Priority { get => PriorityNone; }
 
         public MathNotEqual(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("≠", draw), rhs, lhs.Value != rhs.Value ? Irrational.True : Irrational.False, draw)
         {
@@ -93,8 +93,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority <= 0) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority <= 0) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority <= PriorityNone) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= PriorityNone) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathGreaterThan(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult(ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -116,7 +116,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x) > RHS.MultiVarFunction(variableId)(x) ? Irrational.True : Irrational.False;
         }
 
-        public override int Priority { get => 0; }
+        public override int Priority { get => PriorityNone; }
 
         public MathGreaterThan(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom(">", draw), rhs, lhs.Value > rhs.Value ? Irrational.True : Irrational.False, draw)
         {
@@ -132,8 +132,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority <= 0) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority <= 0) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority <= PriorityNone) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= PriorityNone) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathLessThan(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult(ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -155,7 +155,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x) < RHS.MultiVarFunction(variableId)(x) ? Irrational.True : Irrational.False;
         }
 
-        public override int Priority { get => 0; }
+        public override int Priority { get => PriorityNone; }
 
         public MathLessThan(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("<", draw), rhs, lhs.Value < rhs.Value ? Irrational.True : Irrational.False, draw)
         {
@@ -171,8 +171,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority <= 0) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority <= 0) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority <= PriorityNone) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= PriorityNone) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathGreaterThanEqual(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult(ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -194,7 +194,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x) >= RHS.MultiVarFunction(variableId)(x) ? Irrational.True : Irrational.False;
         }
 
-        public override int Priority { get => 0; }
+        public override int Priority { get => PriorityNone; }
 
         public MathGreaterThanEqual(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("≥", draw), rhs, lhs.Value >= rhs.Value ? Irrational.True : Irrational.False, draw)
         {
@@ -210,8 +210,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority <= 0) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority <= 0) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority <= PriorityNone) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= PriorityNone) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathLessThanEqual(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult(ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -233,7 +233,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x) <= RHS.MultiVarFunction(variableId)(x) ? Irrational.True : Irrational.False;
         }
 
-        public override int Priority { get => 0; }
+        public override int Priority { get => PriorityNone; }
 
         public MathLessThanEqual(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("≤", draw), rhs, lhs.Value <= rhs.Value ? Irrational.True : Irrational.False, draw)
         {
@@ -276,7 +276,7 @@ namespace RPNCalculator
 
         public override MathValue LHS { get => base.RHS; }
 
-        public override int Priority { get => 8; }
+        public override int Priority { get => PriorityFunction; }
 
         public override MathBoxArray Explode()
         {

@@ -635,7 +635,7 @@ namespace RPNCalculator
                 }
                 MathValue func = peek[0] as MathValue;
                 MathVariable variable = peek[1] as MathVariable;
-                if (func.Priority <= 0)
+                if (func.Priority <= PriorityNone)
                     func = new MathParen(func, StackBox.EquationDrawProps);
 
                 MathValue eqt = new MathIntegral(func, variable, start, stop, StackBox.EquationDrawProps);

@@ -181,7 +181,7 @@ namespace RPNCalculator
                             var function = parts[0] as MathValue;
                             var variable = parts[1] as MathVariable;
 
-                            if (function.Priority <= 0)
+                            if (function.Priority <= PriorityNone)
                                 function = new MathParen(function, StackBox.EquationDrawProps);
 
                             var equation = new MathProduct(function, variable, start, stop, StackBox.EquationDrawProps);

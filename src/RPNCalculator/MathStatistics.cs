@@ -301,7 +301,7 @@ namespace RPNCalculator
 
                 var left = s.Pop(false).Equation.StripDisplay();
 
-                if (left.Priority < 6)
+                if (left.Priority < MathValue.PriorityMultiplyDivide)
                     left = new MathParen(left, StackBox.EquationDrawProps);
 
                 variable = new MathMultiply(left, variable, StackBox.EquationDrawProps);

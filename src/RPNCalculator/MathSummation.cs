@@ -55,7 +55,7 @@ namespace RPNCalculator
 				MathValue value = e[0] as MathValue;
 				MathVariable variable = e[1] as MathVariable;
 
-				if (value.Priority <= 0)
+				if (value.Priority <= PriorityNone)
 				{
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}

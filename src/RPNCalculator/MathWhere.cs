@@ -50,7 +50,7 @@ namespace RPNCalculator {
         }
 
         public override int Priority {
-            get { return 0; }
+            get { return PriorityNone; }
         }
 
         public bool Multivariable {
@@ -183,7 +183,7 @@ namespace RPNCalculator {
                 MathVariable variable = s.Pop(false).Equation.StripDisplay() as MathVariable;
                 MathValue function = s.Pop(false).Equation.StripDisplay();
                 init = init.CloneReplace(new List<MathValue>(new MathValue[] { variable }), new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
-                if (function.Priority <= 0) {
+                if (function.Priority <= PriorityNone) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
                 MathValue equation = new MathWhere(function, variable, init, StackBox.EquationDrawProps);
@@ -196,7 +196,7 @@ namespace RPNCalculator {
                 MathValue function = parts[0] as MathValue;
                 MathVariable variable = parts[1] as MathVariable;
                 MathValue init = parts[2] as MathValue;
-                if (function.Priority <= 0) {
+                if (function.Priority <= PriorityNone) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
                 MathValue equation = new MathWhere(function, variable, init, StackBox.EquationDrawProps);
@@ -209,7 +209,7 @@ namespace RPNCalculator {
                 MathValue function = parts[0] as MathValue;
                 MathVariable variable = parts[1] as MathVariable;
                 MathValue init = MathResult.IrrationalToEquation(s.Peek.Results.Value, StackBox.EquationDrawProps, false);
-                if (function.Priority <= 0) {
+                if (function.Priority <= PriorityNone) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
                 MathValue equation = new MathWhere(function, variable, init, StackBox.EquationDrawProps);
@@ -227,7 +227,7 @@ namespace RPNCalculator {
                 }
                 MathValue function = parts[0] as MathValue;
                 MathVariable variable = parts[1] as MathVariable;
-                if (function.Priority <= 0) {
+                if (function.Priority <= PriorityNone) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
                 MathValue equation = new MathWhere(function, variable, init, StackBox.EquationDrawProps);

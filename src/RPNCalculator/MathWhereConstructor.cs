@@ -34,7 +34,7 @@ namespace RPNCalculator {
         }
 
         public override int Priority {
-            get { return 0; }
+            get { return PriorityNone; }
         }
     }
 }

@@ -219,7 +219,7 @@ namespace RPNCalculator {
                 MathVariable variable = s.Pop(false).Equation.StripDisplay() as MathVariable;
                 MathValue function = s.Pop(false).Equation.StripDisplay();
                 initial = initial.CloneReplace(new List<MathValue>(new MathValue[] { variable }), new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
-                if (function.Priority <= 0) {
+                if (function.Priority <= PriorityNone) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
                 MathValue equation = new MathZero(function, variable, initial, StackBox.EquationDrawProps);
@@ -243,7 +243,7 @@ namespace RPNCalculator {
                 MathValue function = parts[0] as MathValue;
                 MathVariable variable = parts[1] as MathVariable;
                 MathValue init = parts[2] as MathValue;
-                if (function.Priority <= 0) {
+                if (function.Priority <= PriorityNone) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
                 MathValue equation = new MathZero(function, variable, init, StackBox.EquationDrawProps);
@@ -268,7 +268,7 @@ namespace RPNCalculator {
                 }
                 MathValue function = parts[0] as MathValue;
                 MathVariable variable = parts[1] as MathVariable;
-                if (function.Priority <= 0) {
+                if (function.Priority <= PriorityNone) {
                     function = new MathParen(function, StackBox.EquationDrawProps);
                 }
                 MathValue equation = new MathZero(function, variable, initial, StackBox.EquationDrawProps);
