@@ -39,7 +39,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 5; }
+            get { return PriorityAddSubtract; }
         }
 
         public static StackBox.StackAction Action = delegate(StackBox s)
@@ -53,9 +53,9 @@ namespace RPNCalculator
             }
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
-            if (lhs.Priority < 5)
+            if (lhs.Priority < PriorityAddSubtract)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
-            if (rhs.Priority < 5)
+            if (rhs.Priority < PriorityAddSubtract)
                 rhs = new MathParen(rhs, StackBox.EquationDrawProps);
             MathValue value = new MathAdd(lhs, rhs, StackBox.EquationDrawProps);
             MathValue results = new MathResult(value.Value, s, StackBox.ResultsDrawProps);
@@ -81,7 +81,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 0; }
+            get { return PriorityNone; }
         }
 
         public MathAddPercentage(MathValue lhs, MathValue rhs, DrawProps draw)
@@ -95,7 +95,7 @@ namespace RPNCalculator
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
-            if (lhs.Priority < 8)
+            if (lhs.Priority < PriorityFunction)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             MathValue value = new MathAddPercentage(lhs, rhs, StackBox.EquationDrawProps);
             MathValue results = new MathResult(value.Value, StackBox.ResultsDrawProps);
@@ -130,7 +130,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 5; }
+            get { return PriorityAddSubtract; }
         }
 
         public MathSubtract(MathValue lhs, MathValue rhs, DrawProps draw)
@@ -149,9 +149,9 @@ namespace RPNCalculator
             }
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
-            if (lhs.Priority < 5)
+            if (lhs.Priority < PriorityAddSubtract)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
-            if (rhs.Priority <= 5)
+            if (rhs.Priority <= PriorityAddSubtract)
                 rhs = new MathParen(rhs, StackBox.EquationDrawProps);
             MathValue value = new MathSubtract(lhs, rhs, StackBox.EquationDrawProps);
             MathValue results = new MathResult(value.Value, s, StackBox.ResultsDrawProps);
@@ -177,7 +177,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 0; }
+            get { return PriorityNone; }
         }
 
         public MathSubtractPercentage(MathValue lhs, MathValue rhs, DrawProps draw)
@@ -191,7 +191,7 @@ namespace RPNCalculator
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
-            if (lhs.Priority < 8)
+            if (lhs.Priority < PriorityFunction)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             MathValue value = new MathSubtractPercentage(lhs, rhs, StackBox.EquationDrawProps);
             MathValue results = new MathResult(value.Value, StackBox.ResultsDrawProps);
@@ -226,7 +226,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 6; }
+            get { return PriorityMultiplyDivide; }
         }
 
         public MathMultiply(MathValue lhs, MathValue rhs, DrawProps draw)
@@ -260,9 +260,9 @@ namespace RPNCalculator
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
-            if (lhs.Priority < 6)
+            if (lhs.Priority < PriorityMultiplyDivide)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
-            if (rhs.Priority < 6)
+            if (rhs.Priority < PriorityMultiplyDivide)
                 rhs = new MathParen(rhs, StackBox.EquationDrawProps);
             MathValue value = new MathMultiply(lhs, rhs, StackBox.EquationDrawProps);
             MathValue results = new MathResult(value.Value, s, StackBox.ResultsDrawProps);
@@ -293,7 +293,7 @@ namespace RPNCalculator
         
         public override int Priority
         {
-            get { return 6; }
+            get { return PriorityMultiplyDivide; }
         }
 
         public MathMultiplyConstant(MathValue lhs, MathValue rhs, bool multiply, DrawProps draw)
@@ -360,7 +360,7 @@ namespace RPNCalculator
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop().Equation.StripDisplay();
-            if (lhs.Priority < 6)
+            if (lhs.Priority < PriorityMultiplyDivide)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             MathValue value = new MathMultiplyConstant(lhs, rhs, true, StackBox.EquationDrawProps);
             MathValue results;
@@ -377,7 +377,7 @@ namespace RPNCalculator
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop().Equation.StripDisplay();
-            if (lhs.Priority < 6)
+            if (lhs.Priority < PriorityMultiplyDivide)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             MathValue value = new MathMultiplyConstant(lhs, rhs, false, StackBox.EquationDrawProps);
             MathValue results;
@@ -416,7 +416,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 6; }
+            get { return PriorityMultiplyDivide; }
         }
 
         public MathDivide(MathValue lhs, MathValue rhs, DrawProps draw)

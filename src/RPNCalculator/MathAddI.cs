@@ -36,7 +36,7 @@ namespace RPNCalculator
                 return;
             MathValue rhs = s.Pop().Equation.StripDisplay();
             MathValue lhs = s.Pop(false).Equation.StripDisplay();
-            if (lhs.Priority < 5)
+            if (lhs.Priority < PriorityAddSubtract)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             MathValue value = make(lhs, rhs);
             s.Push(new StackItem(value, new MathResult(value.Value, StackBox.ResultsDrawProps)));

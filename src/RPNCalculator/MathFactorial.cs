@@ -18,7 +18,7 @@ namespace RPNCalculator
                 return double_factorial(n1);
             };
         }
-        public override int Priority { get { return 6; } }
+        public override int Priority { get { return PriorityMultiplyDivide; } }
 
         public MathDoubleFactorial(MathValue lhs, DrawProps draw)
             : base(lhs, new MathStringAtom("!!", draw), double_factorial(lhs.Value), draw)
@@ -56,7 +56,7 @@ namespace RPNCalculator
             if (!s.EnsureParameters(x => x.Value is IIrrationalInteger)) { return; }
 
             MathValue currentEquation = s.Pop().Equation.StripDisplay();
-            if (currentEquation.Priority <= 6)
+            if (currentEquation.Priority <= PriorityMultiplyDivide)
             {
                 currentEquation = new MathParen(currentEquation, StackBox.EquationDrawProps);
             }

@@ -16,7 +16,7 @@ namespace RPNCalculator
             return (Irrational[] input) => { return IrrationalComplex.CreateFromPolar(LHS.MultiVarFunction(variableId)(input), RHS.MultiVarFunction(variableId)(input)); };
         }
         public MathMagnitudePhase(MathValue magnitude, MathValue angle, DrawProps draw) : base(magnitude, new MathStringAtom("∠", draw), angle, IrrationalComplex.CreateFromPolar(magnitude.Value, angle.Value), draw) { }
-        public override int Priority { get { return 0; } }
+        public override int Priority { get { return PriorityNone; } }
         #region Stack Action
         public static StackBox.StackAction Action = (s) =>
         {
@@ -27,11 +27,11 @@ namespace RPNCalculator
                 return;
             }
             var varL = s.Pop().Equation.StripDisplay(); var varR = s.Pop(false).Equation.StripDisplay();
-            if ((varR).Priority < 6 || (varR) is MathMultiply)
+            if ((varR).Priority < PriorityMultiplyDivide || (varR) is MathMultiply)
             {
                 varR = new MathParen(varR, StackBox.EquationDrawProps);
             }
-            if ((varL).Priority < 6 || (varL) is MathMultiply)
+            if ((varL).Priority < PriorityMultiplyDivide || (varL) is MathMultiply)
             {
                 varL = new MathParen(varL, StackBox.EquationDrawProps);
             }

@@ -17,13 +17,13 @@ namespace RPNCalculator
             return (Irrational[] input) => { return IrrationalComplex.CreateFromPolar(LHS.MultiVarFunction(variableId)(input), RHS.MultiVarFunction(variableId)(input) * pi); };
         }
         public MathMagnitudePhaseD(MathValue magnitude, MathValue angle, DrawProps draw) : base(magnitude, new MathStringAtom("∠", draw), angle, IrrationalComplex.CreateFromPolar(magnitude.Value, angle.Value * IrrationalPI.Create(1,180)), draw) { }
-        public override int Priority { get { return 0; } }
+        public override int Priority { get { return PriorityNone; } }
         #region Stack Action
         public static StackBox.StackAction Action = (s) =>
         {
             if (!s.EnsureParameters(2, (x) => { return !((x.Value) is IrrationalComplex); })) { return; }
             var varL = s.Pop().Equation.StripDisplay(); var varR = s.Pop(false).Equation.StripDisplay();
-            if ((varR).Priority < 6 || (varR) is MathMultiply)
+            if ((varR).Priority < PriorityMultiplyDivide || (varR) is MathMultiply)
             {
                 varR = new MathParen(varR, StackBox.EquationDrawProps); //wrap varR in a paren if it is on the left side of the magnitude/phase symbol
             }

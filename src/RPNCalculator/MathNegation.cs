@@ -26,7 +26,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 6; }
+            get { return PriorityMultiplyDivide; }
         }
 
         public MathNegation(MathValue lhs, DrawProps draw)
@@ -71,7 +71,7 @@ namespace RPNCalculator
             MathValue better = lhs.BetterNegate();
             if (better != null)
                 return better;
-            if (lhs.Priority < 6)
+            if (lhs.Priority < PriorityMultiplyDivide)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             return new MathNegation(lhs, StackBox.EquationDrawProps);
         }

@@ -13,13 +13,13 @@ namespace RPNCalculator {
 				return IrrationalPercent.Create(LHS.MultiVarFunction(variableId)(input));
 			};
 		}
-		public override int Priority {get{return 6;}}
+		public override int Priority {get{return PriorityMultiplyDivide;}}
 		
 		public static StackBox.StackAction Action = delegate(StackBox s) {
 			if(!s.EnsureParameters(x => !(x.Value is IrrationalComplex))) return;
 			if(((s.PeekX.Results as MathResult)?.TopChild as MathUnaryEquals)?.RHS is MathPercent) return;
 			var lhs = s.Pop().Equation.StripDisplay();
-			if(lhs.Priority < 6 || lhs is MathMultiply) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
+			if(lhs.Priority < PriorityMultiplyDivide || lhs is MathMultiply) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
 			var equation = new MathPercent(lhs, StackBox.EquationDrawProps);
 			var result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 			s.Push(new StackItem(equation, result));
@@ -27,7 +27,7 @@ namespace RPNCalculator {
 		public MathPercent(MathValue lhs, DrawProps draw) : base(lhs, new MathStringAtom("%", draw), IrrationalPercent.Create(lhs.Value), draw) {}
 		public override MathValue BetterNegate() {
 			var neglhs = MathNegation.Make((MathValue)LHS.StripDisplay().InternalExplode()) as MathValue;
-			if(neglhs.Priority < 6 || neglhs is MathMultiply) neglhs = new MathParen(neglhs, StackBox.EquationDrawProps);
+			if(neglhs.Priority < PriorityMultiplyDivide || neglhs is MathMultiply) neglhs = new MathParen(neglhs, StackBox.EquationDrawProps);
 			return new MathPercent(neglhs, StackBox.EquationDrawProps);
 		}
 		public override MathValue BetterUnNegate() {
@@ -82,12 +82,12 @@ namespace RPNCalculator {
 				return LHS.MultiVarFunction(variableId)(input).Factorial();
 			};
 		}
-		public override int Priority {get{return 6;}}
+		public override int Priority {get{return PriorityMultiplyDivide;}}
 		
 		public static StackBox.StackAction Action = delegate(StackBox s) {
 			if(!s.EnsureParameters(1)) return;
 			var lhs = s.Pop().Equation.StripDisplay();
-			if(lhs.Priority <= 6) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
+			if(lhs.Priority <= PriorityMultiplyDivide) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
 			var equation = new MathFactorial(lhs, StackBox.EquationDrawProps);
 			var result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 			s.Push(new StackItem(equation, result));
@@ -105,12 +105,12 @@ namespace RPNCalculator {
 					: (LHS.MultiVarFunction(variableId)(input).Factorial() / Irrational.E).Round();
 			};
 		}
-		public override int Priority {get{return 6;}}
+		public override int Priority {get{return PriorityMultiplyDivide;}}
 		
 		public static StackBox.StackAction Action = delegate(StackBox s) {
 			if(!s.EnsureParameters(x => x.Value is IIrrationalInteger)) return;
 			var lhs = s.Pop().Equation.StripDisplay();
-			if(lhs.Priority <= 6) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
+			if(lhs.Priority <= PriorityMultiplyDivide) lhs = new MathParen(lhs, StackBox.EquationDrawProps);
 			var equation = new MathSubFactorial(lhs, StackBox.EquationDrawProps);
 			var result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 			s.Push(new StackItem(equation, result));

@@ -32,11 +32,11 @@ namespace RPNCalculator
 
                 MathValue currentEquation = new MathI(StackBox.EquationDrawProps);
                 MathValue lastXEquation = s.Pop(false).Equation.StripDisplay();
-                if (lastXEquation.Priority < 6)
+                if (lastXEquation.Priority < PriorityMultiplyDivide)
                 {
                     lastXEquation = new MathParen(lastXEquation, StackBox.EquationDrawProps);
                 }
-                if (currentEquation.Priority < 6)
+                if (currentEquation.Priority < PriorityMultiplyDivide)
                 {
                     currentEquation = new MathParen(currentEquation, StackBox.EquationDrawProps);
                 }
@@ -57,11 +57,11 @@ namespace RPNCalculator
 
             MathValue currentEquation = s.Pop().Equation.StripDisplay();
             MathValue lastXEquation = s.Pop(false).Equation.StripDisplay();
-            if (lastXEquation.Priority < 5)
+            if (lastXEquation.Priority < PriorityAddSubtract)
             {
                 lastXEquation = new MathParen(lastXEquation, StackBox.EquationDrawProps);
             }
-            if (currentEquation.Priority < 6)
+            if (currentEquation.Priority < PriorityMultiplyDivide)
             {
                 currentEquation = new MathParen(currentEquation, StackBox.EquationDrawProps);
             }

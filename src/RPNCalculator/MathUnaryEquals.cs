@@ -25,7 +25,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 0; }
+            get { return PriorityNone; }
         }
 
         public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
