@@ -29,7 +29,7 @@ namespace RPNCalculator
     {
       get
       {
-        return 3;
+        return PriorityAnd;
       }
     }
 
@@ -47,11 +47,11 @@ namespace RPNCalculator
 
       var rhs = s.Pop().Equation.StripDisplay();
       var lhs = s.Pop(false).Equation.StripDisplay();
-      if (lhs.Priority < 3)
+      if (lhs.Priority < PriorityAnd)
       {
         lhs = new MathParen(lhs, EquationDrawProps);
       }
-      if (rhs.Priority < 3 || rhs is MathNand)
+      if (rhs.Priority < PriorityAnd || rhs is MathNand)
       {
         rhs = new MathParen(rhs, EquationDrawProps);
       }

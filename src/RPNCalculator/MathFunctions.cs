@@ -13,8 +13,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority < 1) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority <= 1) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority < PriorityOr) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= PriorityOr) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathNor(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -36,7 +36,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x).Nor(RHS.MultiVarFunction(variableId)(x));
         }
 
-        public override int Priority { get => 1; }
+        public override int Priority { get => PriorityOr; }
 
         public MathNor(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("nor", draw), rhs, lhs.Value.Nor(rhs.Value), draw)
         {
@@ -109,8 +109,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority < 1) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority < 1 || v1 is MathNor) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority < PriorityOr) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority < PriorityOr || v1 is MathNor) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathOr(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -132,7 +132,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x).Or(RHS.MultiVarFunction(variableId)(x));
         }
 
-        public override int Priority { get => 1; }
+        public override int Priority { get => PriorityOr; }
 
         public MathOr(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("or", draw), rhs, lhs.Value.Or(rhs.Value), draw)
         {
@@ -148,8 +148,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority < 4) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority <= 4) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority < PriorityShift) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority <= PriorityShift) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathRShift(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -171,7 +171,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x).RShift(RHS.MultiVarFunction(variableId)(x));
         }
 
-        public override int Priority { get => 4; }
+        public override int Priority { get => PriorityShift; }
 
         public MathRShift(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom(">>", draw), rhs, lhs.Value.RShift(rhs.Value), draw)
         {
@@ -187,8 +187,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority < 2) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority < 2) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority < PriorityXor) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority < PriorityXor) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathXnor(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -210,7 +210,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x).Xnor(RHS.MultiVarFunction(variableId)(x));
         }
 
-        public override int Priority { get => 2; }
+        public override int Priority { get => PriorityXor; }
 
         public MathXnor(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("xnor", draw), rhs, lhs.Value.Xnor(rhs.Value), draw)
         {
@@ -226,8 +226,8 @@ namespace RPNCalculator
             MathValue v1 = s.Pop().Equation.StripDisplay();
             MathValue v2 = s.Pop(false).Equation.StripDisplay();
 
-            if (v2.Priority < 2) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
-            if (v1.Priority < 2) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
+            if (v2.Priority < PriorityXor) { v2 = new MathParen(v2, StackBox.EquationDrawProps); }
+            if (v1.Priority < PriorityXor) { v1 = new MathParen(v1, StackBox.EquationDrawProps); }
             MathValue ev = new MathXor(v2, v1, StackBox.EquationDrawProps);
             MathValue rv = new MathResult((IIrrationalInt64)ev.Value, s, StackBox.ResultsDrawProps);
 
@@ -249,7 +249,7 @@ namespace RPNCalculator
             return x => LHS.MultiVarFunction(variableId)(x).Xor(RHS.MultiVarFunction(variableId)(x));
         }
 
-        public override int Priority { get => 2; }
+        public override int Priority { get => PriorityXor; }
 
         public MathXor(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, new MathStringAtom("xor", draw), rhs, lhs.Value.Xor(rhs.Value), draw)
         {

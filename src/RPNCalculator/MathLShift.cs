@@ -29,7 +29,7 @@ namespace RPNCalculator
     {
       get
       {
-        return 4;
+        return PriorityShift;
       }
     }
 
@@ -47,11 +47,11 @@ namespace RPNCalculator
 
       var rhs = s.Pop().Equation.StripDisplay();
       var lhs = s.Pop(false).Equation.StripDisplay();
-      if (lhs.Priority < 4)
+      if (lhs.Priority < PriorityShift)
       {
         lhs = new MathParen(lhs, EquationDrawProps);
       }
-      if (rhs.Priority <= 4)
+      if (rhs.Priority <= PriorityShift)
       {
         rhs = new MathParen(rhs, EquationDrawProps);
       }
