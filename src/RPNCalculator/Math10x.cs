@@ -28,7 +28,7 @@ namespace RPNCalculator
             return ret;
         }
 
-        public override int Priority => 7;
+        public override int Priority => PriorityPower;
 
         public Math10x(MathValue lhs, DrawProps draw)
             : base(new MathAtom(10L, draw), lhs, 0.67f, IrrationalInteger.Create(10L).Pow(lhs.Value), draw)

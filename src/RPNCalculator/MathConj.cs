@@ -166,7 +166,7 @@ namespace RPNCalculator
         /// <summary>Math priority constant</summary>
         public override int Priority
         {
-            get { return 9; }
+            get { return PriorityParentheses; }
         }
 
         /// <summary>Public constructor</summary>

@@ -300,7 +300,7 @@ namespace RPNCalculator
         }
 
         public MathToDMS(MathValue lhs, DrawProps draw) : base(lhs, new MathStringAtom("➝ dms", draw), lhs.Value, draw) { }
-        public override int Priority { get { return 8; } }
+        public override int Priority { get { return PriorityFunction; } }
 
         public override MathValue StripDisplay()
         {

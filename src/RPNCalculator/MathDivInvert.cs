@@ -174,7 +174,7 @@ namespace RPNCalculator
             xret = lhs.BetterUnNegate();
             if (xret != null)
             {
-                if (xret.Priority <= 7)
+                if (xret.Priority <= PriorityPower)
                     xret = new MathParen(xret, StackBox.EquationDrawProps);
                 xret = new MathPowInvert(xret, StackBox.EquationDrawProps);
                 xret = MathNegation.Make(xret);

@@ -28,7 +28,7 @@ namespace RPNCalculator
             return ret;
         }
 
-        public override int Priority => 7;
+        public override int Priority => PriorityPower;
 
         public MathExp(MathValue lhs, DrawProps draw)
             : base(new MathAtom(Irrational.E, "e", draw), lhs, 0.67f, lhs.Value.Exp(), draw)

@@ -39,7 +39,7 @@ namespace RPNCalculator
         public MathFactor(MathValue lhs, IrrationalPrimeFactorization value, DrawProps draw) : base(lhs, new MathStringAtom("➝ factor", draw), value, draw)
         { }
 
-        public override Int32 Priority { get { return 8; } }
+        public override Int32 Priority { get { return PriorityFunction; } }
 
         public override MathValue StripDisplay()
         {
@@ -248,7 +248,7 @@ namespace RPNCalculator
             };
         }
 
-        public override int Priority { get { return 9; } }
+        public override int Priority { get { return PriorityParentheses; } }
 
         // Serializable:
 
@@ -325,7 +325,7 @@ namespace RPNCalculator
             };
         }
 
-        public override int Priority { get { return 9; } }
+        public override int Priority { get { return PriorityParentheses; } }
 
         // Serializable:
 
@@ -400,7 +400,7 @@ namespace RPNCalculator
             };
         }
 
-        public override int Priority { get { return 9; } }
+        public override int Priority { get { return PriorityParentheses; } }
 
         // Serializable:
 

@@ -21,7 +21,7 @@ namespace RPNCalculator
 		}
 		public override int Priority
 		{
-			get { return 7; }
+			get { return PriorityPower; }
 		}
 		public Math2x(MathValue lhs, DrawProps draw) : base(new MathAtom(2, draw), lhs, 0.67f, IrrationalInteger.Create(2).Pow(lhs.Value), draw) { }
 
@@ -115,7 +115,7 @@ namespace RPNCalculator
 		}
 		public override int Priority
 		{
-			get { return 8; }
+			get { return PriorityFunction; }
 		}
 		public MathLogn(MathValue value, MathValue lbase, DrawProps draw) : base(lbase, new MathStringAtom("log", draw), value, value.Value.Log(lbase.Value), draw)
 		{
@@ -209,9 +209,9 @@ namespace RPNCalculator
 			MathValue lhs = LHS.CloneReplace(oldValues, newValue, draw);
 			if (lhs is MathParen && !(oldValues[0] is MathVariable))
 				if (lhs.Child[0] as MathValue != null)
-					if ((lhs.Child[0] as MathValue).Priority > 7)
+					if ((lhs.Child[0] as MathValue).Priority > PriorityPower)
 						lhs = (MathValue)lhs.Child[0];
-			if (lhs.Priority < 7)
+			if (lhs.Priority < PriorityPower)
 				lhs = new MathParen(lhs, draw);
 			return new MathSquare(lhs, draw);
 		}
@@ -223,7 +223,7 @@ namespace RPNCalculator
 		}
 		public override int Priority
 		{
-			get { return 7; }
+			get { return PriorityPower; }
 		}
 		public MathSquare(MathValue lhs, DrawProps draw) : base(lhs, new MathAtom(2, draw), 0.67f, lhs.Value.Pow(IrrationalInteger.Create(2)), draw) { }
 
@@ -256,7 +256,7 @@ namespace RPNCalculator
 				return;
 
 			MathValue left = s.Pop().Equation.StripDisplay();
-			if(left.Priority <= 7) left = new MathParen(left, StackBox.EquationDrawProps);
+			if(left.Priority <= PriorityPower) left = new MathParen(left, StackBox.EquationDrawProps);
 			else if(left is MathAtom && left.Value < Irrational.Zero) left = new MathParen(left, StackBox.EquationDrawProps);
 			MathValue exp = new MathSquare(left, StackBox.EquationDrawProps);
 			MathValue result = new MathResult(exp.Value, StackBox.ResultsDrawProps);
@@ -274,9 +274,9 @@ namespace RPNCalculator
 			MathValue lhs = LHS.CloneReplace(oldValues, newValue, draw);
 			if (lhs is MathParen && !(oldValues[0] is MathVariable))
 				if (lhs.Child[0] as MathValue != null)
-					if ((lhs.Child[0] as MathValue).Priority > 7)
+					if ((lhs.Child[0] as MathValue).Priority > PriorityPower)
 						lhs = (MathValue)lhs.Child[0];
-			if (lhs.Priority < 7)
+			if (lhs.Priority < PriorityPower)
 				lhs = new MathParen(lhs, draw);
 			return new MathCube(lhs, draw);
 		}
@@ -288,7 +288,7 @@ namespace RPNCalculator
 		}
 		public override int Priority
 		{
-			get { return 7; }
+			get { return PriorityPower; }
 		}
 		public MathCube(MathValue lhs, DrawProps draw) : base(lhs, new MathAtom(3, draw), 0.67f, lhs.Value.Pow(IrrationalInteger.Create(3)), draw) { }
 
@@ -321,7 +321,7 @@ namespace RPNCalculator
 				return;
 
 			MathValue left = s.Pop().Equation.StripDisplay();
-			if(left.Priority <= 7) left = new MathParen(left, StackBox.EquationDrawProps);
+			if(left.Priority <= PriorityPower) left = new MathParen(left, StackBox.EquationDrawProps);
 			else if(left is MathAtom && left.Value < Irrational.Zero) left = new MathParen(left, StackBox.EquationDrawProps);
 			MathValue exp = new MathCube(left, StackBox.EquationDrawProps);
 			MathValue result = new MathResult(exp.Value, StackBox.ResultsDrawProps);
@@ -340,9 +340,9 @@ namespace RPNCalculator
 			MathValue lhs = LHS.CloneReplace(oldValues, newValue, draw);
 			if (lhs is MathParen && !(oldValues[0] is MathVariable))
 				if (lhs.Child[0] as MathValue != null)
-					if ((lhs.Child[0] as MathValue).Priority > 7)
+					if ((lhs.Child[0] as MathValue).Priority > PriorityPower)
 						lhs = (MathValue)lhs.Child[0];
-			if (lhs.Priority < 7)
+			if (lhs.Priority < PriorityPower)
 				lhs = new MathParen(lhs, draw);
 			return new MathPower(lhs, RHS.CloneReplace(oldValues, newValue, draw), draw, _reverseExplode);
 		}
@@ -360,7 +360,7 @@ namespace RPNCalculator
 		}
 		public override int Priority
 		{
-			get { return 7; }
+			get { return PriorityPower; }
 		}
 		public MathPower(MathValue lhs, MathValue rhs, DrawProps draw) : base(lhs, rhs, 0.67f, lhs.Value.Pow(rhs.Value), draw)
 		{
@@ -429,7 +429,7 @@ namespace RPNCalculator
 
 			MathValue left = s.Pop().Equation.StripDisplay();
 			MathValue right = s.Pop(false).Equation.StripDisplay();
-			if(right.Priority <= 7) right = new MathParen(right, StackBox.EquationDrawProps);
+			if(right.Priority <= PriorityPower) right = new MathParen(right, StackBox.EquationDrawProps);
 			else if(right is MathAtom && right.Value < Irrational.Zero) right = new MathParen(right, StackBox.EquationDrawProps);
 			MathValue exp = new MathPower(right, left, StackBox.EquationDrawProps);
 			MathValue result = new MathResult(exp.Value, StackBox.ResultsDrawProps);
@@ -443,7 +443,7 @@ namespace RPNCalculator
 
 			MathValue left = s.Pop().Equation.StripDisplay();
 			MathValue right = s.Pop(false).Equation.StripDisplay();
-			if(left.Priority <= 7) left = new MathParen(left, StackBox.EquationDrawProps);
+			if(left.Priority <= PriorityPower) left = new MathParen(left, StackBox.EquationDrawProps);
 			else if(left is MathAtom && left.Value < Irrational.Zero) left = new MathParen(left, StackBox.EquationDrawProps);
 			MathValue exp = new MathPower(left, right, StackBox.EquationDrawProps, true);
 			MathValue result = new MathResult(exp.Value, StackBox.ResultsDrawProps);
@@ -469,7 +469,7 @@ namespace RPNCalculator
 		}
 		public override int Priority
 		{
-			get { return 7; }
+			get { return PriorityPower; }
 		}
 		public MathValue LHS
 		{

@@ -26,7 +26,7 @@ namespace RPNCalculator
 
         public override int Priority
         {
-            get { return 9; }
+            get { return PriorityParentheses; }
         }
 
         public MathParen(MathValue lhs, DrawProps draw)

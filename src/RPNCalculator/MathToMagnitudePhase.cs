@@ -19,7 +19,7 @@ namespace RPNCalculator {
             Complex complex = new Complex(value.real, value.imaginary);
             return new MathMagnitudePhase(MathResult.IrrationalToEquation(complex.Magnitude, draw,false), MathResult.IrrationalToEquation(complex.Phase, draw, false), draw);
         }
-        public override int Priority { get { return 8; } }
+        public override int Priority { get { return PriorityFunction; } }
         public override MathValue StripDisplay() { return (MathValue)_lhs.InternalExplode(); }
         #region Stack Action
         public static StackBox.StackAction Action = (s) =>

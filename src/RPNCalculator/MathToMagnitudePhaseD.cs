@@ -22,7 +22,7 @@ namespace RPNCalculator
             phase = phase is MathAtom ? new MathDegreesSymbol((MathAtom)phase, draw) : phase;
             return new MathMagnitudePhaseD(MathResult.IrrationalToEquation(complex.Magnitude, draw, false), phase, draw);
         }
-        public override int Priority { get { return 8; } }
+        public override int Priority { get { return PriorityFunction; } }
         public override MathValue StripDisplay() { return (MathValue)_lhs.InternalExplode(); }
         #region Stack Action
         public static StackBox.StackAction Action = (s) =>
