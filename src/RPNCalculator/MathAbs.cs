@@ -14,13 +14,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathAbs((MathValue)_lhs.Clone(draw), draw);
+            return new MathAbs(_lhs.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathAbs((MathValue)_lhs.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathAbs(_lhs.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>

@@ -12,13 +12,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathConj((MathValue)LHS.Clone(draw), draw);
+            return new MathConj(LHS.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathConj((MathValue)LHS.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathConj(LHS.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>
@@ -64,13 +64,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathReal((MathValue)LHS.Clone(draw), draw);
+            return new MathReal(LHS.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathReal((MathValue)LHS.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathReal(LHS.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>
@@ -105,13 +105,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathImag((MathValue)LHS.Clone(draw), draw);
+            return new MathImag(LHS.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathImag((MathValue)LHS.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathImag(LHS.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>
@@ -148,13 +148,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathMag((MathValue)_lhs.Clone(draw), draw);
+            return new MathMag(_lhs.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathMag((MathValue)_lhs.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathMag(_lhs.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>
@@ -243,13 +243,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathPhase((MathValue)LHS.Clone(draw), draw);
+            return new MathPhase(LHS.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathPhase((MathValue)LHS.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathPhase(LHS.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>
@@ -284,13 +284,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathPhaseD((MathValue)LHS.Clone(draw), draw);
+            return new MathPhaseD(LHS.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathPhaseD((MathValue)LHS.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathPhaseD(LHS.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>

@@ -11,13 +11,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathIPart((MathValue)LHS.Clone(draw), draw);
+            return new MathIPart(LHS.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathIPart((MathValue)LHS.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathIPart(LHS.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>
@@ -52,13 +52,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathFPart((MathValue)LHS.Clone(draw), draw);
+            return new MathFPart(LHS.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathFPart((MathValue)LHS.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathFPart(LHS.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>

@@ -26,7 +26,7 @@ namespace RPNCalculator {
 		};
 		public MathPercent(MathValue lhs, DrawProps draw) : base(lhs, new MathStringAtom("%", draw), IrrationalPercent.Create(lhs.Value), draw) {}
 		public override MathValue BetterNegate() {
-			var neglhs = MathNegation.Make((MathValue)LHS.StripDisplay().InternalExplode()) as MathValue;
+			var neglhs = MathNegation.Make((MathValue)LHS.StripDisplay().InternalExplode());
 			if(neglhs.Priority < PriorityMultiplyDivide || neglhs is MathMultiply) neglhs = new MathParen(neglhs, StackBox.EquationDrawProps);
 			return new MathPercent(neglhs, StackBox.EquationDrawProps);
 		}

@@ -11,13 +11,13 @@ namespace RPNCalculator
         /// <summary>Public constructor Clone</summary>
         public override MathValue Clone(DrawProps draw)
         {
-            return new MathSign((MathValue)LHS.Clone(draw), draw);
+            return new MathSign(LHS.Clone(draw), draw);
         }
 
         /// <summary>Create a new object where all instances of variables in the dictionary are replaced by their values</summary>
         public override MathValue CloneReplace(List<MathValue> oldValues, MathValue newValue, DrawProps draw)
         {
-            return new MathSign((MathValue)LHS.CloneReplace(oldValues, newValue, draw), draw);
+            return new MathSign(LHS.CloneReplace(oldValues, newValue, draw), draw);
         }
 
         /// <summary>Evaluate function for multiple variable input</summary>
