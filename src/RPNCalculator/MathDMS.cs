@@ -122,45 +122,45 @@ namespace RPNCalculator
 
         public static Irrational parse(string s)
         {
-            var ss = s.Split('°', '\'', '"');
+            var parts = s.Split('°', '\'', '"');
 
-            int num = 0;
-            double dnum = 0;
+            int wholeNumber = 0;
+            double decimalNumber = 0;
             var value = Irrational.Zero;
-            if (ss.GetLength(0) > 0)
+            if (parts.GetLength(0) > 0)
             {
-                var ssss0 = ss[0];
-                if (int.TryParse(ssss0, out num))
+                var degreesText = parts[0];
+                if (int.TryParse(degreesText, out wholeNumber))
                 {
-                    value += IrrationalInteger.Create(num);
+                    value += IrrationalInteger.Create(wholeNumber);
                 }
-                else if (double.TryParse(ssss0, out dnum))
+                else if (double.TryParse(degreesText, out decimalNumber))
                 {
-                    value += IrrationalApproximate.Create(dnum);
+                    value += IrrationalApproximate.Create(decimalNumber);
                 }
             }
-            if (ss.GetLength(0) > 1)
+            if (parts.GetLength(0) > 1)
             {
-                var ssss1 = ss[1];
-                if (int.TryParse(ssss1, out num))
+                var minutesText = parts[1];
+                if (int.TryParse(minutesText, out wholeNumber))
                 {
-                    if (value.approximate >= 0) value += IrrationalRational.Create(num, 60); else value -= IrrationalRational.Create(num, 60);
+                    if (value.approximate >= 0) value += IrrationalRational.Create(wholeNumber, 60); else value -= IrrationalRational.Create(wholeNumber, 60);
                 }
-                else if (double.TryParse(ssss1, out dnum))
+                else if (double.TryParse(minutesText, out decimalNumber))
                 {
-                    if (value.approximate >= 0) value += IrrationalApproximate.Create(dnum / 60d); else value -= IrrationalApproximate.Create(dnum / 60d);
+                    if (value.approximate >= 0) value += IrrationalApproximate.Create(decimalNumber / 60d); else value -= IrrationalApproximate.Create(decimalNumber / 60d);
                 }
             }
-            if (ss.GetLength(0) > 2)
+            if (parts.GetLength(0) > 2)
             {
-                var ssss2 = ss[2];
-                if (int.TryParse(ssss2, out num))
+                var secondsText = parts[2];
+                if (int.TryParse(secondsText, out wholeNumber))
                 {
-                    if (value.approximate >= 0) value += IrrationalRational.Create(num, 3600); else value -= IrrationalRational.Create(num, 3600);
+                    if (value.approximate >= 0) value += IrrationalRational.Create(wholeNumber, 3600); else value -= IrrationalRational.Create(wholeNumber, 3600);
                 }
-                else if (double.TryParse(ssss2, out dnum))
+                else if (double.TryParse(secondsText, out decimalNumber))
                 {
-                    if (value.approximate >= 0) value += IrrationalApproximate.Create(dnum / 3600d); else value -= IrrationalApproximate.Create(dnum / 3600d);
+                    if (value.approximate >= 0) value += IrrationalApproximate.Create(decimalNumber / 3600d); else value -= IrrationalApproximate.Create(decimalNumber / 3600d);
                 }
             }
             if (s.StartsWith("-") && value.approximate > 0)
@@ -257,9 +257,9 @@ namespace RPNCalculator
             else
             {
                 bool isNeg = s.Console.Text.StartsWith("-");
-                bool hasDyin = s.Console.Text.Contains("°");
-                bool ny = s.Console.Text.Contains("'") || (hasDyin && !s.Console.Text.EndsWith("°"));
-                bool nys = s.Console.Text.Contains("\"") || (ny && s.Console.Text.Contains("'") && !s.Console.Text.EndsWith("'"));
+                bool hasDegrees = s.Console.Text.Contains("°");
+                bool hasMinutes = s.Console.Text.Contains("'") || (hasDegrees && !s.Console.Text.EndsWith("°"));
+                bool hasSeconds = s.Console.Text.Contains("\"") || (hasMinutes && s.Console.Text.Contains("'") && !s.Console.Text.EndsWith("'"));
 
                 Irrational value = parse(s.Console.Text);
                 if (value.approximate > 2147483647 || value.approximate < -2147483648)
@@ -270,11 +270,11 @@ namespace RPNCalculator
                     return;
                 }
                 s.Console.Text = get_dmsString(value, false);
-                if (ny && !s.Console.Text.Contains("'"))
+                if (hasMinutes && !s.Console.Text.Contains("'"))
                 {
                     s.Console.Text += "0'";
                 }
-                if (nys && !s.Console.Text.Contains("\""))
+                if (hasSeconds && !s.Console.Text.Contains("\""))
                 {
                     s.Console.Text += "0\"";
                 }
