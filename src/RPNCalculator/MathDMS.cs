@@ -245,9 +245,9 @@ namespace RPNCalculator
 
             if (s.Console.Text == "")
             {
-                if (s.EnsureParameters(x => x is MathAtom && x.Value.approximate <= 2147483647 && x.Value.approximate >= -2147483648 && !(x.Value is IIrrationalInt64)))
+                if (s.EnsureParameters(x => x is MathAtom && x.Value.approximate <= int.MaxValue && x.Value.approximate >= int.MinValue && !(x.Value is IIrrationalInt64)))
                 {
-                    if (s.Peek.Results.Value.approximate > 2147483647 || s.Peek.Results.Value.approximate < -2147483648 || s.Peek.Results.Value is IIrrationalInt64) { StackBox.Beep(); return; }
+                    if (s.Peek.Results.Value.approximate > int.MaxValue || s.Peek.Results.Value.approximate < int.MinValue || s.Peek.Results.Value is IIrrationalInt64) { StackBox.Beep(); return; }
 
                     MathValue currentEquation = new MathDMS(s.Pop().Equation.StripDisplay().Value, StackBox.EquationDrawProps);
                     MathValue newResults = new MathResult(currentEquation.Value, StackBox.ResultsDrawProps);
@@ -262,7 +262,7 @@ namespace RPNCalculator
                 bool hasSeconds = s.Console.Text.Contains("\"") || (hasMinutes && s.Console.Text.Contains("'") && !s.Console.Text.EndsWith("'"));
 
                 Irrational value = parse(s.Console.Text);
-                if (value.approximate > 2147483647 || value.approximate < -2147483648)
+                if (value.approximate > int.MaxValue || value.approximate < int.MinValue)
                 {
                     s.Console.Text = value.approximate.ToString();
                     StackBox.Enter(s);
@@ -308,7 +308,7 @@ namespace RPNCalculator
         }
 
         public static StackBox.StackAction Action = delegate (StackBox s) {
-            if (!s.EnsureParameters(x => !(x.Value is IrrationalComplex) && !(x.Value is IIrrationalInt64) && x.Value.approximate <= 2147483647 && x.Value.approximate >= -2147483648)) { return; }
+            if (!s.EnsureParameters(x => !(x.Value is IrrationalComplex) && !(x.Value is IIrrationalInt64) && x.Value.approximate <= int.MaxValue && x.Value.approximate >= int.MinValue)) { return; }
 
             MathValue currentEquation = new MathToDMS(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps);
             MathValue newResults = new MathResult(new MathDMS(currentEquation.Value, StackBox.ResultsDrawProps), StackBox.ResultsDrawProps);
