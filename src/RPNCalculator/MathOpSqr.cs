@@ -193,9 +193,9 @@ namespace RPNCalculator
 				return;
 			}
 
-			MathValue exp2 = new MathDivide(new MathLn(new MathParen(right, StackBox.EquationDrawProps), StackBox.EquationDrawProps), new MathLn(new MathParen(left, StackBox.EquationDrawProps), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
-			MathValue res2 = new MathResult(exp2.Value, StackBox.ResultsDrawProps);
-			s.Push(new StackItem(exp2, res2));
+			MathValue quotient = new MathDivide(new MathLn(new MathParen(right, StackBox.EquationDrawProps), StackBox.EquationDrawProps), new MathLn(new MathParen(left, StackBox.EquationDrawProps), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+			MathValue quotientResult = new MathResult(quotient.Value, StackBox.ResultsDrawProps);
+			s.Push(new StackItem(quotient, quotientResult));
 		};
 	}
 	public sealed class MathSquare : MathSuper
@@ -348,13 +348,13 @@ namespace RPNCalculator
 		}
 		public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
 		{
-			bool LHSContains = !LHS.UsesVariable(variableId);
-			bool RHSContains = !RHS.UsesVariable(variableId);
-			if (LHSContains && RHSContains)
+			bool lhsConst = !LHS.UsesVariable(variableId);
+			bool rhsConst = !RHS.UsesVariable(variableId);
+			if (lhsConst && rhsConst)
 				return input => Value;
-			if (LHSContains)
+			if (lhsConst)
 				return input => LHS.Value.Pow(RHS.MultiVarFunction(variableId)(input));
-			if (RHSContains)
+			if (rhsConst)
 				return input => LHS.MultiVarFunction(variableId)(input).Pow(RHS.Value);
 			return input => LHS.MultiVarFunction(variableId)(input).Pow(RHS.MultiVarFunction(variableId)(input));
 		}
@@ -490,15 +490,15 @@ namespace RPNCalculator
 				return;
 			//measure each component
 			_lhs.PrePaint(g);
-			float topPadding1 = 0f;
-			float leftPadding1 = 0f;
+			float topPadding = 0f;
+			float leftPadding = 0f;
 			float bottomPadding = LocalPadding * 2f;
-			float width1 = _lhs.Width + LocalPadding * 2f + _draw.ForePen.Width;
+			float radicandWidth = _lhs.Width + LocalPadding * 2f + _draw.ForePen.Width;
 			//set the total size of this object (not the component size, the total size)
-			float height1 = _lhs.Height + LocalPadding + _draw.ForePen.Width + topPadding1;
-			float width = width1 + leftPadding1 + bottomPadding;
+			float height = _lhs.Height + LocalPadding + _draw.ForePen.Width + topPadding;
+			float width = radicandWidth + leftPadding + bottomPadding;
 			LocalUpperLeft = new PointF(0f, 0f);
-			LocalLowerRight = new PointF(width, height1);
+			LocalLowerRight = new PointF(width, height);
 			Dirty = false;
 			//set each components location
 			_lhs.Translate(_lhs.LowerRight, new PointF(LocalRight - LocalPadding, LocalBottom));
@@ -506,22 +506,22 @@ namespace RPNCalculator
 		public override void Paint(BoxGraphics g)
 		{
 			PushMatrix(g);
-			float topPadding1 = 0f;
-			float leftPadding1 = 0f;
+			float topPadding = 0f;
+			float leftPadding = 0f;
 			float bottomPadding = LocalPadding * 2f;
 			float rightPadding = bottomPadding;
-			float width1 = _lhs.Width + LocalPadding * 2f + _draw.ForePen.Width;
+			float radicandWidth = _lhs.Width + LocalPadding * 2f + _draw.ForePen.Width;
 			//set the total size of this object (not the component size, the total size)
-			float height1 = _lhs.Height + LocalPadding + _draw.ForePen.Width + topPadding1;
-			float width = width1 + leftPadding1 + rightPadding;
+			float height = _lhs.Height + LocalPadding + _draw.ForePen.Width + topPadding;
+			float width = radicandWidth + leftPadding + rightPadding;
 			//Left Joint
-			PointF start = new PointF(leftPadding1, height1 - bottomPadding);
+			PointF start = new PointF(leftPadding, height - bottomPadding);
 			//Bottom Joint
-			PointF mid = new PointF(leftPadding1 + bottomPadding, height1);
+			PointF mid = new PointF(leftPadding + bottomPadding, height);
 			//Right joint
-			PointF mid2 = new PointF(leftPadding1 + rightPadding, topPadding1);
+			PointF mid2 = new PointF(leftPadding + rightPadding, topPadding);
 			//End
-			PointF finish = new PointF(width, topPadding1);
+			PointF finish = new PointF(width, topPadding);
 			LocalPaintHighlight(g);
 			LocalPaintChildren(g);
 			g.DrawLine(_draw.ForePen, start, mid);
