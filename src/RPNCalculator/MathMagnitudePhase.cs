@@ -26,16 +26,16 @@ namespace RPNCalculator
                 MathMagnitudePhaseD.Action(s); //an angle given in degrees/minutes/seconds uses the degree form
                 return;
             }
-            var varL = s.Pop().Equation.StripDisplay(); var varR = s.Pop(false).Equation.StripDisplay();
-            if ((varR).Priority < PriorityMultiplyDivide || (varR) is MathMultiply)
+            var angle = s.Pop().Equation.StripDisplay(); var magnitude = s.Pop(false).Equation.StripDisplay();
+            if ((magnitude).Priority < PriorityMultiplyDivide || (magnitude) is MathMultiply)
             {
-                varR = new MathParen(varR, StackBox.EquationDrawProps);
+                magnitude = new MathParen(magnitude, StackBox.EquationDrawProps);
             }
-            if ((varL).Priority < PriorityMultiplyDivide || (varL) is MathMultiply)
+            if ((angle).Priority < PriorityMultiplyDivide || (angle) is MathMultiply)
             {
-                varL = new MathParen(varL, StackBox.EquationDrawProps);
+                angle = new MathParen(angle, StackBox.EquationDrawProps);
             }
-            var eq = new MathMagnitudePhase(varR, varL, StackBox.EquationDrawProps);
+            var eq = new MathMagnitudePhase(magnitude, angle, StackBox.EquationDrawProps);
             var result = new MathResult(eq.Value, StackBox.ResultsDrawProps);
             s.Push(new StackItem(eq, result));
         };
