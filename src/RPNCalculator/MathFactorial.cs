@@ -27,12 +27,12 @@ namespace RPNCalculator
 
         public static Irrational double_factorial(Irrational lhs)
         {
-            var ll = lhs as IrrationalInteger;
-            if (ll == null)
+            var lhsInteger = lhs as IrrationalInteger;
+            if (lhsInteger == null)
             {
                 return Irrational.NaN;
             }
-            var x = ll.integer;
+            var x = lhsInteger.integer;
             if (x < 0)
             {
                 return Irrational.NaN;
@@ -42,14 +42,14 @@ namespace RPNCalculator
                 return Irrational.PositiveInfinity;
             }
 
-            var nn = Irrational.One;
+            var product = Irrational.One;
 
             for (long i = 2 + x % 2; i <= x; i += 2)
             {
-                nn *= IrrationalInteger.Create(i);
+                product *= IrrationalInteger.Create(i);
             }
 
-            return nn;
+            return product;
         }
 
         public static StackBox.StackAction Action = delegate (StackBox s) {

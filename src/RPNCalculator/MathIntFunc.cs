@@ -268,10 +268,10 @@ namespace RPNCalculator
             if (!Dirty)
                 return;
             _lhs.PrePaint(g);
-            float lrct = _lhs.Height + _lhs.Padding * 2;
-            float lrcw = _lhs.Width + _lhs.Padding * 2;
+            float height = _lhs.Height + _lhs.Padding * 2;
+            float width = _lhs.Width + _lhs.Padding * 2;
             LocalUpperLeft = new PointF(0, 0);
-            LocalLowerRight = new PointF(lrcw, lrct);
+            LocalLowerRight = new PointF(width, height);
             Dirty = false;
             _lhs.Translate(_lhs.Middle, LocalMiddle);
         }
@@ -345,10 +345,10 @@ namespace RPNCalculator
             if (!Dirty)
                 return;
             _lhs.PrePaint(g);
-            float lrct = _lhs.Height + _lhs.Padding * 2;
-            float lrcw = _lhs.Width + _lhs.Padding * 2;
+            float height = _lhs.Height + _lhs.Padding * 2;
+            float width = _lhs.Width + _lhs.Padding * 2;
             LocalUpperLeft = new PointF(0, 0);
-            LocalLowerRight = new PointF(lrcw, lrct);
+            LocalLowerRight = new PointF(width, height);
             Dirty = false;
             _lhs.Translate(_lhs.Middle, LocalMiddle);
         }
@@ -420,10 +420,10 @@ namespace RPNCalculator
             if (!Dirty)
                 return;
             _lhs.PrePaint(g);
-            float lrct = _lhs.Height + _lhs.Padding * 2;
-            float lrcw = _lhs.Width + _lhs.Padding * 2;
+            float height = _lhs.Height + _lhs.Padding * 2;
+            float width = _lhs.Width + _lhs.Padding * 2;
             LocalUpperLeft = new PointF(0, 0);
-            LocalLowerRight = new PointF(lrcw, lrct);
+            LocalLowerRight = new PointF(width, height);
             Dirty = false;
             _lhs.Translate(_lhs.Middle, LocalMiddle);
         }

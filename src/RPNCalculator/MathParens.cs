@@ -63,7 +63,7 @@ namespace RPNCalculator
         public override void Paint(BoxGraphics g)
         {
             float indentX = (LocalWidth - _lhs.Width) * 2.5f;
-            float indentY = 0f;
+            float x1 = 0f;
             float x2 = LocalWidth - indentX;
             float height = LocalHeight * 1.1f;
             float y = LocalMiddle.Y - height / 2;
@@ -77,7 +77,7 @@ namespace RPNCalculator
             this.PushMatrix(g);
             LocalPaintHighlight(g);
             this.LocalPaintChildren(g);
-            g.DrawArc(_draw.ForePen, indentY, y, indentX, height, leftSweepStart, leftSweepMove);
+            g.DrawArc(_draw.ForePen, x1, y, indentX, height, leftSweepStart, leftSweepMove);
             g.DrawArc(_draw.ForePen, x2, y, indentX, height, rightSweepStart, rightSweepMove);
             this.PopMatrix(g);
         }

@@ -45,19 +45,19 @@ namespace RPNCalculator
                 return Irrational.NaN;
             }
 
-            double num = value.approximate;
+            double limit = value.approximate;
 
-            if (num < 2)
+            if (limit < 2)
             {
                 return Irrational.Zero;
             }
 
-            if (num > 65521)
+            if (limit > 65521)
             {
                 return Irrational.NaN;
             }
 
-            return IrrationalInteger.Create(Irrational.primes.Count(x => x <= num));
+            return IrrationalInteger.Create(Irrational.primes.Count(x => x <= limit));
         }
 
         public static StackBox.StackAction Action = stack =>

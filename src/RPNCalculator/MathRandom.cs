@@ -21,14 +21,14 @@ namespace RPNCalculator
                 {
                     Irrational imax = s.Pop(false).Equation.StripDisplay().Value;
                     {
-                        var imaxx = imax as IrrationalInteger;
-                        if (imaxx != null)
+                        var integerMax = imax as IrrationalInteger;
+                        if (integerMax != null)
                         {
                             byte[] buff = new byte[12];
                             _r.NextBytes(buff);
                             decimal val = new decimal(BitConverter.ToInt32(buff, 0), BitConverter.ToInt32(buff, 4), BitConverter.ToInt32(buff, 8), false, 0);
                             val /= new decimal(-1, -1, -1, false, 0);
-                            s.Console.Text = Math.Round(val * imaxx.integer).ToString();
+                            s.Console.Text = Math.Round(val * integerMax.integer).ToString();
                             return;
                         }
                     }
