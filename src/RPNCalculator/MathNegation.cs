@@ -84,7 +84,6 @@ namespace RPNCalculator
                 {
                     try
                     {
-                        int bits = s.ModeBits;
                         if (s.ModeBits == 8)
                             s.Console.Text = Convert.ToString((byte)-Convert.ToSByte(s.Console.Text, s.ModeBase), s.ModeBase);
                         if (s.ModeBits == 16)
@@ -104,7 +103,6 @@ namespace RPNCalculator
                     {
                         try
                         {
-                            int bits = s.ModeBits;
                             if (s.ModeBits == 8)
                                 s.Console.Text = Convert.ToString((byte)-Convert.ToSByte(s.Console.Text, s.ModeBase), s.ModeBase).ToUpper();
                             if (s.ModeBits == 16)
