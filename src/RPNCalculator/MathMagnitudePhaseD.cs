@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 
 using IrrationalNumber;
-using View = Android.Graphics.Rect;
 
 namespace RPNCalculator
 {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 using ComplexNumber;
 using IrrationalNumber;
-using View = Android.Graphics.Rect;
-using View2 = Android.Graphics.RectF;
 
 namespace RPNCalculator
 {
