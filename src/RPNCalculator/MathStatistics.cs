@@ -26,33 +26,33 @@ namespace RPNCalculator
                 _values.Clear();
 
                 // things have changed, get rid of the previous values
-                ClearVar(s, "n", null, null, null); // clear the variable n
-                ClearVar(s, "Σx", null, null, null); // clear the variableSigma x
-                ClearVar(s, "Σy", null, null, null); // clear the variableSigma y
-                ClearVar(s, "Σxy", null, null, null); // clear the variableSigma xy
-                ClearVar(s, "Σx", "2", null, null); // clear the variableSigma x<superscript>2</superscript>
-                ClearVar(s, "Σy", "2", null, null); // clear the variableSigma  y<superscript>2</superscript>
-                ClearVar(s, "x̅", null, null, null); // clear the variablex baravg x
-                ClearVar(s, "y̅", null, null, null); // clear the variablex baravg y
-                ClearVar(s, "σx", null, null, null); // clear the variablestDev x
-                ClearVar(s, "σy", null, null, null); // clear the variablestDev y
-                ClearVar(s, "sx", null, null, null); // clear the variablesample x
-                ClearVar(s, "sy", null, null, null); // clear the variablesample y
-                ClearVar(s, "x̅", null, "w", null); // clear the variablex baravg w
-                ClearVar(s, "σx", null, "w", null); // clear the variablestDev w
-                ClearVar(s, "sx", null, "w", null); // clear the variablesample w
-                ClearVar(s, "x̃", null, null, null); // clear the variablex wave x
-                ClearVar(s, "ỹ", null, null, null); // clear the variablex wave y
-                ClearVar(s, "x", null, "min", null); // clear the variableExtremes of x.min
-                ClearVar(s, "x", null, "max", null); // clear the variableExtremes of x.max
-                ClearVar(s, "y", null, "min", null); // clear the variableExtremes of y.min
-                ClearVar(s, "y", null, "max", null); // clear the variableExtremes of y.max
-                ClearVar(s, "a", null, null, null); // clear the variablea
-                ClearVar(s, "b", null, null, null); // clear the variableb
-                ClearVar(s, "r", null, null, null); // clear the variabler
-                ClearVar(s, "r", "2", null, null); // clear the variabler<superscript>2</superscript>
-                ClearVar(s, "x", null, null, null); // clear the Regression.x
-                ClearVar(s, "y", null, null, null); // clear the Regression.y
+                ClearVar(s, "n", null, null, null); // clear the count n
+                ClearVar(s, "Σx", null, null, null); // clear the sum Σx
+                ClearVar(s, "Σy", null, null, null); // clear the sum Σy
+                ClearVar(s, "Σxy", null, null, null); // clear the sum Σxy
+                ClearVar(s, "Σx", "2", null, null); // clear the sum Σx²
+                ClearVar(s, "Σy", "2", null, null); // clear the sum Σy²
+                ClearVar(s, "x̅", null, null, null); // clear the mean x̅
+                ClearVar(s, "y̅", null, null, null); // clear the mean y̅
+                ClearVar(s, "σx", null, null, null); // clear the standard deviation σx
+                ClearVar(s, "σy", null, null, null); // clear the standard deviation σy
+                ClearVar(s, "sx", null, null, null); // clear the sample deviation sx
+                ClearVar(s, "sy", null, null, null); // clear the sample deviation sy
+                ClearVar(s, "x̅", null, "w", null); // clear the weighted mean x̅w
+                ClearVar(s, "σx", null, "w", null); // clear the weighted standard deviation σxw
+                ClearVar(s, "sx", null, "w", null); // clear the weighted sample deviation sxw
+                ClearVar(s, "x̃", null, null, null); // clear the median x̃
+                ClearVar(s, "ỹ", null, null, null); // clear the median ỹ
+                ClearVar(s, "x", null, "min", null); // clear the minimum xmin
+                ClearVar(s, "x", null, "max", null); // clear the maximum xmax
+                ClearVar(s, "y", null, "min", null); // clear the minimum ymin
+                ClearVar(s, "y", null, "max", null); // clear the maximum ymax
+                ClearVar(s, "a", null, null, null); // clear the regression coefficient a
+                ClearVar(s, "b", null, null, null); // clear the regression coefficient b
+                ClearVar(s, "r", null, null, null); // clear the correlation r
+                ClearVar(s, "r", "2", null, null); // clear the coefficient of determination r²
+                ClearVar(s, "x", null, null, null); // clear the regression variable x
+                ClearVar(s, "y", null, null, null); // clear the regression variable y
 
                 // take values from the bottom of the stack up to and including the selected item
                 for (int i = allItems.Count - 1; i >= 0; i--)
@@ -77,33 +77,33 @@ namespace RPNCalculator
             if (s.EnsureParameters(2, x => !(x.Value is IrrationalNumber.IrrationalComplex)))
             {
                 // things have changed, get rid of the previous values
-                ClearVar(s, "n", null, null, null); // clear the variable n
-                ClearVar(s, "Σx", null, null, null); // clear the variableSigma x
-                ClearVar(s, "Σy", null, null, null); // clear the variableSigma y
-                ClearVar(s, "Σxy", null, null, null); // clear the variableSigma xy
-                ClearVar(s, "Σx", "2", null, null); // clear the variableSigma x<superscript>2</superscript>
-                ClearVar(s, "Σy", "2", null, null); // clear the variableSigma  y<superscript>2</superscript>
-                ClearVar(s, "x̅", null, null, null); // clear the variablex baravg x
-                ClearVar(s, "y̅", null, null, null); // clear the variablex baravg y
-                ClearVar(s, "σx", null, null, null); // clear the variablestDev x
-                ClearVar(s, "σy", null, null, null); // clear the variablestDev y
-                ClearVar(s, "sx", null, null, null); // clear the variablesample x
-                ClearVar(s, "sy", null, null, null); // clear the variablesample y
-                ClearVar(s, "x̅", null, "w", null); // clear the variablex baravg w
-                ClearVar(s, "σx", null, "w", null); // clear the variablestDev w
-                ClearVar(s, "sx", null, "w", null); // clear the variablesample w
-                ClearVar(s, "x̃", null, null, null); // clear the variablex wave x
-                ClearVar(s, "ỹ", null, null, null); // clear the variablex wave y
-                ClearVar(s, "x", null, "min", null); // clear the variableExtremes of x.min
-                ClearVar(s, "x", null, "max", null); // clear the variableExtremes of x.max
-                ClearVar(s, "y", null, "min", null); // clear the variableExtremes of y.min
-                ClearVar(s, "y", null, "max", null); // clear the variableExtremes of y.max
-                ClearVar(s, "a", null, null, null); // clear the variablea
-                ClearVar(s, "b", null, null, null); // clear the variableb
-                ClearVar(s, "r", null, null, null); // clear the variabler
-                ClearVar(s, "r", "2", null, null); // clear the variabler<superscript>2</superscript>
-                ClearVar(s, "x", null, null, null); // clear the Regression.x
-                ClearVar(s, "y", null, null, null); // clear the Regression.y
+                ClearVar(s, "n", null, null, null); // clear the count n
+                ClearVar(s, "Σx", null, null, null); // clear the sum Σx
+                ClearVar(s, "Σy", null, null, null); // clear the sum Σy
+                ClearVar(s, "Σxy", null, null, null); // clear the sum Σxy
+                ClearVar(s, "Σx", "2", null, null); // clear the sum Σx²
+                ClearVar(s, "Σy", "2", null, null); // clear the sum Σy²
+                ClearVar(s, "x̅", null, null, null); // clear the mean x̅
+                ClearVar(s, "y̅", null, null, null); // clear the mean y̅
+                ClearVar(s, "σx", null, null, null); // clear the standard deviation σx
+                ClearVar(s, "σy", null, null, null); // clear the standard deviation σy
+                ClearVar(s, "sx", null, null, null); // clear the sample deviation sx
+                ClearVar(s, "sy", null, null, null); // clear the sample deviation sy
+                ClearVar(s, "x̅", null, "w", null); // clear the weighted mean x̅w
+                ClearVar(s, "σx", null, "w", null); // clear the weighted standard deviation σxw
+                ClearVar(s, "sx", null, "w", null); // clear the weighted sample deviation sxw
+                ClearVar(s, "x̃", null, null, null); // clear the median x̃
+                ClearVar(s, "ỹ", null, null, null); // clear the median ỹ
+                ClearVar(s, "x", null, "min", null); // clear the minimum xmin
+                ClearVar(s, "x", null, "max", null); // clear the maximum xmax
+                ClearVar(s, "y", null, "min", null); // clear the minimum ymin
+                ClearVar(s, "y", null, "max", null); // clear the maximum ymax
+                ClearVar(s, "a", null, null, null); // clear the regression coefficient a
+                ClearVar(s, "b", null, null, null); // clear the regression coefficient b
+                ClearVar(s, "r", null, null, null); // clear the correlation r
+                ClearVar(s, "r", "2", null, null); // clear the coefficient of determination r²
+                ClearVar(s, "x", null, null, null); // clear the regression variable x
+                ClearVar(s, "y", null, null, null); // clear the regression variable y
 
                 var allItems = s.Child as BoxStackArray;
 
@@ -119,33 +119,33 @@ namespace RPNCalculator
             if (s.EnsureParameters(2, x => !(x.Value is IrrationalNumber.IrrationalComplex)))
             {
                 // things have changed, get rid of the previous values
-                ClearVar(s, "n", null, null, null); // clear the variable n
-                ClearVar(s, "Σx", null, null, null); // clear the variableSigma x
-                ClearVar(s, "Σy", null, null, null); // clear the variableSigma y
-                ClearVar(s, "Σxy", null, null, null); // clear the variableSigma xy
-                ClearVar(s, "Σx", "2", null, null); // clear the variableSigma x<superscript>2</superscript>
-                ClearVar(s, "Σy", "2", null, null); // clear the variableSigma  y<superscript>2</superscript>
-                ClearVar(s, "x̅", null, null, null); // clear the variablex baravg x
-                ClearVar(s, "y̅", null, null, null); // clear the variablex baravg y
-                ClearVar(s, "σx", null, null, null); // clear the variablestDev x
-                ClearVar(s, "σy", null, null, null); // clear the variablestDev y
-                ClearVar(s, "sx", null, null, null); // clear the variablesample x
-                ClearVar(s, "sy", null, null, null); // clear the variablesample y
-                ClearVar(s, "x̅", null, "w", null); // clear the variablex baravg w
-                ClearVar(s, "σx", null, "w", null); // clear the variablestDev w
-                ClearVar(s, "sx", null, "w", null); // clear the variablesample w
-                ClearVar(s, "x̃", null, null, null); // clear the variablex wave x
-                ClearVar(s, "ỹ", null, null, null); // clear the variablex wave y
-                ClearVar(s, "x", null, "min", null); // clear the variableExtremes of x.min
-                ClearVar(s, "x", null, "max", null); // clear the variableExtremes of x.max
-                ClearVar(s, "y", null, "min", null); // clear the variableExtremes of y.min
-                ClearVar(s, "y", null, "max", null); // clear the variableExtremes of y.max
-                ClearVar(s, "a", null, null, null); // clear the variablea
-                ClearVar(s, "b", null, null, null); // clear the variableb
-                ClearVar(s, "r", null, null, null); // clear the variabler
-                ClearVar(s, "r", "2", null, null); // clear the R<superscript>2</superscript>
-                ClearVar(s, "x", null, null, null); // clear the variablex
-                ClearVar(s, "y", null, null, null); // clear the variabley
+                ClearVar(s, "n", null, null, null); // clear the count n
+                ClearVar(s, "Σx", null, null, null); // clear the sum Σx
+                ClearVar(s, "Σy", null, null, null); // clear the sum Σy
+                ClearVar(s, "Σxy", null, null, null); // clear the sum Σxy
+                ClearVar(s, "Σx", "2", null, null); // clear the sum Σx²
+                ClearVar(s, "Σy", "2", null, null); // clear the sum Σy²
+                ClearVar(s, "x̅", null, null, null); // clear the mean x̅
+                ClearVar(s, "y̅", null, null, null); // clear the mean y̅
+                ClearVar(s, "σx", null, null, null); // clear the standard deviation σx
+                ClearVar(s, "σy", null, null, null); // clear the standard deviation σy
+                ClearVar(s, "sx", null, null, null); // clear the sample deviation sx
+                ClearVar(s, "sy", null, null, null); // clear the sample deviation sy
+                ClearVar(s, "x̅", null, "w", null); // clear the weighted mean x̅w
+                ClearVar(s, "σx", null, "w", null); // clear the weighted standard deviation σxw
+                ClearVar(s, "sx", null, "w", null); // clear the weighted sample deviation sxw
+                ClearVar(s, "x̃", null, null, null); // clear the median x̃
+                ClearVar(s, "ỹ", null, null, null); // clear the median ỹ
+                ClearVar(s, "x", null, "min", null); // clear the minimum xmin
+                ClearVar(s, "x", null, "max", null); // clear the maximum xmax
+                ClearVar(s, "y", null, "min", null); // clear the minimum ymin
+                ClearVar(s, "y", null, "max", null); // clear the maximum ymax
+                ClearVar(s, "a", null, null, null); // clear the regression coefficient a
+                ClearVar(s, "b", null, null, null); // clear the regression coefficient b
+                ClearVar(s, "r", null, null, null); // clear the correlation r
+                ClearVar(s, "r", "2", null, null); // clear the coefficient of determination r²
+                ClearVar(s, "x", null, null, null); // clear the regression variable x
+                ClearVar(s, "y", null, null, null); // clear the regression variable y
 
                 var allItems = s.Child as BoxStackArray;
 
@@ -168,33 +168,33 @@ namespace RPNCalculator
                     _values.Remove(itemToRemove);
 
                     // things have changed, get rid of the previous values
-                    ClearVar(s, "n", null, null, null); // clear the variable n
-                    ClearVar(s, "Σx", null, null, null); // clear the variableSigma x
-                    ClearVar(s, "Σy", null, null, null); // clear the variableSigma y
-                    ClearVar(s, "Σxy", null, null, null); // clear the variableSigma xy
-                    ClearVar(s, "Σx", "2", null, null); // clear the variableSigma x<superscript>2</superscript>
-                    ClearVar(s, "Σy", "2", null, null); // clear the variableSigma  y<superscript>2</superscript>
-                    ClearVar(s, "x̅", null, null, null); // clear the variablex baravg x
-                    ClearVar(s, "y̅", null, null, null); // clear the variablex baravg y
-                    ClearVar(s, "σx", null, null, null); // clear the variablestDev x
-                    ClearVar(s, "σy", null, null, null); // clear the variablestDev y
-                    ClearVar(s, "sx", null, null, null); // clear the variablesample x
-                    ClearVar(s, "sy", null, null, null); // clear the variablesample y
-                    ClearVar(s, "x̅", null, "w", null); // clear the variablex baravg w
-                    ClearVar(s, "σx", null, "w", null); // clear the variablestDev w
-                    ClearVar(s, "sx", null, "w", null); // clear the variablesample w
-                    ClearVar(s, "x̃", null, null, null); // clear the variablex wave x
-                    ClearVar(s, "ỹ", null, null, null); // clear the variablex wave y
-                    ClearVar(s, "x", null, "min", null); // clear the variableExtremes of x.min
-                    ClearVar(s, "x", null, "max", null); // clear the variableExtremes of x.max
-                    ClearVar(s, "y", null, "min", null); // clear the variableExtremes of y.min
-                    ClearVar(s, "y", null, "max", null); // clear the variableExtremes of y.max
-                    ClearVar(s, "a", null, null, null); // clear the variablea
-                    ClearVar(s, "b", null, null, null); // clear the variableb
-                    ClearVar(s, "r", null, null, null); // clear the variabler
-                    ClearVar(s, "r", "2", null, null); // clear the R<superscript>2</superscript>
-                    ClearVar(s, "x", null, null, null); // clear the variablex
-                    ClearVar(s, "y", null, null, null); // clear the variabley
+                    ClearVar(s, "n", null, null, null); // clear the count n
+                    ClearVar(s, "Σx", null, null, null); // clear the sum Σx
+                    ClearVar(s, "Σy", null, null, null); // clear the sum Σy
+                    ClearVar(s, "Σxy", null, null, null); // clear the sum Σxy
+                    ClearVar(s, "Σx", "2", null, null); // clear the sum Σx²
+                    ClearVar(s, "Σy", "2", null, null); // clear the sum Σy²
+                    ClearVar(s, "x̅", null, null, null); // clear the mean x̅
+                    ClearVar(s, "y̅", null, null, null); // clear the mean y̅
+                    ClearVar(s, "σx", null, null, null); // clear the standard deviation σx
+                    ClearVar(s, "σy", null, null, null); // clear the standard deviation σy
+                    ClearVar(s, "sx", null, null, null); // clear the sample deviation sx
+                    ClearVar(s, "sy", null, null, null); // clear the sample deviation sy
+                    ClearVar(s, "x̅", null, "w", null); // clear the weighted mean x̅w
+                    ClearVar(s, "σx", null, "w", null); // clear the weighted standard deviation σxw
+                    ClearVar(s, "sx", null, "w", null); // clear the weighted sample deviation sxw
+                    ClearVar(s, "x̃", null, null, null); // clear the median x̃
+                    ClearVar(s, "ỹ", null, null, null); // clear the median ỹ
+                    ClearVar(s, "x", null, "min", null); // clear the minimum xmin
+                    ClearVar(s, "x", null, "max", null); // clear the maximum xmax
+                    ClearVar(s, "y", null, "min", null); // clear the minimum ymin
+                    ClearVar(s, "y", null, "max", null); // clear the maximum ymax
+                    ClearVar(s, "a", null, null, null); // clear the regression coefficient a
+                    ClearVar(s, "b", null, null, null); // clear the regression coefficient b
+                    ClearVar(s, "r", null, null, null); // clear the correlation r
+                    ClearVar(s, "r", "2", null, null); // clear the coefficient of determination r²
+                    ClearVar(s, "x", null, null, null); // clear the regression variable x
+                    ClearVar(s, "y", null, null, null); // clear the regression variable y
 
                     if (_values.Count == 0)
                         ClearStatistics(s); // and everything else
@@ -218,33 +218,33 @@ namespace RPNCalculator
                     _values.Remove(itemToRemove);
 
                     // things have changed, get rid of the previous values
-                    ClearVar(s, "n", null, null, null); // clear the variable n
-                    ClearVar(s, "Σx", null, null, null); // clear the variableSigma x
-                    ClearVar(s, "Σy", null, null, null); // clear the variableSigma y
-                    ClearVar(s, "Σxy", null, null, null); // clear the variableSigma xy
-                    ClearVar(s, "Σx", "2", null, null); // clear the variableSigma x<superscript>2</superscript>
-                    ClearVar(s, "Σy", "2", null, null); // clear the variableSigma  y<superscript>2</superscript>
-                    ClearVar(s, "x̅", null, null, null); // clear the variablex baravg x
-                    ClearVar(s, "y̅", null, null, null); // clear the variablex baravg y
-                    ClearVar(s, "σx", null, null, null); // clear the variablestDev x
-                    ClearVar(s, "σy", null, null, null); // clear the variablestDev y
-                    ClearVar(s, "sx", null, null, null); // clear the variablesample x
-                    ClearVar(s, "sy", null, null, null); // clear the variablesample y
-                    ClearVar(s, "x̅", null, "w", null); // clear the variablex baravg w
-                    ClearVar(s, "σx", null, "w", null); // clear the variablestDev w
-                    ClearVar(s, "sx", null, "w", null); // clear the variablesample w
-                    ClearVar(s, "x̃", null, null, null); // clear the variablex wave x
-                    ClearVar(s, "ỹ", null, null, null); // clear the variablex wave y
-                    ClearVar(s, "x", null, "min", null); // clear the variableExtremes of x.min
-                    ClearVar(s, "x", null, "max", null); // clear the variableExtremes of x.max
-                    ClearVar(s, "y", null, "min", null); // clear the variableExtremes of y.min
-                    ClearVar(s, "y", null, "max", null); // clear the variableExtremes of y.max
-                    ClearVar(s, "a", null, null, null); // clear the variablea
-                    ClearVar(s, "b", null, null, null); // clear the variableb
-                    ClearVar(s, "r", null, null, null); // clear the variabler
-                    ClearVar(s, "r", "2", null, null); // clear the variabler<superscript>2</superscript>
-                    ClearVar(s, "x", null, null, null); // clear the Regression.x
-                    ClearVar(s, "y", null, null, null); // clear the Regression.y
+                    ClearVar(s, "n", null, null, null); // clear the count n
+                    ClearVar(s, "Σx", null, null, null); // clear the sum Σx
+                    ClearVar(s, "Σy", null, null, null); // clear the sum Σy
+                    ClearVar(s, "Σxy", null, null, null); // clear the sum Σxy
+                    ClearVar(s, "Σx", "2", null, null); // clear the sum Σx²
+                    ClearVar(s, "Σy", "2", null, null); // clear the sum Σy²
+                    ClearVar(s, "x̅", null, null, null); // clear the mean x̅
+                    ClearVar(s, "y̅", null, null, null); // clear the mean y̅
+                    ClearVar(s, "σx", null, null, null); // clear the standard deviation σx
+                    ClearVar(s, "σy", null, null, null); // clear the standard deviation σy
+                    ClearVar(s, "sx", null, null, null); // clear the sample deviation sx
+                    ClearVar(s, "sy", null, null, null); // clear the sample deviation sy
+                    ClearVar(s, "x̅", null, "w", null); // clear the weighted mean x̅w
+                    ClearVar(s, "σx", null, "w", null); // clear the weighted standard deviation σxw
+                    ClearVar(s, "sx", null, "w", null); // clear the weighted sample deviation sxw
+                    ClearVar(s, "x̃", null, null, null); // clear the median x̃
+                    ClearVar(s, "ỹ", null, null, null); // clear the median ỹ
+                    ClearVar(s, "x", null, "min", null); // clear the minimum xmin
+                    ClearVar(s, "x", null, "max", null); // clear the maximum xmax
+                    ClearVar(s, "y", null, "min", null); // clear the minimum ymin
+                    ClearVar(s, "y", null, "max", null); // clear the maximum ymax
+                    ClearVar(s, "a", null, null, null); // clear the regression coefficient a
+                    ClearVar(s, "b", null, null, null); // clear the regression coefficient b
+                    ClearVar(s, "r", null, null, null); // clear the correlation r
+                    ClearVar(s, "r", "2", null, null); // clear the coefficient of determination r²
+                    ClearVar(s, "x", null, null, null); // clear the regression variable x
+                    ClearVar(s, "y", null, null, null); // clear the regression variable y
 
                     if (_values.Count == 0)
                         ClearStatistics(s); // and everything else
