@@ -20,14 +20,14 @@ namespace RPNCalculator
 
         public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
         {
-            bool lhs = !LHS.UsesVariable(variableId);
-            bool rhs = !RHS.UsesVariable(variableId);
+            bool lhsConst = !LHS.UsesVariable(variableId);
+            bool rhsConst = !RHS.UsesVariable(variableId);
 
-            if (lhs && rhs)
+            if (lhsConst && rhsConst)
                 return x => Value;
-            if (lhs)
+            if (lhsConst)
                 return x => LHS.Value + RHS.MultiVarFunction(variableId)(x);
-            if (rhs)
+            if (rhsConst)
                 return x => LHS.MultiVarFunction(variableId)(x) + RHS.Value;
             return x => LHS.MultiVarFunction(variableId)(x) + RHS.MultiVarFunction(variableId)(x);
         }
@@ -116,14 +116,14 @@ namespace RPNCalculator
 
         public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
         {
-            bool lhs = !LHS.UsesVariable(variableId);
-            bool rhs = !RHS.UsesVariable(variableId);
+            bool lhsConst = !LHS.UsesVariable(variableId);
+            bool rhsConst = !RHS.UsesVariable(variableId);
 
-            if (lhs && rhs)
+            if (lhsConst && rhsConst)
                 return x => Value;
-            if (lhs)
+            if (lhsConst)
                 return x => LHS.Value - RHS.MultiVarFunction(variableId)(x);
-            if (rhs)
+            if (rhsConst)
                 return x => LHS.MultiVarFunction(variableId)(x) - RHS.Value;
             return x => LHS.MultiVarFunction(variableId)(x) - RHS.MultiVarFunction(variableId)(x);
         }
@@ -212,14 +212,14 @@ namespace RPNCalculator
 
         public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
         {
-            bool lhs = !LHS.UsesVariable(variableId);
-            bool rhs = !RHS.UsesVariable(variableId);
+            bool lhsConst = !LHS.UsesVariable(variableId);
+            bool rhsConst = !RHS.UsesVariable(variableId);
 
-            if (lhs && rhs)
+            if (lhsConst && rhsConst)
                 return x => Value;
-            if (lhs)
+            if (lhsConst)
                 return x => LHS.Value * RHS.MultiVarFunction(variableId)(x);
-            if (rhs)
+            if (rhsConst)
                 return x => LHS.MultiVarFunction(variableId)(x) * RHS.Value;
             return x => LHS.MultiVarFunction(variableId)(x) * RHS.MultiVarFunction(variableId)(x);
         }
@@ -402,14 +402,14 @@ namespace RPNCalculator
 
         public override Func<Irrational[], Irrational> MultiVarFunction(string[] variableId)
         {
-            bool lhs = !LHS.UsesVariable(variableId);
-            bool rhs = !RHS.UsesVariable(variableId);
+            bool lhsConst = !LHS.UsesVariable(variableId);
+            bool rhsConst = !RHS.UsesVariable(variableId);
 
-            if (lhs && rhs)
+            if (lhsConst && rhsConst)
                 return x => Value;
-            if (lhs)
+            if (lhsConst)
                 return x => LHS.Value / RHS.MultiVarFunction(variableId)(x);
-            if (rhs)
+            if (rhsConst)
                 return x => LHS.MultiVarFunction(variableId)(x) / RHS.Value;
             return x => LHS.MultiVarFunction(variableId)(x) / RHS.MultiVarFunction(variableId)(x);
         }
