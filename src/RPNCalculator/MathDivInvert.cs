@@ -42,18 +42,18 @@ namespace RPNCalculator
             _lhs.PrePaint(g);
             _rhs.PrePaint(g);
 
-            float xa = _lhs.Height + LocalPadding / 2;
-            float xc = _rhs.Height + LocalPadding / 2;
+            float lhsDim = _lhs.Height + LocalPadding / 2;
+            float rhsDim = _rhs.Height + LocalPadding / 2;
 
-            float xHei = xa + xc + _draw.ForePen.Width;
-            float xWid = Box.Max(_lhs.Width, _rhs.Width) + LocalPadding * 2;
-            float xDHW = xWid / 2;
+            float height = lhsDim + rhsDim + _draw.ForePen.Width;
+            float width = Box.Max(_lhs.Width, _rhs.Width) + LocalPadding * 2;
+            float middle = width / 2;
 
             LocalUpperLeft = new PointF(0,0);
-            LocalLowerRight = new PointF(xWid, xHei);
+            LocalLowerRight = new PointF(width, height);
 
-            _lhs.Translate(_lhs.UpperMiddle, new PointF(xDHW, 0));
-            _rhs.Translate(_rhs.LowerMiddle, new PointF(xDHW, xHei));
+            _lhs.Translate(_lhs.UpperMiddle, new PointF(middle, 0));
+            _rhs.Translate(_rhs.LowerMiddle, new PointF(middle, height));
 
             Dirty = false;
         }
@@ -81,12 +81,12 @@ namespace RPNCalculator
 
         public static MathValue Make(MathValue lhs)
         {
-            MathValue xret = lhs.BetterInvert();
-            if (xret != null)
-                return xret;
-            xret = lhs.BetterUnNegate();
-            if (xret != null)
-                return MathNegation.Make(new MathDivInvert(xret, StackBox.EquationDrawProps));
+            MathValue better = lhs.BetterInvert();
+            if (better != null)
+                return better;
+            better = lhs.BetterUnNegate();
+            if (better != null)
+                return MathNegation.Make(new MathDivInvert(better, StackBox.EquationDrawProps));
             return new MathDivInvert(lhs, StackBox.EquationDrawProps);
         }
 
@@ -108,15 +108,15 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue xEq = MathDivInvert.Make(s.Pop().Equation.StripDisplay());
+            MathValue equation = MathDivInvert.Make(s.Pop().Equation.StripDisplay());
 
-            MathValue xRt;
-            if (xEq.Value is IIrrationalInt64)
-                xRt = new MathResult((IIrrationalInt64)xEq.Value, s, StackBox.ResultsDrawProps);
+            MathValue results;
+            if (equation.Value is IIrrationalInt64)
+                results = new MathResult((IIrrationalInt64)equation.Value, s, StackBox.ResultsDrawProps);
             else
-                xRt = new MathResult(xEq.Value, StackBox.ResultsDrawProps);
+                results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(xEq, xRt));
+            s.Push(new StackItem(equation, results));
         };
     }
 
@@ -167,24 +167,24 @@ namespace RPNCalculator
 
         public static MathValue Make(MathValue lhs)
         {
-            MathValue xret = lhs.BetterInvert();
-            if (xret != null)
-                return xret;
+            MathValue ret = lhs.BetterInvert();
+            if (ret != null)
+                return ret;
 
-            xret = lhs.BetterUnNegate();
-            if (xret != null)
+            ret = lhs.BetterUnNegate();
+            if (ret != null)
             {
-                if (xret.Priority <= PriorityPower)
-                    xret = new MathParen(xret, StackBox.EquationDrawProps);
-                xret = new MathPowInvert(xret, StackBox.EquationDrawProps);
-                xret = MathNegation.Make(xret);
-                return xret;
+                if (ret.Priority <= PriorityPower)
+                    ret = new MathParen(ret, StackBox.EquationDrawProps);
+                ret = new MathPowInvert(ret, StackBox.EquationDrawProps);
+                ret = MathNegation.Make(ret);
+                return ret;
             }
 
             if (lhs.Priority <= (int)Priorities.Pow)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
-            xret = new MathPowInvert(lhs, StackBox.EquationDrawProps);
-            return xret;
+            ret = new MathPowInvert(lhs, StackBox.EquationDrawProps);
+            return ret;
         }
 
         public override MathValue BetterInvert()
@@ -205,10 +205,10 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue xEq = MathPowInvert.Make(s.Pop().Equation.StripDisplay());
-            MathValue xRt = new MathResult(xEq.Value, s, StackBox.ResultsDrawProps);
+            MathValue equation = MathPowInvert.Make(s.Pop().Equation.StripDisplay());
+            MathValue results = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(xEq, xRt));
+            s.Push(new StackItem(equation, results));
         };
     }
 }
