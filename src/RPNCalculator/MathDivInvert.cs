@@ -26,7 +26,7 @@ namespace RPNCalculator
         {
             get
             {
-                return (int)Priorities.Div;
+                return PriorityMultiplyDivide;
             }
   		}
 
@@ -131,9 +131,9 @@ namespace RPNCalculator
         {
             MathValue lhs = LHS.CloneReplace(oldValues, newValue, draw);
             if (lhs is MathParen && !(oldValues[0] is MathVariable))
-                if (lhs.Child[0] as MathValue != null && ((MathValue)lhs.Child[0]).Priority > (int)Priorities.Pow)
+                if (lhs.Child[0] as MathValue != null && ((MathValue)lhs.Child[0]).Priority > PriorityPower)
                     lhs = (MathValue)lhs.Child[0];
-            if (lhs.Priority <= (int)Priorities.Pow)
+            if (lhs.Priority <= PriorityPower)
                 lhs = new MathParen(lhs, draw);
             return new MathPowInvert(lhs, draw);
         }
@@ -147,7 +147,7 @@ namespace RPNCalculator
         {
             get
             {
-                return (int)Priorities.Pow;
+                return PriorityPower;
             }
   		}
 
@@ -181,7 +181,7 @@ namespace RPNCalculator
                 return ret;
             }
 
-            if (lhs.Priority <= (int)Priorities.Pow)
+            if (lhs.Priority <= PriorityPower)
                 lhs = new MathParen(lhs, StackBox.EquationDrawProps);
             ret = new MathPowInvert(lhs, StackBox.EquationDrawProps);
             return ret;
