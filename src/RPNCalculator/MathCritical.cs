@@ -54,10 +54,10 @@ namespace RPNCalculator
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathCritical(value, variable, initial, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, s, StackBox.ResultsDrawProps);
+				MathValue equation = new MathCritical(value, variable, initial, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 
 			else if (s.EnsureParameters(
@@ -82,10 +82,10 @@ namespace RPNCalculator
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathCritical(value, variable, initial, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, s, StackBox.ResultsDrawProps);
+				MathValue equation = new MathCritical(value, variable, initial, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 
 			else if(s.EnsureParameters(
@@ -113,10 +113,10 @@ namespace RPNCalculator
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathCritical(value, variable, initial, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, s, StackBox.ResultsDrawProps);
+				MathValue equation = new MathCritical(value, variable, initial, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 		};
 

@@ -35,10 +35,10 @@ namespace RPNCalculator
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathDerivative(value, variable, initial, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, StackBox.ResultsDrawProps);
+				MathValue equation = new MathDerivative(value, variable, initial, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 
 			else if (s.EnsureParameters(
@@ -61,10 +61,10 @@ namespace RPNCalculator
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathDerivative(value, variable, initial, h, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, StackBox.ResultsDrawProps);
+				MathValue equation = new MathDerivative(value, variable, initial, h, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 
 			else if(s.EnsureParameters(
@@ -89,10 +89,10 @@ namespace RPNCalculator
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathDerivative(value, variable, initial, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, StackBox.ResultsDrawProps);
+				MathValue equation = new MathDerivative(value, variable, initial, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 
 			else if (s.EnsureParameters(
@@ -109,10 +109,10 @@ namespace RPNCalculator
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathDerivative(value, variable, initial, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, StackBox.ResultsDrawProps);
+				MathValue equation = new MathDerivative(value, variable, initial, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 
 			else if (s.EnsureParameters(
@@ -140,10 +140,10 @@ namespace RPNCalculator
 					value = new MathParen(value, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathDerivative(value, variable, initial, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, StackBox.ResultsDrawProps);
+				MathValue equation = new MathDerivative(value, variable, initial, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 		};
 
