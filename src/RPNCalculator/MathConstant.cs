@@ -15,12 +15,12 @@ namespace RPNCalculator
 		protected MathStringAtom _subscript;
 		protected MathStringAtom _lhs;
 
-		public MathConstant(string name, string superscript, string subscript, string lhs, Irrational value, DrawProps draw)
+		public MathConstant(string name, string superscript, string subscript, string parameter, Irrational value, DrawProps draw)
 			: base(value, draw)
 		{
 			_name = new MathStringAtom(name, draw);
-			if (lhs?.Length > 0)
-				_lhs = new MathStringAtom(lhs, draw);
+			if (parameter?.Length > 0)
+				_lhs = new MathStringAtom(parameter, draw);
 			if (superscript?.Length > 0)
 				_superscript = new MathStringAtom(superscript, draw);
 			if (subscript?.Length > 0)
@@ -34,12 +34,12 @@ namespace RPNCalculator
 				Child.Add(_subscript);
 		}
 
-		public MathConstant(MathValue name, string superscript, string subscript, string lhs, Irrational value, DrawProps draw)
+		public MathConstant(MathValue name, string superscript, string subscript, string parameter, Irrational value, DrawProps draw)
 			: base(value, draw)
 		{
 			_name = name;
-			if (lhs?.Length > 0)
-				_lhs = new MathStringAtom(lhs, draw);
+			if (parameter?.Length > 0)
+				_lhs = new MathStringAtom(parameter, draw);
 			if (superscript?.Length > 0)
 				_superscript = new MathStringAtom(superscript, draw);
 			if (subscript?.Length > 0)
