@@ -39,11 +39,11 @@ namespace RPNCalculator
             if (!s.EnsureParameters(2, x => !(x.Value is IrrationalComplex)))
                 return;
 
-            MathValue t1 = s.Pop().Equation.StripDisplay();
-            MathValue t2 = new MathMax(s.Pop(false).Equation.StripDisplay(), t1, StackBox.EquationDrawProps);
-            MathValue t3 = new MathResult(t2.Value, StackBox.ResultsDrawProps);
+            MathValue rhs = s.Pop().Equation.StripDisplay();
+            MathValue equation = new MathMax(s.Pop(false).Equation.StripDisplay(), rhs, StackBox.EquationDrawProps);
+            MathValue result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(t2, t3));
+            s.Push(new StackItem(equation, result));
         });
     }
 }
