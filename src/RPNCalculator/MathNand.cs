@@ -56,9 +56,9 @@ namespace RPNCalculator
       {
         rhs = new MathParen(rhs, EquationDrawProps);
       }
-      var nor = new MathNand(lhs, rhs, EquationDrawProps);
-      var res = new MathResult((IIrrationalInt64)nor.Value, s, ResultsDrawProps);
-      s.Push(new StackItem(nor, res));
+      var nand = new MathNand(lhs, rhs, EquationDrawProps);
+      var res = new MathResult((IIrrationalInt64)nand.Value, s, ResultsDrawProps);
+      s.Push(new StackItem(nand, res));
     });
   }
 }
