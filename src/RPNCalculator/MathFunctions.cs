@@ -58,12 +58,12 @@ namespace RPNCalculator
             }
             else if (v1 is MathAnd || v1 is MathNand || v1 is MathOr || v1 is MathNor || v1 is MathXor || v1 is MathXnor)
             {
-                MathBoxArray xs = v1.Explode();
-                MathValue v2 = (MathValue)xs[0], v3 = (MathValue)xs[1];
-                MathValue ev1 = new MathResult((IIrrationalInt64)v2.Value, s, StackBox.ResultsDrawProps);
-                MathValue ev2 = new MathResult((IIrrationalInt64)v3.Value, s, StackBox.ResultsDrawProps);
-                s.Push(new StackItem(v2, ev1));
-                s.Push(new StackItem(v3, ev2));
+                MathBoxArray parts = v1.Explode();
+                MathValue lhs = (MathValue)parts[0], rhs = (MathValue)parts[1];
+                MathValue lhsResult = new MathResult((IIrrationalInt64)lhs.Value, s, StackBox.ResultsDrawProps);
+                MathValue rhsResult = new MathResult((IIrrationalInt64)rhs.Value, s, StackBox.ResultsDrawProps);
+                s.Push(new StackItem(lhs, lhsResult));
+                s.Push(new StackItem(rhs, rhsResult));
                 if (v1 is MathAnd) { MathNand.Action(s); }
                 if (v1 is MathNand) { MathAnd.Action(s); }
                 if (v1 is MathOr) { MathNor.Action(s); }
