@@ -517,8 +517,6 @@ namespace RPNCalculator
 
             float totalHeight = heightTop + heightBottom;
 
-            float lhsWidth = _lhs.Width;
-            float rhsWidth = _rhs.Width;
             float width = _lhs.Width + _rhs.Width + LocalPadding;
 
             LocalUpperLeft = new PointF(0, 0);
@@ -586,14 +584,14 @@ namespace RPNCalculator
                 MathValue func = eq[0] as MathValue;
                 MathValue y_start = eq[2] as MathValue, y_stop = eq[3] as MathValue;
 
-                List<string> x_vars = MathVariable.FindVariables(y_start);
-                List<string> y_vars = MathVariable.FindVariables(y_stop);
+                List<string> start_vars = MathVariable.FindVariables(y_start);
+                List<string> stop_vars = MathVariable.FindVariables(y_stop);
 
-                if (x_vars.Count == 1)
-                    if (x_vars[0] != variable.ID)
+                if (start_vars.Count == 1)
+                    if (start_vars[0] != variable.ID)
                         y_start = MathVariable.StripVariables(y_start);
-                if (y_vars.Count == 1)
-                    if (y_vars[0] != variable.ID)
+                if (stop_vars.Count == 1)
+                    if (stop_vars[0] != variable.ID)
                         y_stop = MathVariable.StripVariables(y_stop);
 
                 MathValue eqt = new MathDoubleIntegral(func, eq[1] as MathVariable, y_start, y_stop, variable, start, stop, StackBox.EquationDrawProps);
@@ -606,11 +604,11 @@ namespace RPNCalculator
                 MathValue start = s.Pop(false).Equation.StripDisplay();
                 MathVariable variable = s.Pop(false).Equation.StripDisplay() as MathVariable;
 
-                List<string> x_vars = MathVariable.FindVariables(start);
-                List<string> y_vars = MathVariable.FindVariables(stop);
+                List<string> start_vars = MathVariable.FindVariables(start);
+                List<string> stop_vars = MathVariable.FindVariables(stop);
 
-                if (x_vars.Count > 1 || x_vars.Contains(variable.ID) || y_vars.Count > 1 || y_vars.Contains(variable.ID) ||
-                    (x_vars.Count == 1 && y_vars.Count == 1 && x_vars[0] != y_vars[0]))
+                if (start_vars.Count > 1 || start_vars.Contains(variable.ID) || stop_vars.Count > 1 || stop_vars.Contains(variable.ID) ||
+                    (start_vars.Count == 1 && stop_vars.Count == 1 && start_vars[0] != stop_vars[0]))
                 {
                     stop = MathVariable.StripVariables(stop);
                     start = MathVariable.StripVariables(start);

@@ -75,8 +75,6 @@ namespace RPNCalculator
             var heightBottom = Box.Max(_lhs.HeightBottomCentroid, _rhs.HeightBottomCentroid);
             var height = heightTop + heightBottom;
 
-            var lhsWidth = _lhs.Width;
-            var rhsWidth = _rhs.Width;
             var width = _lhs.Width + _rhs.Width + (LocalPadding);
 
             LocalUpperLeft = new PointF(0, 0);
@@ -122,13 +120,13 @@ namespace RPNCalculator
             }
             else if (box is MathVec)
             {
-                var lhd = (box as MathVec)?.Child[4];
-                if (lhd is MathBox l && l.Bounds.Contains(pt))
+                var start = (box as MathVec)?.Child[4];
+                if (start is MathBox l && l.Bounds.Contains(pt))
                     if (l.MacroMouseClick(l.Transform.InvertTransformPoint(pt)))
                         return true;
 
-                var rhd = (box as MathVec)?.Child[6];
-                if (rhd is MathBox r && r.Bounds.Contains(pt))
+                var stop = (box as MathVec)?.Child[6];
+                if (stop is MathBox r && r.Bounds.Contains(pt))
                     if (r.MacroMouseClick(r.Transform.InvertTransformPoint(pt)))
                         return true;
             }
