@@ -85,25 +85,25 @@ namespace RPNCalculator
 
             _lhsDisp.TransformScale(0.67f, 0.67f);
             
-            float xa = 0;
-            float xb = 0;
+            float xTop = 0;
+            float xLeft = 0;
 
             float xLPad2 = LocalPadding * 2;
 
-            float pp = xLPad2;
+            float xTick = xLPad2;
 
-            xa = Math.Max(_lhsDisp.Height + _lhsDisp.Padding + xLPad2 - (_rhs.Height + LocalPadding + _draw.ForePen.Width), 0);
-            xb = Math.Max(_lhsDisp.Width + _lhsDisp.Padding - pp, 0);
+            xTop = Math.Max(_lhsDisp.Height + _lhsDisp.Padding + xLPad2 - (_rhs.Height + LocalPadding + _draw.ForePen.Width), 0);
+            xLeft = Math.Max(_lhsDisp.Width + _lhsDisp.Padding - xTick, 0);
 
-            float xHei = _rhs.Height + LocalPadding + _draw.ForePen.Width + xa;
-            float xWid = _rhs.Width + LocalPadding * 2 + _draw.ForePen.Width + pp + xb;
+            float xHei = _rhs.Height + LocalPadding + _draw.ForePen.Width + xTop;
+            float xWid = _rhs.Width + LocalPadding * 2 + _draw.ForePen.Width + xTick + xLeft;
 
             LocalUpperLeft = new PointF(0, 0);
             LocalLowerRight = new PointF(xWid, xHei);
 
             Dirty = false;
 
-            _lhsDisp.Translate(_lhsDisp.LowerRight, new PointF(xb + pp - _lhsDisp.Padding, xHei - xLPad2 - _lhsDisp.Padding));
+            _lhsDisp.Translate(_lhsDisp.LowerRight, new PointF(xLeft + xTick - _lhsDisp.Padding, xHei - xLPad2 - _lhsDisp.Padding));
             _rhs.Translate(_rhs.LowerRight, new PointF(LocalRight - LocalPadding, LocalBottom));
         }
 
@@ -111,24 +111,24 @@ namespace RPNCalculator
         {
             PushMatrix(g);
 
-            float xa = 0;
-            float xb = 0;
+            float xTop = 0;
+            float xLeft = 0;
 
             float xLPad2 = LocalPadding * 2;
 
-            float pp = xLPad2;
+            float xTick = xLPad2;
 
-            xa = Math.Max(_lhsDisp.Height + _lhsDisp.Padding + xLPad2 - (_rhs.Height + LocalPadding + _draw.ForePen.Width), 0);
-            xb = Math.Max(_lhsDisp.Width + _lhsDisp.Padding - pp, 0);
+            xTop = Math.Max(_lhsDisp.Height + _lhsDisp.Padding + xLPad2 - (_rhs.Height + LocalPadding + _draw.ForePen.Width), 0);
+            xLeft = Math.Max(_lhsDisp.Width + _lhsDisp.Padding - xTick, 0);
 
-            float xHei = _rhs.Height + LocalPadding + _draw.ForePen.Width + xa;
-            float xWid = _rhs.Width + LocalPadding * 2 + _draw.ForePen.Width + pp + xb;
+            float xHei = _rhs.Height + LocalPadding + _draw.ForePen.Width + xTop;
+            float xWid = _rhs.Width + LocalPadding * 2 + _draw.ForePen.Width + xTick + xLeft;
 
-            PointF xLC = new PointF(xb, xHei - xLPad2);
-            PointF xBC = new PointF(xb + pp, xHei);
+            PointF xLC = new PointF(xLeft, xHei - xLPad2);
+            PointF xBC = new PointF(xLeft + xTick, xHei);
 
-            PointF xUC = new PointF(xb + pp, xa);
-            PointF xUR = new PointF(xWid, xa);
+            PointF xUC = new PointF(xLeft + xTick, xTop);
+            PointF xUR = new PointF(xWid, xTop);
 
             LocalPaintHighlight(g);
             _lhsDisp.Paint(g);
@@ -143,27 +143,27 @@ namespace RPNCalculator
 
         public override MathBoxArray Explode()
         {
-            MathBoxArray xa = new MathBoxArray(this);
+            MathBoxArray parts = new MathBoxArray(this);
             MathBox xRHS = _rhs.InternalExplode();
             if (xRHS != null)
             {
                 xRHS.TransformScale(1 / xRHS.Transform.Elements[0], 1 / xRHS.Transform.Elements[0]);
-                xa.Add(xRHS);
+                parts.Add(xRHS);
             }
             MathBox xLHS = _lhs.InternalExplode();
             if (xLHS != null)
             {
                 xLHS.TransformScale(1 / xLHS.Transform.Elements[0], 1 / xLHS.Transform.Elements[0]);
-                xa.Add(xLHS);
+                parts.Add(xLHS);
             }
-            return xa;
+            return parts;
         }
 
         public override MathValue BetterInvert()
         {
-            MathValue xa = LHS.BetterUnNegate();
-            if (xa != null)
-                return new MathNRoot(xa, RHS, _draw);
+            MathValue unNegated = LHS.BetterUnNegate();
+            if (unNegated != null)
+                return new MathNRoot(unNegated, RHS, _draw);
 
             return base.BetterInvert();
         }
@@ -232,14 +232,14 @@ namespace RPNCalculator
 
         public override MathBoxArray Explode()
         {
-            MathBoxArray xa = new MathBoxArray(this);
+            MathBoxArray parts = new MathBoxArray(this);
             MathBox xRHS = _rhs.InternalExplode();
             if (xRHS != null)
             {
                 xRHS.TransformScale(1 / xRHS.Transform.Elements[0], 1 / xRHS.Transform.Elements[0]);
-                xa.Add(xRHS);
+                parts.Add(xRHS);
             }
-            return xa;
+            return parts;
         }
     
         public override bool MacroMouseClick(PointF pt)
