@@ -36,14 +36,14 @@ namespace RPNCalculator
 
         public override MathBoxArray Explode()
         {
-            MathBoxArray array = new MathBoxArray(this);
+            MathBoxArray parts = new MathBoxArray(this);
             MathBox rhs = _rhs.InternalExplode();
             if (rhs != null)
             {
                 rhs.TransformScale(1.0f / rhs.Transform.Elements[0], 1.0f / rhs.Transform.Elements[0]);
-                array.Add(rhs);
+                parts.Add(rhs);
             }
-            return array;
+            return parts;
         }
 
         public override MathValue BetterNegate()
