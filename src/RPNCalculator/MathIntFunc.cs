@@ -532,7 +532,7 @@ namespace RPNCalculator
             if (value is IrrationalComplex) return Irrational.NaN;
             if (value.approximate > Convert.ToDouble(Int64.MaxValue)) return Irrational.PositiveInfinity;
             if (value.approximate < Convert.ToDouble(Int64.MinValue)) return Irrational.NegativeInfinity;
-            return IrrationalInt8.Create((sbyte)((long)value.Round().approximate & (long)Byte.MaxValue));
+            return IrrationalInt8.Create((sbyte)((long)value.Round().approximate & Byte.MaxValue));
         }
 
         // Iterate through user input chains:
@@ -581,7 +581,7 @@ namespace RPNCalculator
             if (value is IrrationalComplex) return Irrational.NaN;
             if (value.approximate > Convert.ToDouble(Int64.MaxValue)) return Irrational.PositiveInfinity;
             if (value.approximate < Convert.ToDouble(Int64.MinValue)) return Irrational.NegativeInfinity;
-            return IrrationalInt16.Create((short)((long)value.Round().approximate & (long)UInt16.MaxValue));
+            return IrrationalInt16.Create((short)((long)value.Round().approximate & UInt16.MaxValue));
         }
 
         // Iterate through user input chains:
@@ -630,7 +630,7 @@ namespace RPNCalculator
             if (value is IrrationalComplex) return Irrational.NaN;
             if (value.approximate > Convert.ToDouble(Int64.MaxValue)) return Irrational.PositiveInfinity;
             if (value.approximate < Convert.ToDouble(Int64.MinValue)) return Irrational.NegativeInfinity;
-            return IrrationalInt32.Create((int)((long)value.Round().approximate & (long)UInt32.MaxValue));
+            return IrrationalInt32.Create((int)((long)value.Round().approximate & UInt32.MaxValue));
         }
 
         // Iterate through user input chains:
