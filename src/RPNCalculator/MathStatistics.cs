@@ -20,7 +20,7 @@ namespace RPNCalculator
         {
             if (s.EnsureParameters(1)) // paramater is only the action
             {
-                var hasSelected = StackItem.GetSelected(); // The selected stack item
+                var selected = StackItem.GetSelected(); // The selected stack item
                 var allItems = s.Child as BoxStackArray; // all stack items
 
                 _values.Clear();
@@ -63,7 +63,7 @@ namespace RPNCalculator
                         _values.Add(new KeyValuePair<double, double>(item.Results.Value.real.approximate,
                                                                      item.Results.Value.imaginary.approximate));
 
-                    if (ReferenceEquals(hasSelected, item))
+                    if (ReferenceEquals(selected, item))
                         break;
                 }
 
