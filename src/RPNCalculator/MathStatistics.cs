@@ -105,8 +105,6 @@ namespace RPNCalculator
                 ClearVar(s, "x", null, null, null); // clear the regression variable x
                 ClearVar(s, "y", null, null, null); // clear the regression variable y
 
-                var allItems = s.Child as BoxStackArray;
-
                 _values.Add(new KeyValuePair<double, double>(s.PeekX.Equation.Value.approximate,
                                                              s.PeekY.Equation.Value.approximate));
                 StackItem.Deselect(true);
@@ -146,8 +144,6 @@ namespace RPNCalculator
                 ClearVar(s, "r", "2", null, null); // clear the coefficient of determination r²
                 ClearVar(s, "x", null, null, null); // clear the regression variable x
                 ClearVar(s, "y", null, null, null); // clear the regression variable y
-
-                var allItems = s.Child as BoxStackArray;
 
                 _values.Add(new KeyValuePair<double, double>(s.PeekY.Equation.Value.approximate,
                                                              s.PeekX.Equation.Value.approximate));
