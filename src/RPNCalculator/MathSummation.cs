@@ -22,15 +22,15 @@ namespace RPNCalculator
 				MathValue start = MathVariable.StripVariables(s.Pop(false).Equation.StripDisplay());
 
 				MathVariable variable = (s.Pop(false).Equation.StripDisplay() as MathVariable);
-				MathValue value = s.Pop(false).Equation.StripDisplay();
+				MathValue function = s.Pop(false).Equation.StripDisplay();
 
 				start = start.CloneReplace(new List<MathValue>() {  variable }, new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
 				stop = stop.CloneReplace(new List<MathValue>() { variable }, new MathParen(MathResult.IrrationalToEquation(variable.Value, StackBox.EquationDrawProps, false), StackBox.EquationDrawProps));
 
-				MathValue where = new MathSummation(value, variable, start, stop, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, StackBox.ResultsDrawProps);
+				MathValue equation = new MathSummation(function, variable, start, stop, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 
 			else if (s.EnsureParameters(
@@ -41,9 +41,9 @@ namespace RPNCalculator
 				MathValue stop = MathVariable.StripVariables(s.Pop().Equation.StripDisplay());
 				MathValue start = MathVariable.StripVariables(s.Pop(false).Equation.StripDisplay());
 
-				MathBoxArray e = s.Peek.Equation.Clone().Explode();
+				MathBoxArray parts = s.Peek.Equation.Clone().Explode();
 
-				if (e.Count < 2)
+				if (parts.Count < 2)
 				{
 					StackBox.Beep();
 					s.Push(new StackItem(start, new MathResult(start.Value, StackBox.ResultsDrawProps)));
@@ -52,36 +52,36 @@ namespace RPNCalculator
 					return;
 				}
 
-				MathValue value = e[0] as MathValue;
-				MathVariable variable = e[1] as MathVariable;
+				MathValue function = parts[0] as MathValue;
+				MathVariable variable = parts[1] as MathVariable;
 
-				if (value.Priority <= PriorityNone)
+				if (function.Priority <= PriorityNone)
 				{
-					value = new MathParen(value, StackBox.EquationDrawProps);
+					function = new MathParen(function, StackBox.EquationDrawProps);
 				}
 
-				MathValue where = new MathSummation(value, variable, start, stop, StackBox.EquationDrawProps);
-				MathValue results = new MathResult(where.Value, StackBox.ResultsDrawProps);
+				MathValue equation = new MathSummation(function, variable, start, stop, StackBox.EquationDrawProps);
+				MathValue results = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-				s.Push(new StackItem(where, results));
+				s.Push(new StackItem(equation, results));
 			}
 		};
 
 		public static Irrational compute_sum(Func<Irrational, Irrational> function, long start, long stop)
 		{
-			Irrational Output = Irrational.Zero;
+			Irrational sum = Irrational.Zero;
 
 			for (long i = start; i <= stop; i++)
 			{
-				Output += function.Invoke(IrrationalInteger.Create(i));
+				sum += function.Invoke(IrrationalInteger.Create(i));
 
-				if(!Output.IsFinite())
+				if(!sum.IsFinite())
 				{
-					return Output;
+					return sum;
 				}
 			}
 
-			return Output;
+			return sum;
 		}
 
 		MathValue _function;
