@@ -145,9 +145,6 @@ namespace RPNCalculator
 			float centroidLower = Box.Max(_lhs.HeightBottomCentroid, _rhs.HeightBottomCentroid);
 			float height = centroidUpper + centroidLower;
 
-			float widthLeft = _lhs.Width;
-			float widthRight = _rhs.Width;
-
 			float width = _lhs.Width + _rhs.Width + LocalPadding;
 
 			LocalUpperLeft = new PointF(0, 0);
