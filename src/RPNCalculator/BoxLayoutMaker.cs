@@ -1826,7 +1826,7 @@ namespace RPNCalculator
 
         private Func<bool> ProcessControlCondition(XmlNode behavior, Func<StackItem> match)
         {
-            Func<bool> ret = ProcessControlCondition(behavior, () => match()?.Results?.Value);
+            Func<bool> valueCondition = ProcessControlCondition(behavior, () => match()?.Results?.Value);
             bool? wasSelected = XmlHelpers.AttributeToNullableBool(behavior, "wasSelected");
             bool? isSelected = XmlHelpers.AttributeToNullableBool(behavior, "isSelected");
             string typeName = XmlHelpers.AttributeToString(behavior, "isType", (string)null);
@@ -1836,7 +1836,7 @@ namespace RPNCalculator
                            && (wasSelected != false || match() != _selection.Peek())
                            && (isSelected != true || match() == StackItem.GetSelected())
                            && (isSelected != false || match() != StackItem.GetSelected())
-                           && ret());
+                           && valueCondition());
             }
             Type type = Type.GetType("RPNCalculator." + typeName);
             if (type != null)
@@ -1846,7 +1846,7 @@ namespace RPNCalculator
                            && (wasSelected != false || match() != _selection.Peek())
                            && (isSelected != true || match() == StackItem.GetSelected())
                            && (isSelected != false || match() != StackItem.GetSelected())
-                           && ret());
+                           && valueCondition());
             }
             try
             {
@@ -1856,7 +1856,7 @@ namespace RPNCalculator
                            && (wasSelected != false || match() != _selection.Peek())
                            && (isSelected != true || match() == StackItem.GetSelected())
                            && (isSelected != false || match() != StackItem.GetSelected())
-                           && ret());
+                           && valueCondition());
             }
             catch { }
 
