@@ -83,7 +83,7 @@ namespace RPNCalculator
 
         private string _text = "";
         private bool _textAnchorDirty = true;
-        private float stackHeight;
+        private float _lineHeight;
         private ButtonBox _deleteButton = null;
         private PointF _textAnchor;
 
@@ -99,11 +99,11 @@ namespace RPNCalculator
             }
 
             BoxSizeF textSize = g.MeasureString(DrawnText + "|", MacroBox.ConsoleDrawProps.BoxFont);
-            stackHeight = textSize.Height + MacroBox.ConsoleDrawProps.Padding * 2;
+            _lineHeight = textSize.Height + MacroBox.ConsoleDrawProps.Padding * 2;
 
-            _deleteButton.PrePaint(g, new BoxSizeF(stackHeight, stackHeight));
+            _deleteButton.PrePaint(g, new BoxSizeF(_lineHeight, _lineHeight));
             LocalUpperLeft = new PointF(0, 0);
-            LocalLowerRight = new PointF(size.Width, stackHeight);
+            LocalLowerRight = new PointF(size.Width, _lineHeight);
             _deleteButton.Translate(_deleteButton.UpperRight, LocalUpperRight);
             _textAnchor.X = Min(Width - textSize.Width - _deleteButton.Width, 0);
             _textAnchor.Y = LocalMiddle.Y - textSize.Height / 2;

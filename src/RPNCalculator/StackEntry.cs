@@ -7,7 +7,7 @@ using IrrationalNumber;
 
 namespace RPNCalculator {
 	public class StackEntry : Box {
-		private float stackHeight;
+		private float _lineHeight;
 		private string _text = "";
 		public string Text {
 			get {return _text;}
@@ -125,7 +125,7 @@ namespace RPNCalculator {
 
 		private bool _textAnchorDirty = true;
 		public override void PrePaint(BoxGraphics g, BoxSizeF size) {
-			if(!this.Dirty && size.Width == this.LocalWidth && size.Height == (Visible ? this.stackHeight : 0.0f)) return;
+			if(!this.Dirty && size.Width == this.LocalWidth && size.Height == (Visible ? this._lineHeight : 0.0f)) return;
 			if(_deleteButton == null) {
 				_deleteButton = new ButtonBox("⌫", StackBox.ConsoleDrawProps, Parent as StackBox);
 				_deleteButton.Click_Stack += _deleteButton_Click;
@@ -133,12 +133,12 @@ namespace RPNCalculator {
 			}
 			
 			var tsize = g.MeasureString( DrawnText + "|", StackBox.ConsoleDrawProps.BoxFont);
-			this.stackHeight = tsize.Height + (StackBox.ConsoleDrawProps.Padding * 2);
+			this._lineHeight = tsize.Height + (StackBox.ConsoleDrawProps.Padding * 2);
 			
-			_deleteButton.PrePaint(g, new BoxSizeF(this.stackHeight, this.stackHeight));
+			_deleteButton.PrePaint(g, new BoxSizeF(this._lineHeight, this._lineHeight));
 			
 			LocalUpperLeft = new PointF(0.0f, 0.0f);
-			LocalLowerRight = new PointF(size.Width, Visible ? this.stackHeight : 0.0f);
+			LocalLowerRight = new PointF(size.Width, Visible ? this._lineHeight : 0.0f);
 
 			_deleteButton.Translate(_deleteButton.UpperRight, LocalUpperRight);
 			_textAnchor.X = Math.Min(Width - tsize.Width - _deleteButton.Width, 0.0f);
