@@ -13,21 +13,21 @@ namespace RPNCalculator
 		protected MathStringAtom _name;
 		protected MathStringAtom _superscript;
 		protected MathStringAtom _subscript;
-		protected MathStringAtom _lhs;
+		protected MathStringAtom _parameter;
 
 		public MathConstant(string name, string superscript, string subscript, string parameter, Irrational value, DrawProps draw)
 			: base(value, draw)
 		{
 			_name = new MathStringAtom(name, draw);
 			if (parameter?.Length > 0)
-				_lhs = new MathStringAtom(parameter, draw);
+				_parameter = new MathStringAtom(parameter, draw);
 			if (superscript?.Length > 0)
 				_superscript = new MathStringAtom(superscript, draw);
 			if (subscript?.Length > 0)
 				_subscript = new MathStringAtom(subscript, draw);
 			Child.Add(_name);
-			if (_lhs != null)
-				Child.Add(_lhs);
+			if (_parameter != null)
+				Child.Add(_parameter);
 			if (_superscript != null)
 				Child.Add(_superscript);
 			if (_subscript != null)
@@ -39,14 +39,14 @@ namespace RPNCalculator
 		{
 			_name = name;
 			if (parameter?.Length > 0)
-				_lhs = new MathStringAtom(parameter, draw);
+				_parameter = new MathStringAtom(parameter, draw);
 			if (superscript?.Length > 0)
 				_superscript = new MathStringAtom(superscript, draw);
 			if (subscript?.Length > 0)
 				_subscript = new MathStringAtom(subscript, draw);
 			Child.Add(_name);
-			if (_lhs != null)
-				Child.Add(_lhs);
+			if (_parameter != null)
+				Child.Add(_parameter);
 			if (_superscript != null)
 				Child.Add(_superscript);
 			if (_subscript != null)
@@ -85,11 +85,11 @@ namespace RPNCalculator
 			float parameterWidth = 0.0f;
 			float parameterHeight = 0.0f;
 			_name.PrePaint(g);
-			if (_lhs != null)
+			if (_parameter != null)
 			{
-				_lhs.PrePaint(g);
-				parameterWidth = _lhs.Width;
-				parameterHeight = _lhs.Height;
+				_parameter.PrePaint(g);
+				parameterWidth = _parameter.Width;
+				parameterHeight = _parameter.Height;
 			}
 			if (_superscript != null)
 			{
@@ -116,8 +116,8 @@ namespace RPNCalculator
 			Dirty = false;
 			// Position the MathBoxes.
 			_name.Translate(_name.MiddleLeft, LocalMiddleLeft);
-			if (_lhs != null)
-				_lhs.Translate(_lhs.MiddleRight, LocalMiddleRight);
+			if (_parameter != null)
+				_parameter.Translate(_parameter.MiddleRight, LocalMiddleRight);
 			if (_superscript != null)
 				_superscript.Translate(_superscript.LowerLeft,
 					new PointF(_name.Right + LocalPadding * _superscriptScale, _name.Middle.Y));
@@ -129,7 +129,7 @@ namespace RPNCalculator
 
 		public override string ToString()
 		{
-			return _name.ToString() + _superscript?.ToString() + _subscript?.ToString() + _lhs?.ToString();
+			return _name.ToString() + _superscript?.ToString() + _subscript?.ToString() + _parameter?.ToString();
 		}
 
 		public virtual StackBox.StackAction ActionMaker()
@@ -172,8 +172,8 @@ namespace RPNCalculator
 				x.WriteAttributeString("superscript", _superscript.ToString());
 			if (_subscript != null)
 				x.WriteAttributeString("subscript", _subscript.ToString());
-			if (_lhs != null)
-				x.WriteAttributeString("parameter", _lhs.ToString());
+			if (_parameter != null)
+				x.WriteAttributeString("parameter", _parameter.ToString());
 			SerializeIrrational(Value, x, true);
 			x.WriteEndElement();
 		}
@@ -196,7 +196,7 @@ namespace RPNCalculator
 
 		public string Subscript => _subscript?.ToString();
 
-		public string Parameter => _lhs?.ToString();
+		public string Parameter => _parameter?.ToString();
 
 		public override bool UseLightFont
 		{
@@ -213,8 +213,8 @@ namespace RPNCalculator
 					_superscript.UseLightFont = value;
 				if (_subscript != null)
 					_subscript.UseLightFont = value;
-				if (_lhs != null)
-					_lhs.UseLightFont = value;
+				if (_parameter != null)
+					_parameter.UseLightFont = value;
 			}
 		}
 	}

@@ -274,8 +274,8 @@ namespace RPNCalculator
 				x.WriteAttributeString("superscript", _superscript.ToString());
 			if (_subscript != null)
 				x.WriteAttributeString("subscript", _subscript.ToString());
-			if (_lhs != null)
-				x.WriteAttributeString("parameter", _lhs.ToString());
+			if (_parameter != null)
+				x.WriteAttributeString("parameter", _parameter.ToString());
 			x.WriteAttributeString("ID", ID);
 			SerializeIrrational(Value, x, true);
 			x.WriteEndElement();
