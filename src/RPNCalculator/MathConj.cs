@@ -40,20 +40,20 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue t1 = s.Pop().Equation.StripDisplay();
-            if (t1 is MathConj)
+            MathValue operand = s.Pop().Equation.StripDisplay();
+            if (operand is MathConj)
             {
-                MathValue t3 = (MathValue)t1.Explode()[0];
-                MathValue t4 = new MathResult(t3.Value, s, StackBox.ResultsDrawProps);
+                MathValue equation = (MathValue)operand.Explode()[0];
+                MathValue result = new MathResult(equation.Value, s, StackBox.ResultsDrawProps);
 
-                s.Push(new StackItem(t3, t4));
+                s.Push(new StackItem(equation, result));
             }
             else
             {
-                MathValue t2 = new MathConj(new MathParen(t1, StackBox.EquationDrawProps), StackBox.EquationDrawProps);
-                MathValue t3 = new MathResult(t2.Value, StackBox.ResultsDrawProps);
+                MathValue equation = new MathConj(new MathParen(operand, StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+                MathValue result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-                s.Push(new StackItem(t2, t3));
+                s.Push(new StackItem(equation, result));
             }
         });
     }
@@ -92,10 +92,10 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue t1 = new MathReal(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
-            MathValue t2 = new MathResult(t1.Value, StackBox.ResultsDrawProps);
+            MathValue equation = new MathReal(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+            MathValue result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(t1, t2));
+            s.Push(new StackItem(equation, result));
         });
     }
 
@@ -133,10 +133,10 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue t1 = new MathImag(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
-            MathValue t2 = new MathResult(t1.Value, StackBox.ResultsDrawProps);
+            MathValue equation = new MathImag(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+            MathValue result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(t1, t2));
+            s.Push(new StackItem(equation, result));
         });
     }
 
@@ -230,10 +230,10 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue t1 = new MathMag(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps);
-            MathValue t2 = new MathResult(t1.Value, StackBox.ResultsDrawProps);
+            MathValue equation = new MathMag(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps);
+            MathValue result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(t1, t2));
+            s.Push(new StackItem(equation, result));
         });
     }
 
@@ -271,10 +271,10 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue t1 = new MathPhase(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
-            MathValue t2 = new MathResult(t1.Value, StackBox.ResultsDrawProps);
+            MathValue equation = new MathPhase(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+            MathValue result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(t1, t2));
+            s.Push(new StackItem(equation, result));
         });
     }
 
@@ -312,10 +312,10 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue t1 = new MathPhaseD(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
-            MathValue t2 = new MathResult(t1.Value, StackBox.ResultsDrawProps);
+            MathValue equation = new MathPhaseD(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+            MathValue result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(t1, t2));
+            s.Push(new StackItem(equation, result));
         });
     }
 }

@@ -39,10 +39,10 @@ namespace RPNCalculator
             if (!s.EnsureParameters(1))
                 return;
 
-            MathValue t1 = new MathSign(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
-            MathValue t2 = new MathResult(t1.Value, StackBox.ResultsDrawProps);
+            MathValue equation = new MathSign(new MathParen(s.Pop().Equation.StripDisplay(), StackBox.EquationDrawProps), StackBox.EquationDrawProps);
+            MathValue result = new MathResult(equation.Value, StackBox.ResultsDrawProps);
 
-            s.Push(new StackItem(t1, t2));
+            s.Push(new StackItem(equation, result));
         });
     }
 }
